@@ -54,7 +54,7 @@ namespace K2_ServerAPI
 
         static public bool IsM4GO()
         {
-            return File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\Applications\\ResKit2C\\K2_Server\\K2_ServerAPI", ""), "Installation.ver"));
+            return System.IO.File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\Applications\\ResKit2C\\K2_Server\\K2_ServerAPI", ""), "Installation.ver"));
         }
 
         public K2ControllerBase(Microsoft.Extensions.Logging.ILogger<ControllerBase> Logger,
@@ -164,18 +164,18 @@ namespace K2_ServerAPI
                                         }
                                         else
                                         {
-                                            Company2.error = (int)EnumK2CompanyError.SQLPassword;
+                                            Company2.error = (int)K2Company.K2Errors.noDBServerLoginPassword;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    Company2.error = (int)EnumK2CompanyError.SQLUser;
+                                    Company2.error = (int)K2Company.K2Errors.noDBOwnerLogin;
                                 }
 
                                 if (!Bad.HasValue ||
-                                    (Company2.error == (int)EnumK2CompanyError.None && !Bad.Value) ||
-                                    (Company2.error != (int)EnumK2CompanyError.None && Bad.Value))
+                                    (Company2.error == (int)K2Company.K2Errors.none && !Bad.Value) ||
+                                    (Company2.error != (int)K2Company.K2Errors.none && Bad.Value))
                                 {
                                     K2CompanySql.Encrypt(Company2, Token, null, m_Logger);
                                     Result = Result.Append(Company2);
@@ -207,8 +207,8 @@ namespace K2_ServerAPI
                             Company2.user = User;
                         }
                         if (!Bad.HasValue ||
-                            (Company2.error == (int)EnumK2CompanyError.None && !Bad.Value) ||
-                            (Company2.error != (int)EnumK2CompanyError.None && Bad.Value))
+                            (Company2.error == (int)K2Company.K2Errors.none && !Bad.Value) ||
+                            (Company2.error != (int)K2Company.K2Errors.none && Bad.Value))
                         {
                             K2CompanySql.Encrypt(Company2, Token, null, m_Logger);
                             Result = Result.Append(Company2);

@@ -111,7 +111,7 @@ namespace MideNex
         /// <param name="Key">The encryption key.</param>
         /// <param name="ServiceLog">The caller service log path.</param>
         /// <param name="Logger">The caller logger.</param>
-        public static void Encrypt(K2App app, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static void Encrypt(K2App app, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             if (!string.IsNullOrWhiteSpace(app.name)) app.name = K2Crypt.EncryptString(app.name, Key, ServiceLog, Logger);
 

@@ -23,7 +23,7 @@ namespace MideNex
         /// <param name="ServiceLog">The caller service log path.</param>
         /// <param name="Logger">The caller logger.</param>
         /// <returns>The encrypted string.</returns>
-        public static string EncryptString(string plainText, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static string EncryptString(string plainText, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             try
             {
@@ -71,7 +71,7 @@ namespace MideNex
         /// <param name="ServiceLog">The caller service log path.</param>
         /// <param name="Logger">The caller logger.</param>
         /// <returns>The decrypted string.</returns>
-        public static string DecryptString(string cipherText, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static string DecryptString(string cipherText, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             try
             {

@@ -23,7 +23,7 @@ namespace MideNex
         /// <param name="Key">The encryption key.</param>
         /// <param name="ServiceLog">The caller service log path.</param>
         /// <param name="Logger">The caller logger.</param>
-        public static void Encrypt(K2Host host, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static void Encrypt(K2Host host, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             if (!string.IsNullOrWhiteSpace(host.name)) host.name = K2Crypt.EncryptString(host.name, Key, ServiceLog, Logger);
 

@@ -22,7 +22,7 @@ namespace MideNex
         /// <param name="Key">The encryption key.</param>
         /// <param name="ServiceLog">The caller service log path.</param>
         /// <param name="Logger">The caller logger.</param>
-        public static void Encrypt(K2Info info, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static void Encrypt(K2Info info, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             if (!string.IsNullOrWhiteSpace(info.name)) info.name = K2Crypt.EncryptString(info.name, Key, ServiceLog, Logger);
             if (!string.IsNullOrWhiteSpace(info.value)) info.value = K2Crypt.EncryptString(info.value, Key, ServiceLog, Logger);

@@ -244,7 +244,7 @@ namespace MideNex
                     LogError(ServiceLog, Logger, ClassName, FunctionName, K2Translate.taskFailed(TaskName));
             }
         }
-        public static void LogException(K2ServiceLog ServiceLog, ILogger Logger, string ClassName, string FunctionName, Exception Exception)
+        public static bool LogException(K2ServiceLog ServiceLog, ILogger Logger, string ClassName, string FunctionName, Exception Exception)
         {
             if (Logger != null)
                 Logger.LogCritical(Exception, Exception.Message.Replace("{", "((").Replace("}", "))") + " - " + (!string.IsNullOrWhiteSpace(ClassName) ? ClassName + "." : "") + FunctionName + " - {DT}", DateTime.Now.ToString(DateTimeFormatInfo.InvariantInfo));
@@ -267,6 +267,7 @@ namespace MideNex
             }
             else
                 throw Exception;
+            return true;
         }
         private static void AddExceptionData(ref StringBuilder sb, IDictionary Data)
         {
@@ -673,7 +674,7 @@ namespace MideNex
             }
         }
 
-        public static void Encrypt(K2WebService ws, string Key, K2ServiceLog ServiceLog, ILogger Logger)
+        public static void Encrypt(K2WebService ws, string Key, K2ServiceLog ServiceLog = null, ILogger Logger = null)
         {
             if (!string.IsNullOrWhiteSpace(ws.subscription))
                 ws.subscription = K2Crypt.EncryptString(ws.subscription, Key, ServiceLog, Logger);

@@ -126,16 +126,16 @@ namespace K2_ServerAPI.Controllers
                                         }
                                     }
                                 }
-                                K2ServiceLog.LogInformation(Logger: m_Logger, Class: GetType().Name, Method: "GetUser", Information: K2Translate.licFile(filePath));
+                                K2ServiceLog.LogInformation(null, m_Logger, GetType().Name, "GetUser", K2Translate.licFile(filePath));
                             }
                             catch (Exception ex)
                             {
-                                K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "GetUser", Exception: ex);
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "GetUser", ex);
                             }
                         }
                         else
                         {
-                            K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "GetUser", Information: K2Translate.licMissing(filePath));
+                            K2ServiceLog.LogError(null, m_Logger, GetType().Name, "GetUser", K2Translate.licMissing(filePath));
                         }
                         foreach (K2Info item in User)
                         {
@@ -164,12 +164,12 @@ namespace K2_ServerAPI.Controllers
                         if (doc.DocumentElement != null && doc.DocumentElement.Name == "Config" && doc.DocumentElement.Attributes != null)
                         {
                             XmlAttribute uri = doc.DocumentElement.Attributes["RemoteAPI"];
-                            if (uri != null) return K2Crypt.EncryptString(K2Crypt.DecryptConfigValue(uri.Value, m_Logger), token, Logger: m_Logger);
+                            if (uri != null) return K2Crypt.EncryptString(K2Crypt.DecryptConfigValue(uri.Value, null, m_Logger), token, Logger: m_Logger);
                         }
                     }
                     catch (Exception ex)
                     {
-                        K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "GetRemoteAPI", Exception: ex);
+                        K2ServiceLog.LogException(null, m_Logger, GetType().Name, "GetRemoteAPI", ex);
                     }
                 }
             }
@@ -511,8 +511,8 @@ namespace K2_ServerAPI.Controllers
                     catch (Exception ex)
                     {
                         ret = false;
-                        K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name,
-                             Method: "CheckService", Exception: ex);
+                        K2ServiceLog.LogException(null, m_Logger, GetType().Name,
+                             "CheckService", ex);
                     }
                     if (ret && ServiceName.IndexOf('\'') >= 0)
                     {
@@ -535,8 +535,8 @@ namespace K2_ServerAPI.Controllers
                         catch (Exception ex)
                         {
                             ret = false;
-                            K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name,
-                                 Method: "CheckService", Exception: ex);
+                            K2ServiceLog.LogException(null, m_Logger, GetType().Name,
+                                 "CheckService", ex);
                         }
                     }
                     return ret;
@@ -629,7 +629,7 @@ namespace K2_ServerAPI.Controllers
                                     }
                                 }
                             }
-                            K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: (M4GO ? "Modules" : "Fragmens") + " updated");
+                            K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", (M4GO ? "Modules" : "Fragmens") + " updated");
                         }
 
                         if (M4GO)
@@ -697,11 +697,11 @@ namespace K2_ServerAPI.Controllers
                                                     }
                                                 }
                                             }
-                                            K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: prdName + ".Licensed.config updated");
+                                            K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", prdName + ".Licensed.config updated");
                                         }
                                         catch (Exception ex)
                                         {
-                                            K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                            K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                             ret = false;
                                         }
                                     }
@@ -719,10 +719,10 @@ namespace K2_ServerAPI.Controllers
                                     }
                                     catch (Exception ex)
                                     {
-                                        K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                        K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                         ret = false;
                                     }
-                                    K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: pool.Name + " recycled");
+                                    K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", pool.Name + " recycled");
                                 }
                             }
                         }
@@ -742,17 +742,17 @@ namespace K2_ServerAPI.Controllers
                                     {
                                         cfgSvc.Stop();
                                         started = started.Append(cfgSvc.ServiceName);
-                                        K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: cfgSvc.ServiceName + " stopped");
+                                        K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", cfgSvc.ServiceName + " stopped");
                                     }
                                 }
                                 else
                                 {
-                                    K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Service '" + svcName + "' not found");
+                                    K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Service '" + svcName + "' not found");
                                 }
                             }
                             catch (Exception ex)
                             {
-                                K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                 ret = false;
                             }
                         }
@@ -767,14 +767,14 @@ namespace K2_ServerAPI.Controllers
                             }
                             catch (Exception ex)
                             {
-                                K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                 ret = false;
                             }
-                            K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Pool '" + appK2ServerPool.Name + "' recycled");
+                            K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", "Pool '" + appK2ServerPool.Name + "' recycled");
                         }
                         else
                         {
-                            K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Pool '" + appK2ServerName + "' not found");
+                            K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Pool '" + appK2ServerName + "' not found");
                         }
                     }
                     if (ResetUPOnLine.HasValue && ResetUPOnLine.Value)
@@ -791,12 +791,12 @@ namespace K2_ServerAPI.Controllers
                                     {
                                         upncfgSvc.Stop();
                                         started = started.Append(upncfgSvc.ServiceName);
-                                        K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: upncfgSvc.ServiceName + " stopped");
+                                        K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", upncfgSvc.ServiceName + " stopped");
                                     }
                                 }
                                 else
                                 {
-                                    K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Service '" + svcName + "' not found");
+                                    K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Service '" + svcName + "' not found");
                                 }
                                 svcName = M4GO ? "UPRequestHandler4" : "UPRequestHandlerWeb";
                                 ServiceController upnSvc = new ServiceController(svcName);
@@ -806,17 +806,17 @@ namespace K2_ServerAPI.Controllers
                                     {
                                         upnSvc.Stop();
                                         started = started.Append(upnSvc.ServiceName);
-                                        K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: upnSvc.ServiceName + " stopped");
+                                        K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", upnSvc.ServiceName + " stopped");
                                     }
                                 }
                                 else
                                 {
-                                    K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Service '" + svcName + "' not found");
+                                    K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Service '" + svcName + "' not found");
                                 }
                             }
                             catch (Exception ex)
                             {
-                                K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                 ret = false;
                             }
                         }
@@ -831,14 +831,14 @@ namespace K2_ServerAPI.Controllers
                             }
                             catch (Exception ex)
                             {
-                                K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                                 ret = false;
                             }
-                            K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: appUPOnLinePool.Name + " recycled");
+                            K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", appUPOnLinePool.Name + " recycled");
                         }
                         else
                         {
-                            K2ServiceLog.LogError(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: "Pool '" + appUPOnLineName + "' not found");
+                            K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Pool '" + appUPOnLineName + "' not found");
                         }
                     }
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
@@ -851,13 +851,13 @@ namespace K2_ServerAPI.Controllers
                                 if (svc != null && svc.Status == ServiceControllerStatus.Stopped)
                                 {
                                     svc.Start();
-                                    K2ServiceLog.LogWarning(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Information: svc.ServiceName + " started");
+                                    K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", svc.ServiceName + " started");
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
-                            K2ServiceLog.LogException(Logger: m_Logger, Class: GetType().Name, Method: "Resync", Exception: ex);
+                            K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
                             ret = false;
                         }
                     }

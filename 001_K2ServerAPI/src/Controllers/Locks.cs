@@ -31,7 +31,7 @@ namespace K2_ServerAPI.Controllers
                         K2magoWS.M4GOLockManager? oM4GOLockMgr = new("Locks.get", Guid.NewGuid().ToString(), m_Settings.M4GOLockManager, null, m_Logger);
                         if (oM4GOLockMgr != null)
                         {
-                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company);
+                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company, User, null);
                             foreach (K2Company datacompany in datacompanies)
                             {
                                 K2CompanySql.Decrypt((K2CompanySql)datacompany, sqlconnectionstring, null, m_Logger);
@@ -44,7 +44,7 @@ namespace K2_ServerAPI.Controllers
                         K2magoAPI.MagoWebLocksTable? oMagoWebLocksTable = new("Locks.get", Guid.NewGuid().ToString(), null, m_Logger);
                         if (oMagoWebLocksTable != null)
                         {
-                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company);
+                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company, User, null);
                             foreach (K2Company datacompany in datacompanies)
                             {
                                 K2CompanySql.Decrypt((K2CompanySql)datacompany, sqlconnectionstring, null, m_Logger);

@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml;
 
 using MideNex;
-using K2WebAPI;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -151,7 +150,7 @@ namespace K2_ServerAPI.Controllers
                                         {
                                             // Fill the user info
                                             K2Configuration.FillUserInfo(sCode, K2Configuration.FillType.All, ref xmlNode,
-                                                sqlCon, m_Logger, out bool bPrivacyApplied);
+                                                sqlCon, m_Logger, out bool bPrivacyApplied, null, true);
                                             //
                                             if (!bNew)
                                             {

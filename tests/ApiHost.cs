@@ -1,0 +1,90 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests
+{
+    /// <summary>
+    /// Starts one of the suite's ASP.NET programs from a copy of its build output, with its own custom settings file,
+    /// on a free loopback port, and stops it when disposed.
+    /// </summary>
+    public class ApiHost : IDisposable
+    {
+        public static readonly string RepoRoot = FindRepoRoot();
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "apihost-" + Guid.NewGuid().ToString("N"));
+        public readonly string BaseUrl;
+        public readonly HttpClient Http = new HttpClient();
+        private readonly Process m_Process;
+
+        public ApiHost(string ProjectFolder, string Dll, string CustomFile, string CustomJson)
+        {
+            string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            CopyFolder(Path.Combine(RepoRoot, ProjectFolder, "bin", configuration, "net10.0"), Folder);
+            File.WriteAllText(Path.Combine(Folder, CustomFile), CustomJson);
+
+            int port = FreePort();
+            BaseUrl = "http://127.0.0.1:" + port;
+            var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(Folder, Dll), "--urls", BaseUrl })
+            {
+                WorkingDirectory = Folder,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            start.Environment["WINDOWS_STANDIN_STATE"] = Path.Combine(Folder, "windows");
+            m_Process = Process.Start(start);
+            m_Process.BeginOutputReadLine();
+            m_Process.BeginErrorReadLine();
+
+            for (DateTime until = DateTime.Now.AddSeconds(60); ; Thread.Sleep(200))
+            {
+                if (m_Process.HasExited) throw new InvalidOperationException(Dll + " exited with " + m_Process.ExitCode);
+                if (DateTime.Now > until) throw new TimeoutException(Dll + " did not start");
+                try
+                {
+                    using var client = new TcpClient();
+                    client.Connect(IPAddress.Loopback, port);
+                    break;
+                }
+                catch (SocketException) { }
+            }
+        }
+
+        public string GetString(string PathAndQuery)
+        {
+            return Http.GetStringAsync(BaseUrl + PathAndQuery).Result;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string FindRepoRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Program.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        private static void CopyFolder(string From, string To)
+        {
+            foreach (string dir in Directory.GetDirectories(From, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(dir.Replace(From, To));
+            Directory.CreateDirectory(To);
+            foreach (string file in Directory.GetFiles(From, "*", SearchOption.AllDirectories))
+                File.Copy(file, file.Replace(From, To), true);
+        }
+
+        public virtual void Dispose()
+        {
+            if (!m_Process.HasExited) m_Process.Kill(true);
+            m_Process.WaitForExit();
+            Http.Dispose();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
