@@ -32,18 +32,24 @@ namespace Tests
             };
             start.Environment["WINDOWS_STANDIN_STATE"] = Path.Combine(Folder, "windows");
             m_Process = Process.Start(start);
-            m_Process.BeginOutputReadLine();
-            m_Process.BeginErrorReadLine();
 
+            WaitForPort(m_Process, port, Dll);
+        }
+
+        /// <summary>Waits until the started program accepts connections on its port.</summary>
+        public static void WaitForPort(Process Started, int Port, string Name)
+        {
+            Started.BeginOutputReadLine();
+            Started.BeginErrorReadLine();
             for (DateTime until = DateTime.Now.AddSeconds(60); ; Thread.Sleep(200))
             {
-                if (m_Process.HasExited) throw new InvalidOperationException(Dll + " exited with " + m_Process.ExitCode);
-                if (DateTime.Now > until) throw new TimeoutException(Dll + " did not start");
+                if (Started.HasExited) throw new InvalidOperationException(Name + " exited with " + Started.ExitCode);
+                if (DateTime.Now > until) throw new TimeoutException(Name + " did not start");
                 try
                 {
                     using var client = new TcpClient();
-                    client.Connect(IPAddress.Loopback, port);
-                    break;
+                    client.Connect(IPAddress.Loopback, Port);
+                    return;
                 }
                 catch (SocketException) { }
             }

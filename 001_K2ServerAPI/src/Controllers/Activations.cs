@@ -1434,7 +1434,7 @@ namespace K2_ServerAPI.Controllers
 
             if (!string.IsNullOrWhiteSpace(ReqID))
             {
-                string updateSql = "UPDATE EB_Requests SET RequestXML=LEFT(XMLRichiesta + CHAR(13) + CHAR(10) + @RequestXML,3800) WHERE RequestGUID=@RequestGUID " +
+                string updateSql = "UPDATE EB_Requests SET RequestXML=LEFT(RequestXML + CHAR(13) + CHAR(10) + @RequestXML,3800) WHERE RequestGUID=@RequestGUID " +
                              "AND Activation='" + (bActivation ? "1" : "0") + "' AND Confirmation='" + (bActivation ? "0" : "1") + "'";
                 SqlCommand oUpdCmd = new(updateSql, aSQLConn);
                 oUpdCmd.Parameters.AddWithValue("@RequestXML", WFxml);
