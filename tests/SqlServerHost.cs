@@ -51,6 +51,22 @@ namespace Tests
             new Microsoft.Data.SqlClient.SqlCommand(Sql, conn).ExecuteNonQuery();
         }
 
+        /// <summary>The rows a query returns, for the checks a test makes.</summary>
+        public List<object[]> Query(string Database, string Sql)
+        {
+            using var conn = this.Sql<K2Sql>(Database).NewSQLConnection();
+            conn.Open();
+            using var reader = new Microsoft.Data.SqlClient.SqlCommand(Sql, conn).ExecuteReader();
+            var rows = new List<object[]>();
+            while (reader.Read())
+            {
+                var row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
+            }
+            return rows;
+        }
+
         public void Dispose()
         {
             if (!m_Process.HasExited) m_Process.Kill(true);
