@@ -482,7 +482,7 @@ namespace K2_ServerAPI.Controllers
         [HttpPost("checkservice")]
         public bool CheckService([FromBody] string ServiceName)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) &&
+            if (
                 m_Settings != null &&
                 m_Settings.requests != null &&
                 m_Settings.requests.LocalConfig != null)
@@ -582,10 +582,10 @@ namespace K2_ServerAPI.Controllers
                                 MF[pos] = K2Crypt.DecryptString(MF[pos], token, Logger: m_Logger).ToUpper();
                             }
                             List<string> names = MF.ToList();
-                            if (!folder.EndsWith(@"\")) folder += @"\";
+                            if (!folder.EndsWith(Path.DirectorySeparatorChar)) folder += Path.DirectorySeparatorChar;
                             foreach (string prdName in new string[] { "NorsaTra", "UPie", "Express", "QnR", "TreasuryWeb" })
                             {
-                                string prdFolder = folder + prdName + (M4GO ? @"\Solutions\Modules" : @"\Fragments");
+                                string prdFolder = folder + prdName + (M4GO ? @"\Solutions\Modules" : @"\Fragments").Replace('\\', Path.DirectorySeparatorChar);
                                 if (Directory.Exists(prdFolder))
                                 {
                                     foreach (string item in Directory.EnumerateFiles(prdFolder, "*.*"))
@@ -730,7 +730,6 @@ namespace K2_ServerAPI.Controllers
                     IEnumerable<string> started = Enumerable.Empty<string>();
                     if (ResetK2Server.HasValue && ResetK2Server.Value)
                     {
-                        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                         {
                             try
                             {
@@ -779,7 +778,6 @@ namespace K2_ServerAPI.Controllers
                     }
                     if (ResetUPOnLine.HasValue && ResetUPOnLine.Value)
                     {
-                        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                         {
                             try
                             {
@@ -841,13 +839,13 @@ namespace K2_ServerAPI.Controllers
                             K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Pool '" + appUPOnLineName + "' not found");
                         }
                     }
-                    if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                     {
                         try
                         {
                             foreach (string item in started)
                             {
                                 ServiceController svc = new ServiceController(item);
+                                svc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                                 if (svc != null && svc.Status == ServiceControllerStatus.Stopped)
                                 {
                                     svc.Start();

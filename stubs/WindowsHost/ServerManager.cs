@@ -9,16 +9,6 @@ namespace Microsoft.Web.Administration
     public sealed class ServerManager
     {
         public ApplicationPoolCollection ApplicationPools { get; } = new ApplicationPoolCollection();
-
-        internal static string Folder
-        {
-            get
-            {
-                string root = Environment.GetEnvironmentVariable("WINDOWS_STANDIN_STATE");
-                if (string.IsNullOrWhiteSpace(root)) root = Path.Combine(Path.GetTempPath(), "windows-standin");
-                return Path.Combine(root, "iis");
-            }
-        }
     }
 
     public sealed class ApplicationPoolCollection
@@ -27,7 +17,7 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                string file = Path.Combine(ServerManager.Folder, name + ".apppool");
+                string file = Path.Combine(WindowsHost.StandIn.Folder("iis"), name + ".apppool");
                 return File.Exists(file) ? new ApplicationPool(name, file) : null;
             }
         }
