@@ -30,6 +30,7 @@ namespace Tests
                 "--database", "MagoSystem=" + Path.Combine(root, "001_K2ServerAPI", "sql", "MagoSystem.sql"),
                 "--database", "K2Config=" + Path.Combine(root, "001_K2ServerAPI", "sql", "K2Config.sql"),
                 "--database", "Company1=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
+                "--database", "Company2=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
                 "--database", "LocalDB=" + Path.Combine(root, "006_part", "sql", "LocalDB.sql")
             })
             { RedirectStandardOutput = true, RedirectStandardError = true };

@@ -116,3 +116,11 @@ CREATE TABLE [dbo].[TB_Locks] (
     [key] varchar(256) NOT NULL
 )
 GO
+-- The next run of a task after a run: tasks run daily.
+CREATE FUNCTION [dbo].[UP_NextRunDate] (@Code varchar(32), @From datetime)
+RETURNS datetime
+AS
+BEGIN
+    RETURN DATEADD(day, 1, @From)
+END
+GO

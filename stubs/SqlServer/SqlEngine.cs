@@ -27,7 +27,62 @@ namespace SqlServerStandIn
             m_Db.CreateFunction("K2LEFT", (string value, long count) => value == null ? null : value.Substring(0, (int)Math.Min(count, value.Length)));
             m_Db.CreateFunction("K2CONVERT", (string type, object value) => Convert(type, value, null));
             m_Db.CreateFunction("K2CONVERT", (string type, object value, long style) => Convert(type, value, style));
+            m_Db.CreateFunction("K2DATEADD", (string part, long count, object date) => date == null ? null : DateAdd(part, count, ToDate(date)).ToString(TSql.DateFormat, CultureInfo.InvariantCulture));
             LoadCatalog();
+            if (m_Columns.ContainsKey("FunctionExpression")) RegisterFunctions();
+        }
+
+        private static DateTime DateAdd(string part, long count, DateTime date) => part.ToLowerInvariant() switch
+        {
+            "year" or "yy" or "yyyy" => date.AddYears((int)count),
+            "month" or "mm" or "m" => date.AddMonths((int)count),
+            "day" or "dd" or "d" => date.AddDays(count),
+            "hour" or "hh" => date.AddHours(count),
+            "minute" or "mi" or "n" => date.AddMinutes(count),
+            "second" or "ss" or "s" => date.AddSeconds(count),
+            _ => throw new SqlError(155, "'" + part + "' is not a recognized datepart option.", 15)
+        };
+
+        /// <summary>Scalar functions of the form CREATE FUNCTION name (@p type, …) RETURNS type AS BEGIN RETURN expression END.</summary>
+        private void CreateFunction(List<Tok> stmt)
+        {
+            var solid = stmt.Where(t => t.Kind != Kind.Space).ToList();
+            int name = solid.FindIndex(t => t.Upper == "FUNCTION") + 1;
+            if (solid[name + 1].Is(".")) name += 2;
+            int open = solid.FindIndex(name, t => t.Is("("));
+            var parameters = solid.GetRange(open, TSql.Closing(solid, open) - open).Where(t => t.Kind == Kind.Param).Select(t => t.Text);
+            int body = solid.FindIndex(t => t.Upper == "RETURN") + 1;
+            int end = solid.FindLastIndex(t => t.Upper == "END");
+            using var cmd = m_Db.CreateCommand();
+            cmd.CommandText = "CREATE TABLE IF NOT EXISTS StandInFunctions (FunctionName TEXT, FunctionParameters TEXT, FunctionExpression TEXT); " +
+                              "INSERT INTO StandInFunctions VALUES (@n, @p, @e)";
+            cmd.Parameters.AddWithValue("@n", solid[name].Name);
+            cmd.Parameters.AddWithValue("@p", string.Join(",", parameters));
+            cmd.Parameters.AddWithValue("@e", string.Join(" ", solid.GetRange(body, end - body).Select(t => t.Text)));
+            cmd.ExecuteNonQuery();
+        }
+
+        private void RegisterFunctions()
+        {
+            var functions = new List<(string Name, string Parameters, string Expression)>();
+            using (var cmd = m_Db.CreateCommand())
+            {
+                cmd.CommandText = "SELECT FunctionName, FunctionParameters, FunctionExpression FROM StandInFunctions";
+                using var reader = cmd.ExecuteReader();
+                while (reader.Read()) functions.Add((reader.GetString(0), reader.GetString(1), reader.GetString(2)));
+            }
+            foreach (var function in functions)
+            {
+                string[] parameters = function.Parameters.Split(',', StringSplitOptions.RemoveEmptyEntries);
+                string select = "SELECT " + TSql.ToSqlite(TSql.Tokenize(function.Expression));
+                m_Db.CreateFunction(function.Name, (object[] args) =>
+                {
+                    using var call = m_Db.CreateCommand();
+                    call.CommandText = select;
+                    for (int i = 0; i < parameters.Length && i < args.Length; i++) call.Parameters.AddWithValue(parameters[i], args[i] ?? DBNull.Value);
+                    return call.ExecuteScalar();
+                }, false);
+            }
         }
 
         public void Dispose() => m_Db.Dispose();
@@ -39,12 +94,18 @@ namespace SqlServerStandIn
             {
                 foreach (List<Tok> stmt in TSql.Split(TSql.Tokenize(batch)))
                 {
+                    if (stmt.Count > 2 && stmt[0].Upper == "CREATE" && stmt[2].Upper == "FUNCTION")
+                    {
+                        CreateFunction(stmt);
+                        continue;
+                    }
                     using var cmd = m_Db.CreateCommand();
                     cmd.CommandText = TSql.ToSqlite(stmt[0].Upper == "CREATE" ? TableForSqlite(stmt) : stmt);
                     cmd.ExecuteNonQuery();
                 }
             }
             LoadCatalog();
+            if (m_Columns.ContainsKey("FunctionExpression")) RegisterFunctions();
         }
 
         /// <summary>Character columns compare as SQL Server's default collation does; (max) lengths go.</summary>

@@ -18,7 +18,7 @@ namespace SqlServerStandIn
     }
 
     /// <summary>
-    /// The statement forms the suite sends: TOP, ISNULL, LEFT, CONVERT, GETDATE, YEAR, string '+', [dbo]., IF NOT EXISTS … INSERT,
+    /// The statement forms the suite sends: TOP, ISNULL, LEFT, CONVERT, DATEADD, GETDATE, YEAR, string '+', [dbo]., IF NOT EXISTS … INSERT,
     /// batches of statements without ';', and the sentinel date literal 'yyyyMMdd'.
     /// </summary>
     public static class TSql
@@ -208,7 +208,7 @@ namespace SqlServerStandIn
 
                 if (t.Upper == "ISNULL" && call) sb.Append("IFNULL");
                 else if (t.Upper == "LEFT" && call) sb.Append("K2LEFT");
-                else if (t.Upper == "CONVERT" && call)
+                else if ((t.Upper == "CONVERT" || t.Upper == "DATEADD") && call)
                 {
                     int comma = next + 1, d = 0;
                     for (; comma < stmt.Count; comma++)
@@ -218,7 +218,7 @@ namespace SqlServerStandIn
                         else if (d == 0 && stmt[comma].Is(",")) break;
                     }
                     string type = string.Concat(stmt.GetRange(next + 1, comma - next - 1).Select(x => x.Text)).Trim();
-                    sb.Append("K2CONVERT('").Append(type).Append("',");
+                    sb.Append("K2").Append(t.Upper).Append("('").Append(type).Append("',");
                     i = comma;
                     depth++;
                 }

@@ -59,6 +59,8 @@ namespace System.ServiceProcess
 
         public void Start() => Change(ServiceControllerStatus.StartPending, "start", ServiceControllerStatus.Stopped);
         public void Stop() => Change(ServiceControllerStatus.StopPending, "stop", ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
+        public void Pause() => Change(ServiceControllerStatus.PausePending, "pause", ServiceControllerStatus.Running);
+        public void Continue() => Change(ServiceControllerStatus.ContinuePending, "continue", ServiceControllerStatus.Paused);
 
         public void ExecuteCommand(int command)
         {

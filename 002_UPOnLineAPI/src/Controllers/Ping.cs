@@ -31,7 +31,7 @@ namespace UP_OnLineAPI.Controllers
                 var strBaseUrl = Microsoft.AspNetCore.Http.Extensions.UriHelper.GetDisplayUrl(this.Request).Replace("localhost", strHostName).Replace(Force != null ? "/api/Ping/ping?From=AOsetup2C&Force=" + (Force.Value ? bool.TrueString.ToLower() : bool.FalseString.ToLower()) : "/api/Ping/ping?From=AOsetup2C", "/");
                 K2ServiceLog.LogWarning(null, m_Logger, this.GetType().Name, "DoPing", strBaseUrl);
                 bool bIsPlusAppServer =
-                    File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\Applications\\CyneTra\\"
+                    System.IO.File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("\\Applications\\CyneTra\\"
                         + "UP_OnLine\\UP_OnLineAPI", ""), "Installation.ver"));
                 var strK2ServerAPI = strBaseUrl.Replace(bIsPlusAppServer ? "/UP_OnLineAPI/"
                     : "/MagoWeb_UP_OnLineAPI/", bIsPlusAppServer ? "/K2_ServerAPI/" : "/MagoWeb_K2_ServerAPI/");

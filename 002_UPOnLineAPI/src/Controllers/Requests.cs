@@ -14,7 +14,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using UPData;
-using UPmagoAPI;
 
 namespace UP_OnLineAPI.Controllers
 {
