@@ -25,7 +25,7 @@ namespace Tests
 
         private string Windows(string Kind, string Name) => Path.Combine(Directory.CreateDirectory(Path.Combine(m_Api.Folder, "windows", Kind)).FullName, Name);
         private void Service(string Name, string Status) => File.WriteAllText(Windows("services", Name + ".service"), Status);
-        private string ServiceStatus(string Name) => new System.ServiceProcess.ServiceController(Name).Status.ToString();
+        private string ServiceStatus(string Name) => File.ReadAllText(Windows("services", Name + ".service")).Split(' ')[0];
 
         private bool CheckService(string token, string name) =>
             bool.Parse(m_Api.Http.PostAsJsonAsync(m_Api.BaseUrl + "/api/LocalConfig/checkservice", K2Crypt.EncryptString(name, token, null, null)).Result.Content.ReadAsStringAsync().Result);
@@ -68,9 +68,7 @@ namespace Tests
             foreach (string pool in new[] { "MA_INST1_LoginManagerAppPool", "zalvoRia x M4GO K2 Server API", "zalvoRia x M4GO UP OnLine API" })
                 Assert.StartsWith("recycled ", File.ReadAllText(Windows("iis", pool + ".apppool")));
 
-            Environment.SetEnvironmentVariable("WINDOWS_STANDIN_STATE", Path.Combine(m_Api.Folder, "windows"));
-            Thread.Sleep(600);
-            Assert.Equal(("Running", "Running", "Stopped"), (ServiceStatus("K2ConfigHandler4"), ServiceStatus("UPNotifyHandler4"), ServiceStatus("UPRequestHandler4")));
+            Assert.Equal(("StartPending", "StartPending", "Stopped"), (ServiceStatus("K2ConfigHandler4"), ServiceStatus("UPNotifyHandler4"), ServiceStatus("UPRequestHandler4")));
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Web;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using System.Web.Script.Serialization;
 using System.Collections;
 
 namespace MeldeVia.Server

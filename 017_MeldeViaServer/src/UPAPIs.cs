@@ -9,7 +9,6 @@ using global::System.Net.Http;
 using global::System.Security.Cryptography;
 using global::System.Text;
 using global::System.Text.RegularExpressions;
-using global::System.Web.UI;
 using global::System.Xml.Linq;
 using global::System.Xml.Serialization;
 

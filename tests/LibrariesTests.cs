@@ -1,0 +1,114 @@
+using System.Text.Json.Nodes;
+using System.Xml;
+using System.Xml.Schema;
+using MeldeVia.Xml;
+using MideNex;
+using Xunit;
+
+namespace Tests
+{
+    public class LibrariesTests
+    {
+        private static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lib-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        [Fact]
+        public void K2SettingsSavedByMeldeViaAreReadBackByTheK2ServerApi()
+        {
+            string folder = Temp();
+            string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, K2ServerApiTests.Custom);
+            File.Copy(Path.Combine(ApiHost.RepoRoot, "001_K2ServerAPI", "appsettings.json"), appsettings);
+            File.WriteAllText(custom, "{\"settings\":{\"appdatapath\":\"/tmp\"}}");
+
+            var settings = MeldeVia.Server.K2SettingsAPI.Load(appsettings, null, custom, null);
+            Assert.Equal("/tmp", settings.appdatapath);
+            settings.M4GOLoginManager.baseurl = "http://mago.example/LoginManager/LoginManager.asmx";
+            Assert.True(MeldeVia.Server.K2SettingsAPI.SaveTo(appsettings, null, custom, settings, custom));
+
+            using var api = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, File.ReadAllText(custom));
+            string token = api.GetString("/api/Tokens/token");
+            Assert.Equal("http://mago.example/LoginManager/LoginManager.asmx",
+                K2Crypt.DecryptString((string)JsonNode.Parse(api.GetString("/api/LocalConfig/loginmanager"))["baseurl"], token, null, null));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void UPSettingsSavedByMeldeViaAreReadBackByTheUPOnLineApi()
+        {
+            string folder = Temp();
+            string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, UpOnLineApiTests.Custom);
+            File.Copy(Path.Combine(ApiHost.RepoRoot, "002_UPOnLineAPI", "appsettings.json"), appsettings);
+            File.WriteAllText(custom, "{\"settings\":{}}");
+            using var k2 = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
+
+            var settings = MeldeVia.Server.UPSettingsAPI.Load(appsettings, null, custom, null);
+            Assert.Equal("http://127.0.0.1:5101/", settings.K2_Server.baseurl);
+            settings.K2_Server.baseurl = k2.BaseUrl + "/";
+            Assert.True(MeldeVia.Server.UPSettingsAPI.SaveTo(appsettings, null, custom, settings, custom));
+
+            using var up = new ApiHost("002_UPOnLineAPI", "UPOnLineAPI.dll", UpOnLineApiTests.Custom, File.ReadAllText(custom));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(up.Folder, "windows", "services")).FullName, "UPRequestHandlerWeb.service"), "Running");
+            string token = k2.GetString("/api/Tokens/token");
+            Assert.Equal("Running", K2Crypt.DecryptString((string)JsonNode.Parse(up.GetString("/api/Requests/servicestatus"))["description"], token, null, null));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void SchemaCacheValidatesDocumentsAndReportsABadSchema()
+        {
+            string folder = Temp();
+            string schema = Path.Combine(folder, "order.xsd");
+            File.WriteAllText(schema, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:order\" elementFormDefault=\"qualified\">" +
+                                      "<xs:element name=\"Order\"><xs:complexType><xs:attribute name=\"code\" type=\"xs:int\" use=\"required\"/></xs:complexType></xs:element></xs:schema>");
+            var cache = new K2XmlSchemaCache();
+            Assert.True(cache.AddSchema(true, "Orders", "urn:order", schema));
+            Assert.True(cache.HasSet(true, "Orders"));
+            Assert.False(cache.HasSet(false, "Orders"));
+
+            List<string> Validate(string xml)
+            {
+                var errors = new List<string>();
+                var settings = new XmlReaderSettings { ValidationType = ValidationType.Schema, Schemas = cache.GetSet(true, "Orders") };
+                settings.ValidationEventHandler += (s, e) => errors.Add(e.Message);
+                using (var reader = XmlReader.Create(new StringReader(xml), settings)) while (reader.Read()) { }
+                return errors;
+            }
+            Assert.Empty(Validate("<Order xmlns=\"urn:order\" code=\"7\"/>"));
+            Assert.NotEmpty(Validate("<Order xmlns=\"urn:order\" code=\"seven\"/>"));
+
+            File.WriteAllText(Path.Combine(folder, "bad.xsd"), "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"A\" type=\"nothing\"/>");
+            Assert.False(cache.AddSchema(false, "Bad", "urn:bad", Path.Combine(folder, "bad.xsd")));
+            Assert.NotEmpty(cache.LastErrorMsg);
+            Directory.Delete(folder, true);
+        }
+    
+        [Fact]
+        public void CheckServiceActionMailsWhenTheCheckedServiceIsNotWorking()
+        {
+            using var smtp = new SmtpSink();
+            using var k2 = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
+            string services = Directory.CreateDirectory(Path.Combine(k2.Folder, "windows", "services")).FullName;
+            File.WriteAllText(Path.Combine(services, "UPNotifyHandlerWeb.service"), "Stopped");
+            File.WriteAllText(Path.Combine(services, "UPRequestHandlerWeb.service"), "Running");
+
+            var server = new K2WebService { baseurl = k2.BaseUrl + "/" };
+            var mail = new K2eMail
+            {
+                from = new K2eMailAddress { address = "k2config@localhost" },
+                smtp = new K2eMailServer { host = "127.0.0.1", port = smtp.Port }
+            };
+            var checks = new K2CheckWinService { to = new[] { new K2eMailAddress { address = "admin@localhost" } }, anyday = new K2CheckServiceDay() };
+            var logger = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
+            k2.GetString("/api/Tokens/token"); // the actions renew this token: two first requests at once race in the token cache
+            // the checking service itself, stopped where this process looks for it, so that each action checks once
+            string checking = "K2ConfigHandler-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "windows-standin", "services")).FullName, checking + ".service"), "Stopped");
+            new K2CheckServiceAction(server, checking, "UPNotifyHandlerWeb", checks, mail, 3000, null, logger, false).Start(true);
+            new K2CheckServiceAction(server, checking, "UPRequestHandlerWeb", checks, mail, 3000, null, logger, false).Start(true);
+            Thread.Sleep(TimeSpan.FromSeconds(40));
+
+            List<MimeKit.MimeMessage> sent = smtp.Mails();
+            Assert.NotEmpty(sent);
+            Assert.All(sent, m => Assert.Equal(("Service UPNotifyHandlerWeb not working", "admin@localhost"), (m.Subject, m.To.Mailboxes.Single().Address)));
+        }
+    }
+}
