@@ -5,8 +5,8 @@ using System.Net.Sockets;
 namespace Tests
 {
     /// <summary>
-    /// Starts one of the suite's ASP.NET programs from a copy of its build output, with its own custom settings file,
-    /// on a free loopback port, and stops it when disposed.
+    /// Starts one of the suite's ASP.NET programs from a copy of its build output, with its own custom settings file
+    /// (when given) and any other file Prepare writes in the copy, on a free loopback port, and stops it when disposed.
     /// </summary>
     public class ApiHost : IDisposable
     {
@@ -16,11 +16,11 @@ namespace Tests
         public readonly HttpClient Http = new HttpClient();
         private readonly Process m_Process;
 
-        public ApiHost(string ProjectFolder, string Dll, string CustomFile, string CustomJson)
+        public ApiHost(string ProjectFolder, string Dll, string CustomFile, string CustomJson, Action<string> Prepare = null)
         {
-            string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
-            CopyFolder(Path.Combine(RepoRoot, ProjectFolder, "bin", configuration, "net10.0"), Folder);
-            File.WriteAllText(Path.Combine(Folder, CustomFile), CustomJson);
+            CopyFolder(Path.Combine(RepoRoot, ProjectFolder, "bin", Configuration, "net10.0"), Folder);
+            if (CustomFile != null) File.WriteAllText(Path.Combine(Folder, CustomFile), CustomJson);
+            Prepare?.Invoke(Folder);
 
             int port = FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
@@ -55,6 +55,9 @@ namespace Tests
             }
         }
 
+        /// <summary>The configuration the tests were built in, and so the programs they start.</summary>
+        public static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+
         public string GetString(string PathAndQuery)
         {
             return Http.GetStringAsync(BaseUrl + PathAndQuery).Result;
@@ -76,7 +79,7 @@ namespace Tests
             return dir.FullName;
         }
 
-        private static void CopyFolder(string From, string To)
+        public static void CopyFolder(string From, string To)
         {
             foreach (string dir in Directory.GetDirectories(From, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dir.Replace(From, To));

@@ -24,7 +24,8 @@ namespace Tests
                 Api = Start(false);
             }
 
-            public ApiHost Start(bool UseAim)
+            /// <summary>Starts the K2 Server API; with a LockManager url, as an M4GO installation (an Installation.ver beside it) using that LockManager.</summary>
+            public ApiHost Start(bool UseAim, string LockManager = null)
             {
                 string password = K2Crypt.EncryptConfigValue(SqlServerHost.Password, null, null);
                 JsonObject Db(string name) => new JsonObject { ["server"] = Sql.Server, ["database"] = name, ["login"] = SqlServerHost.Login, ["password"] = password, ["timeout"] = 15 };
@@ -47,7 +48,11 @@ namespace Tests
                         }
                     }
                 };
-                return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString());
+                if (LockManager == null)
+                    return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString());
+                settings["settings"]["M4GOLockManager"] = new JsonObject { ["baseurl"] = LockManager };
+                return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", "customsettings.json", settings.ToJsonString(),
+                                   folder => File.WriteAllText(Path.Combine(folder, "Installation.ver"), "4"));
             }
 
             public void Dispose()
@@ -128,6 +133,20 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 12, 11, 8, 0, 0), (DateTime)only["date"]);
 
             Assert.Equal(new[] { "SO-7" }, JsonNode.Parse(Api.GetString("/api/Locks/get?Company=ACME&User=BRUNO")).AsArray().Select(l => Dec(l["key"], token)));
+        }
+
+        [Fact]
+        public void OnM4GOTheLocksComeFromTheLockManager()
+        {
+            SystemRows();
+            using var mago = new ApiHost("stubs/Mago", "Mago.dll", null, null, folder => File.WriteAllText(Path.Combine(folder, "data", "locks.xml"),
+                "<Locks><Lock company='Company1' user='carla' process='Mago' table='MA_Items' tbtoken='t9' address='10.0.0.9' date='2026-12-11T09:30:00' key='B002'/>" +
+                "<Lock company='Company1' user='dario' table='MA_Jobs' key='J1'/><Lock company='Company9' user='carla' table='MA_Items' key='X'/></Locks>"));
+            using var api = m_Servers.Start(false, mago.BaseUrl + "/LockManager/LockManager.asmx");
+            string token = api.GetString("/K2_ServerAPI/api/Tokens/token");
+            var only = Assert.Single(JsonNode.Parse(api.GetString("/K2_ServerAPI/api/Locks/get?Company=ACME&Table=MA_Items")).AsArray());
+            Assert.Equal(("ACME", "carla", "B002", "10.0.0.9"), (Dec(only["company"], token), Dec(only["user"], token), Dec(only["key"], token), Dec(only["address"], token)));
+            Assert.Equal(new DateTime(2026, 12, 11, 9, 30, 0), (DateTime)only["date"]);
         }
     
         private static bool m_Catalogue;

@@ -20,10 +20,9 @@ namespace Tests
             Server = "localhost," + Port;
             string root = ApiHost.RepoRoot;
             string cert = Path.Combine(root, "stubs", "SqlServer", "cert");
-            string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             var start = new ProcessStartInfo("dotnet", new[]
             {
-                Path.Combine(root, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll"),
+                Path.Combine(root, "stubs", "SqlServer", "bin", ApiHost.Configuration, "net10.0", "SqlServer.dll"),
                 "--port", Port.ToString(), "--data", m_Data,
                 "--cert", Path.Combine(cert, "server.crt"), "--key", Path.Combine(cert, "server.key"),
                 "--login", Login + ":" + Password,

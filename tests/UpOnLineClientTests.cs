@@ -17,20 +17,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(servers.Up.Folder, "windows", "services")).FullName, "UPRequestHandlerWeb.service"), "Running");
             using var front = new IisFront(servers.K2, servers.Up);
 
-            string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
-            string packages = Environment.GetEnvironmentVariable("NUGET_PACKAGES") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages");
-            var start = new ProcessStartInfo("mono", new[]
-            {
-                Path.Combine(packages, "xunit.runner.console", "2.9.3", "tools", "net48", "xunit.console.exe"),
-                Path.Combine(ApiHost.RepoRoot, "tests", "MonoTests", "bin", configuration, "net48", "MonoTests.dll"),
-                "-parallel", "none", "-noshadow"
-            })
-            { RedirectStandardOutput = true, RedirectStandardError = true };
-            start.Environment["UPONLINE_HOST"] = front.Host;
-            using Process mono = Process.Start(start);
-            string output = mono.StandardOutput.ReadToEnd() + mono.StandardError.ReadToEnd();
-            mono.WaitForExit();
-            Assert.True(mono.ExitCode == 0 && output.Contains("Failed: 0"), output);
+            MonoTestsRun.Passes("UPOnLineClientTests", MonoTestsRun.Build, ("UPONLINE_HOST", front.Host));
         }
     }
 
