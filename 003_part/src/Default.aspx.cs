@@ -322,7 +322,7 @@ public partial class _Default : System.Web.UI.Page
     protected void btNewLicence_Click(object sender, EventArgs e)
     {
       // Licence Create
-      Master.SetLicenceEditMode(MagoWrapper.LicenceEditModes.limCreate,
+      Master.SetLicenceEditMode(MagoWrapper.LicenceEditModes.NewLicence,
                                  true,         // DefaultISO
                                  true,         // DefaultPartner
                                  false,        // DefaultPartnerRef

@@ -10,9 +10,9 @@ public class Account_ChangePasswordSuccess : global::System.Web.UI.Page, global:
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    protected global::ASP.global_asax ApplicationInstance {
+    protected global::System.Web.HttpApplication ApplicationInstance {
         get {
-            return ((global::ASP.global_asax)(this.Context.ApplicationInstance));
+            return ((global::System.Web.HttpApplication)(this.Context.ApplicationInstance));
         }
     }
     

@@ -63,14 +63,14 @@ public partial class Account_Login : System.Web.UI.Page
 															node.Attributes["Partner"].Value, 
 															"webCompanies",	//	webCompanies
 															filter, 
-															ref nResult, 
-															ref nSeverity,
+															out nResult, 
+															out nSeverity,
 															null);
 				// Controllo ISO vuoto altrimenti errore mago.net
 				if (!Master.SetMagoNetError(nResult, nSeverity) && xmlDoc != null)
 				{
 					XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDoc.NameTable);
-					nsmgr.AddNamespace("maxs", "http://www.microarea.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webCompanies.xsd");
+					nsmgr.AddNamespace("maxs", "http://www.alrorel.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webCompanies.xsd");
 					XmlNode headerItem = xmlDoc.DocumentElement.SelectSingleNode("maxs:ReportData/maxs:Table139/maxs:Row", nsmgr);
 					if (headerItem != null)
 					   Session["ISO"] = headerItem["maxs:ISO"].InnerText;

@@ -9,9 +9,9 @@ public class About : System.Web.UI.Page, IRequiresSessionState
         get { return (DefaultProfile)this.Context.Profile; }
     }
 
-    protected ASP.global_asax ApplicationInstance
+    protected System.Web.HttpApplication ApplicationInstance
     {
-        get { return (ASP.global_asax)this.Context.ApplicationInstance; }
+        get { return (System.Web.HttpApplication)this.Context.ApplicationInstance; }
     }
 
     new public SiteMaster Master

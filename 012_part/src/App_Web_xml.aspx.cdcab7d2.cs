@@ -11,9 +11,9 @@ public class XML : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionS
         }
     }
 
-    protected ASP.global_asax ApplicationInstance {
+    protected System.Web.HttpApplication ApplicationInstance {
         get {
-            return ((ASP.global_asax)(this.Context.ApplicationInstance));
+            return ((System.Web.HttpApplication)(this.Context.ApplicationInstance));
         }
     }
 

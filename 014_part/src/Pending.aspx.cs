@@ -41,7 +41,7 @@ public partial class Pending : System.Web.UI.Page
 		if (!string.IsNullOrWhiteSpace(ConfirmedLicence))
 		{
 			Master.ShowConfirmation(
-				MagoWrapper.ConfirmationTypes.e_OkInformation,
+				MagoWrapper.ConfirmationTypes.None,
 				null,
 				GetLocalResourceObject("OrderConfirmed").ToString(),
 				string.Format(GetLocalResourceObject("OrderConfirmedLicence").ToString(), ConfirmedLicence, ConfirmedSubLicence)
@@ -52,7 +52,7 @@ public partial class Pending : System.Web.UI.Page
 
 		string RootPath = string.Empty;
 		string ChildPath = string.Empty;
-		string role = MagoWrapper.GetRole(Session, Server, ref RootPath, ref ChildPath);
+		string role = MagoWrapper.GetRole(Session, Server, out RootPath, out ChildPath);
 
 		if (string.IsNullOrWhiteSpace(role))
 			return;
@@ -264,16 +264,16 @@ public partial class Pending : System.Web.UI.Page
 	{
 		switch (e.ConfirmationType)
 		{
-			case MagoWrapper.ConfirmationTypes.e_MoveOrder:
+			case MagoWrapper.ConfirmationTypes.MovePending:
 				string FilePath			= e.ConfirmationParameters["FilePath"];
 				string MoveToSubPath	= e.ConfirmationParameters["MoveToSubPath"];
 				MoveOrder(FilePath, MoveToSubPath);
 				Response.Redirect("~/Pending.aspx", true);
 				break;
 
-			case MagoWrapper.ConfirmationTypes.e_AskOrderConfirm:
+			case MagoWrapper.ConfirmationTypes.ConfirmPendingNoSaleOrder:
 				Master.ShowConfirmation(
-					MagoWrapper.ConfirmationTypes.e_OrderConfirm,
+					MagoWrapper.ConfirmationTypes.ConfirmPendingFinal,
 					e.ConfirmationParameters,
 					GetLocalResourceObject("ConfirmTitle").ToString(),
 					string.Format(
@@ -286,7 +286,7 @@ public partial class Pending : System.Web.UI.Page
 				);
 				break;
 
-			case MagoWrapper.ConfirmationTypes.e_OrderConfirm:
+			case MagoWrapper.ConfirmationTypes.ConfirmPendingFinal:
 				if (ConfirmOrder(
 					e.ConfirmationParameters["Order"],
 					e.ConfirmationParameters["Licence"],
@@ -296,7 +296,7 @@ public partial class Pending : System.Web.UI.Page
 					Response.Redirect("~/Pending.aspx", true);
 				break;
 
-			case MagoWrapper.ConfirmationTypes.e_DeleteOrder:
+			case MagoWrapper.ConfirmationTypes.DeletePending:
 				FilePath = e.ConfirmationParameters["FilePath"];
 				DeleteOrder(FilePath);
 				Response.Redirect("~/Pending.aspx", true);
@@ -478,7 +478,7 @@ public partial class Pending : System.Web.UI.Page
 						ConfirmedPath + "\\" + System.IO.Path.GetFileName(FilePath), 
 						GetLocalResourceObject("XmlOrder").ToString(), 
 						DateTime.Now, Session["User"].ToString(), 
-						ref isError
+						out isError
 						))
 		{
 			xmlDoc.Save(ConfirmedPath + "\\" + System.IO.Path.GetFileName(FilePath));
@@ -486,7 +486,7 @@ public partial class Pending : System.Web.UI.Page
 			string XMLOrder = xmlDoc.DocumentElement.OuterXml.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 			paramList.Add("XMLOrder", "\"" + XMLOrder + "\"");
 
-			XmlDocument xResponseDoc = MagoWrapper.GetData(Session, Server, "webLicenceOrder", paramList, ref errorP, ref errorLine, null);
+			XmlDocument xResponseDoc = MagoWrapper.GetData(Session, Server, "webLicenceOrder", paramList, out errorP, out errorLine, null);
 			if (!Master.SetMagoNetError(errorP, errorLine))
 				if (xResponseDoc != null)
 				{
@@ -497,7 +497,7 @@ public partial class Pending : System.Web.UI.Page
 					XmlNode nodeStatusMsg = xResponseDoc.DocumentElement.SelectSingleNode("maxs:ReportData/maxs:StatusMsg", nsMgr);
 					if ((nodeStatusMsg != null) && (nodeStatusMsg.InnerText != ""))
 					{
-						Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_OkError, null, GetLocalResourceObject("ConfirmFailure").ToString(), nodeStatusMsg.InnerText);
+						Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.ErrorMessage, null, GetLocalResourceObject("ConfirmFailure").ToString(), nodeStatusMsg.InnerText);
 
 						return false;
 					}
@@ -600,7 +600,7 @@ public partial class Pending : System.Web.UI.Page
 			paramList.Add("FilePath", FilePath);
 
 			Master.ShowConfirmation(
-				MagoWrapper.ConfirmationTypes.e_DeleteOrder, 
+				MagoWrapper.ConfirmationTypes.DeletePending, 
 				paramList, 
 				GetLocalResourceObject("DeleteTitle").ToString(),
 				string.Format(
@@ -675,7 +675,7 @@ public partial class Pending : System.Web.UI.Page
 			{
 				paramList.Add("MoveToSubPath", "\\" + Distributor + "\\");
 
-				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_MoveOrder, 
+				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.MovePending, 
 					paramList, 
 					GetLocalResourceObject("ConfirmTitle").ToString(),
 					string.Format(
@@ -694,7 +694,7 @@ public partial class Pending : System.Web.UI.Page
 			{
 				paramList.Add("MoveToSubPath", "\\" + Distributor + "\\" + Partner + "\\");
 
-				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_MoveOrder, 
+				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.MovePending, 
 						paramList, 
 						GetLocalResourceObject("UnConfirmTitle").ToString(),
 						string.Format(
@@ -740,7 +740,7 @@ public partial class Pending : System.Web.UI.Page
 			{
 				paramList.Add("MoveToSubPath", "\\");
 
-				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_MoveOrder, 
+				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.MovePending, 
 						paramList, 
 						GetLocalResourceObject("ConfirmTitle").ToString(),
 						string.Format(
@@ -759,7 +759,7 @@ public partial class Pending : System.Web.UI.Page
 			{
 				paramList.Add("MoveToSubPath", "\\" + Distributor + "\\");
 
-				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_MoveOrder, 
+				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.MovePending, 
 						paramList, 
 						GetLocalResourceObject("UnConfirmTitle").ToString(),
 						string.Format(
@@ -805,7 +805,7 @@ public partial class Pending : System.Web.UI.Page
 
 			// Visualzza popup dialog con Yes/No
 			Master.ShowConfirmation(
-				HasSaleOrder ? MagoWrapper.ConfirmationTypes.e_OrderConfirm : MagoWrapper.ConfirmationTypes.e_AskOrderConfirm, 
+				HasSaleOrder ? MagoWrapper.ConfirmationTypes.ConfirmPendingFinal : MagoWrapper.ConfirmationTypes.ConfirmPendingNoSaleOrder, 
 				paramList, 
 				GetLocalResourceObject("ConfirmTitle").ToString(),
 				string.Format(
@@ -1108,7 +1108,7 @@ public partial class Pending : System.Web.UI.Page
 			xmlDoc.Load(PendingAttachXML);
 
 			bool isError = false;
-			if (MagoWrapper.AddNote(xmlDoc.DocumentElement, AttachPath, tbNote.Text, DateTime.Now, Session["User"].ToString(), ref isError))
+			if (MagoWrapper.AddNote(xmlDoc.DocumentElement, AttachPath, tbNote.Text, DateTime.Now, Session["User"].ToString(), out isError))
 			{
 				// Salvo l'allegato
 				if (fuAttach.HasFile)
@@ -1122,7 +1122,7 @@ public partial class Pending : System.Web.UI.Page
 
 			if (isError)
 			{
-				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.e_OkError, null, GetLocalResourceObject("AttachFailed").ToString(), string.Format(GetLocalResourceObject("AttachExists").ToString(), fuAttach.FileName));
+				Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.ErrorMessage, null, GetLocalResourceObject("AttachFailed").ToString(), string.Format(GetLocalResourceObject("AttachExists").ToString(), fuAttach.FileName));
 			}
 			else
 				Response.Redirect("~/Pending.aspx", true);

@@ -6,6 +6,8 @@ public partial class Account_ChangePassword : System.Web.UI.Page
 {
     protected void ChangePasswordButton_OnClick(object sender, EventArgs e)
     {
+        if (!IsValid)
+            return;
         string userId = Session["User"].ToString();
         XmlDocument doc = new XmlDocument();
         doc.XmlResolver = null;

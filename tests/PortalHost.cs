@@ -1,0 +1,91 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text.RegularExpressions;
+
+namespace Tests
+{
+    /// <summary>
+    /// The licence portal from a copy of its site folder (LicencePortal, built), behind its IIS stand-in (stubs/IIS/portal.sh)
+    /// on a free port, with a Mago stand-in that its Web.config points at; stopped when disposed.
+    /// </summary>
+    public sealed class PortalHost : IDisposable
+    {
+        public readonly ApiHost Mago = new ApiHost("stubs/Mago", "Mago.dll", null, null);
+        public readonly string Site = Path.Combine(Path.GetTempPath(), "portal-" + Guid.NewGuid().ToString("N"));
+        public readonly string BaseUrl;
+        private readonly Process m_Process;
+
+        public PortalHost()
+        {
+            ApiHost.CopyFolder(Path.Combine(ApiHost.RepoRoot, "LicencePortal"), Site);
+            Directory.Delete(Path.Combine(Site, "obj"), true);
+            string config = Path.Combine(Site, "Web.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5103", Mago.BaseUrl));
+
+            int port = ApiHost.FreePort();
+            BaseUrl = "http://127.0.0.1:" + port;
+            m_Process = Process.Start(new ProcessStartInfo("bash", new[] { Path.Combine(ApiHost.RepoRoot, "stubs", "IIS", "portal.sh"), Site, port.ToString() })
+            { RedirectStandardOutput = true, RedirectStandardError = true });
+            ApiHost.WaitForPort(m_Process, port, "portal");
+        }
+
+        /// <summary>A file of the site's App_Data.</summary>
+        public string Data(string Name) => Path.Combine(Site, "App_Data", Name);
+
+        public void Dispose()
+        {
+            Process.Start("kill", new[] { "-TERM", m_Process.Id.ToString() }).WaitForExit();
+            if (!m_Process.WaitForExit(10000)) m_Process.Kill(true);
+            Mago.Dispose();
+            Directory.Delete(Site, true);
+        }
+    }
+
+    /// <summary>
+    /// A browser without scripts on the portal: it keeps its cookies, follows no redirect by itself and posts the page's form
+    /// with its hidden fields, as a click on a button does.
+    /// </summary>
+    public sealed class Browser : IDisposable
+    {
+        private readonly string m_BaseUrl;
+        private readonly HttpClient m_Http;
+        public HttpStatusCode Status;
+        public string Location;
+        public string Html;
+        private string m_Url;
+
+        public Browser(PortalHost Portal)
+        {
+            m_BaseUrl = Portal.BaseUrl;
+            m_Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
+        }
+
+        public Browser Get(string Path) => Answer(Path, m_Http.GetAsync(m_BaseUrl + Path).Result);
+
+        /// <summary>
+        /// Posts the current page's form: its hidden fields, the given fields (a name without '$' is a control of the page's
+        /// content, MainContent) and the button clicked, whose text is its value.
+        /// </summary>
+        public Browser Post(string Button, params (string Name, string Value)[] Fields)
+        {
+            var form = Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            foreach (var (name, value) in Fields.Append((Button, Regex.Match(Html, "name=\"" + Regex.Escape(Name(Button)) + "\" value=\"([^\"]*)\"").Groups[1].Value)))
+                form[Name(name)] = value;
+            return Answer(m_Url, m_Http.PostAsync(m_BaseUrl + m_Url, new FormUrlEncodedContent(form)).Result);
+        }
+
+        private static string Name(string Field) => Field.Contains('$') ? Field : "ctl00$MainContent$" + Field;
+
+        private Browser Answer(string Url, HttpResponseMessage Response)
+        {
+            m_Url = Url;
+            Status = Response.StatusCode;
+            Location = Response.Headers.Location?.OriginalString;
+            Html = Response.Content.ReadAsStringAsync().Result;
+            return this;
+        }
+
+        public void Dispose() => m_Http.Dispose();
+    }
+}
