@@ -52,6 +52,7 @@ namespace Tests
         public HttpStatusCode Status;
         public string Location;
         public string Html;
+        public byte[] Body;
         private string m_Url;
 
         public Browser(PortalHost Portal)
@@ -63,26 +64,49 @@ namespace Tests
         public Browser Get(string Path) => Answer(Path, m_Http.GetAsync(m_BaseUrl + Path).Result);
 
         /// <summary>
-        /// Posts the current page's form: its hidden fields, the given fields (a name without '$' is a control of the page's
-        /// content, MainContent) and the button clicked, whose text is its value.
+        /// Posts the current page's form as a browser does: the values of its enabled fields (hidden, text, checked boxes,
+        /// selected options), changed by the given ones (a name without '$' or "__" is a control of the page's content,
+        /// MainContent), and the button clicked (if any), whose text is its value.
         /// </summary>
         public Browser Post(string Button, params (string Name, string Value)[] Fields)
         {
-            var form = Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
-                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
-            foreach (var (name, value) in Fields.Append((Button, Regex.Match(Html, "name=\"" + Regex.Escape(Name(Button)) + "\" value=\"([^\"]*)\"").Groups[1].Value)))
+            var form = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(Html, "<input [^>]*>"))
+            {
+                string type = Attribute(input.Value, "type"), name = Attribute(input.Value, "name");
+                if (name != null && Attribute(input.Value, "disabled") == null &&
+                    (type == "hidden" || type == "text" || (type == "checkbox" && Attribute(input.Value, "checked") != null)))
+                    form[name] = type == "checkbox" ? "on" : Attribute(input.Value, "value") ?? "";
+            }
+            foreach (Match select in Regex.Matches(Html, "<select([^>]*)>(.*?)</select>", RegexOptions.Singleline))
+                if (Attribute(select.Groups[1].Value, "disabled") == null)
+                {
+                    var options = Regex.Matches(select.Groups[2].Value, "<option [^>]*>");
+                    Match chosen = options.FirstOrDefault(o => Attribute(o.Value, "selected") != null) ?? options.FirstOrDefault();
+                    form[Attribute(select.Groups[1].Value, "name")] = chosen == null ? "" : Attribute(chosen.Value, "value");
+                }
+            if (Button != null)
+                form[Name(Button)] = Attribute(Regex.Match(Html, "<input [^>]*name=\"" + Regex.Escape(Name(Button)) + "\"[^>]*>").Value, "value");
+            foreach (var (name, value) in Fields)
                 form[Name(name)] = value;
             return Answer(m_Url, m_Http.PostAsync(m_BaseUrl + m_Url, new FormUrlEncodedContent(form)).Result);
         }
 
-        private static string Name(string Field) => Field.Contains('$') ? Field : "ctl00$MainContent$" + Field;
+        private static string Attribute(string Tag, string Name)
+        {
+            Match value = Regex.Match(Tag, "\\s" + Name + "=\"([^\"]*)\"");
+            return value.Success ? WebUtility.HtmlDecode(value.Groups[1].Value) : null;
+        }
+
+        private static string Name(string Field) => Field.Contains('$') || Field.StartsWith("__") ? Field : "ctl00$MainContent$" + Field;
 
         private Browser Answer(string Url, HttpResponseMessage Response)
         {
             m_Url = Url;
             Status = Response.StatusCode;
             Location = Response.Headers.Location?.OriginalString;
-            Html = Response.Content.ReadAsStringAsync().Result;
+            Body = Response.Content.ReadAsByteArrayAsync().Result;
+            Html = System.Text.Encoding.UTF8.GetString(Body);
             return this;
         }
 

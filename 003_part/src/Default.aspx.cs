@@ -301,6 +301,8 @@ public partial class _Default : System.Web.UI.Page
                                               tbFltCodeB.Text);
 
       Session["LicencesPDF"] = pdfArray;
+      if (pdfArray != null)
+        ClientScript.RegisterStartupScript(this.GetType(), "PopupScript", "window.open('PDF.aspx', '_blank', 'resizable=yes,scrollbars=yes,toolbar=yes,menubar=yes,location=no')", true);
     }
 
     protected void btFltShowXLS_Click(object sender, EventArgs e)

@@ -165,7 +165,8 @@ namespace MagoStandIn
             void Line(string text, int size)
             {
                 if (page == null || y < 40) { page = builder.AddPage(PageSize.A4); y = page.PageSize.Height - 50; }
-                page.AddText(text, size, new PdfPoint(40, y), font);
+                // the standard font has no accented letters: they go without their accents
+                page.AddText(new string(text.Normalize(System.Text.NormalizationForm.FormD).Where(c => c < 128).ToArray()), size, new PdfPoint(40, y), font);
                 y -= size + 6;
             }
             Line(Report.Name.LocalName, 14);
