@@ -31,10 +31,13 @@ public class SiteMaster : System.Web.UI.MasterPage
 
     /// <summary>The page sizes of the grids, from the appSettings.</summary>
     public int LicencesGridSize { get { return int.Parse(ConfigurationManager.AppSettings["LicencesGridSize"]); } }
+    public int PendingGridSize { get { return int.Parse(ConfigurationManager.AppSettings["PendingGridSize"]); } }
 
     /// <summary>The current licence: its row within its page of the list (-1 for none), the page, its code and sub-licence.</summary>
     public int LicenceSelected { get { return Session["LicenceSelected"] != null ? (int)Session["LicenceSelected"] : -1; } }
     public int LicencePage { get { return Session["LicencePage"] != null ? (int)Session["LicencePage"] : 0; } }
+    public string Licence { get { return (string)Session["Licence"]; } }
+    public string SubLicence { get { return (string)Session["SubLicence"]; } }
 
     /// <summary>Selects the menu entry of the page.</summary>
     public void SelectedMenu(string Menu)
@@ -241,6 +244,37 @@ public class SiteMaster : System.Web.UI.MasterPage
             Session["Licence"] = licence.GetAttribute("Code");
             Session["SubLicence"] = licence.GetAttribute("Sub");
         }
+    }
+
+    /// <summary>Makes the given licence and sub-licence the current one, outside of the list.</summary>
+    public void SetCurrentLicence(string Licence, string SubLicence, bool Reload, bool LastFilters)
+    {
+        ResetCurrentLicence(Reload, LastFilters);
+        Session["Licence"] = Licence;
+        Session["SubLicence"] = SubLicence;
+    }
+
+    /// <summary>The notes of the licence, its sub-licences and their orders (report webLicenceNotes) into Session["xmlLicenceNotes"].</summary>
+    public void LoadLicenceNotes(string Licence)
+    {
+        int loginManagerResult, taskBuilderPort;
+        XmlDocument notes = MagoWrapper.GetData(Session, Server, "webLicenceNotes", new NameValueCollection { { "AskCode", Licence } }, out loginManagerResult, out taskBuilderPort);
+        if (!SetMagoNetError(loginManagerResult, taskBuilderPort))
+            Session["xmlLicenceNotes"] = notes;
+    }
+
+    /// <summary>Opens a pending order again for the licence editor: the order loses its ConfirmedOrder flag.</summary>
+    public void ReOpenOrder(string OrderFilePath)
+    {
+        XmlDocument order = new XmlDocument();
+        order.LoadXml(System.IO.File.ReadAllText(OrderFilePath));
+        XmlElement row = (XmlElement)order.DocumentElement.ChildNodes[0];
+        if (row.HasAttribute("ConfirmedOrder"))
+        {
+            row.RemoveAttribute("ConfirmedOrder");
+            order.Save(OrderFilePath);
+        }
+        Session["LicenceEditMode"] = MagoWrapper.LicenceEditModes.ReopenOrder;
     }
 
     /// <summary>Keeps the edit mode and the defaults that the licence editor (Licence.aspx) starts with.</summary>

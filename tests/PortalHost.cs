@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Text.RegularExpressions;
+using Xunit;
 
 namespace Tests
 {
@@ -66,9 +67,22 @@ namespace Tests
         /// <summary>
         /// Posts the current page's form as a browser does: the values of its enabled fields (hidden, text, checked boxes,
         /// selected options), changed by the given ones (a name without '$' or "__" is a control of the page's content,
-        /// MainContent), and the button clicked (if any), whose text is its value.
+        /// MainContent; a null value leaves a field out, as an unchecked box), and the button clicked (if any), whose text is its value.
         /// </summary>
-        public Browser Post(string Button, params (string Name, string Value)[] Fields)
+        public Browser Post(string Button, params (string Name, string Value)[] Fields) =>
+            Answer(m_Url, m_Http.PostAsync(m_BaseUrl + m_Url, new FormUrlEncodedContent(Form(Button, Fields))).Result);
+
+        /// <summary>Posts the current page's form as Post does, with a file chosen in the file field Field.</summary>
+        public Browser Upload(string Button, string Field, string FileName, string Content, params (string Name, string Value)[] Fields)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var (name, value) in Form(Button, Fields))
+                form.Add(new StringContent(value), name);
+            form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(Content)), Name(Field), FileName);
+            return Answer(m_Url, m_Http.PostAsync(m_BaseUrl + m_Url, form).Result);
+        }
+
+        private Dictionary<string, string> Form(string Button, (string Name, string Value)[] Fields)
         {
             var form = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(Html, "<input [^>]*>"))
@@ -88,8 +102,17 @@ namespace Tests
             if (Button != null)
                 form[Name(Button)] = Attribute(Regex.Match(Html, "<input [^>]*name=\"" + Regex.Escape(Name(Button)) + "\"[^>]*>").Value, "value");
             foreach (var (name, value) in Fields)
-                form[Name(name)] = value;
-            return Answer(m_Url, m_Http.PostAsync(m_BaseUrl + m_Url, new FormUrlEncodedContent(form)).Result);
+                if (value == null) form.Remove(Name(name));
+                else form[Name(name)] = value;
+            return form;
+        }
+
+        /// <summary>Clicks the page's link with the given text, which posts the page back with its __doPostBack target and argument.</summary>
+        public Browser Click(string Text)
+        {
+            Match link = Regex.Match(Html, "href=\"javascript:__doPostBack\\(&#39;([^&]*)&#39;,&#39;([^&]*)&#39;\\)\"[^>]*>" + Regex.Escape(Text) + "</a>");
+            Assert.True(link.Success, "no link " + Text);
+            return Post(null, ("__EVENTTARGET", link.Groups[1].Value), ("__EVENTARGUMENT", link.Groups[2].Value.Replace("\\\\", "\\")));
         }
 
         private static string Attribute(string Tag, string Name)

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Web;
 using System.Xml;
 using UglyToad.PdfPig;
 using Xunit;
@@ -139,6 +140,180 @@ namespace Tests
             Assert.Equal(12, workbook.SelectNodes("//ss:Row", ss).Count);
             Assert.Equal("L0013", workbook.SelectSingleNode("//ss:Row[12]/ss:Cell[1]/ss:Data", ss).InnerText);
             Assert.Equal(HttpStatusCode.NotFound, browser.Get("/Download.aspx?XLS=Licences").Status);
+        }
+    
+        /// <summary>
+        /// A pending order file as MagoWrapper's Save*Order methods write it (prefix LicOrd, SubOrd or ItmOrd), in the pending
+        /// folder Folder ("" for the root, "DE", "DE/P002"), after clearing the pending orders when Clear.
+        /// </summary>
+        private string Order(string Folder, string Prefix, string Time, string Code, string Sub, string Partner, string ISO, string Login)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(m_Portal.Data("Pending"), Folder)).FullName;
+            string file = Path.Combine(folder, Prefix + Time + "_" + HttpUtility.UrlEncode(Sub == "" ? Code : Code + "_" + Sub) + HttpUtility.UrlEncode("§" + Partner + "§" + ISO) + ".xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><maxs:Table xmlns:maxs=\"http://www.alrorel.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webLicences.xsd\">" +
+                $"<maxs:Row Login=\"{Login}\" Code=\"{Code}\"" + (Sub == "" ? "" : $" Sub=\"{Sub}\"") + $" Name=\"Ordered {Code}\" Product=\"UP\" Rel=\"5.0\" Database=\"SQL\" Disabled=\"False\" Demo=\"False\"" +
+                $" Emb=\"False\" Host=\"False\" SaaS=\"False\" Rent=\"False\" Partner=\"{Partner}\" Partner_ISO=\"{ISO}\" Category=\"STD\" Customer=\"C900\" Customer_ISO=\"{ISO}\" /></maxs:Table>");
+            return file;
+        }
+
+        private void NoOrders()
+        {
+            foreach (string folder in new[] { "Pending", "Confirmed", "Attachments" })
+                if (Directory.Exists(m_Portal.Data(folder))) Directory.Delete(m_Portal.Data(folder), true);
+        }
+
+        /// <summary>The full name of control Id in the pending list's row of the order file (whose last, hidden cell is its path).</summary>
+        private static string Control(Browser Page, string OrderFile, string Id)
+        {
+            string before = Page.Html.Substring(0, Page.Html.IndexOf(Path.GetFileName(OrderFile) + "</td>"));
+            return "ctl00$MainContent$" + Regex.Matches(before, "gvPending\\$ctl[0-9]+\\$").Last().Value + Id;
+        }
+
+        [Fact]
+        public void EachRoleSeesItsPendingOrdersPaged()
+        {
+            NoOrders();
+            string mine = Order("DE/P002", "LicOrd", "20261201100000", "L0007", "", "P002", "DE", "paul");
+            string confirmed = Order("DE", "SubOrd", "20261201110000", "L0006", "S01", "P002", "DE", "paul");
+            string italian = Order("IT/P001", "LicOrd", "20261201120000", "L0002", "", "P001", "IT", "ida");
+            for (int i = 0; i < 9; i++)
+                Order("", "ItmOrd", "2026120209000" + i, "L0013", "S01", "P003", "FR", "ada");
+
+            using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
+            Assert.True(partner.Html.Contains(Path.GetFileName(mine)) && partner.Html.Contains(Path.GetFileName(confirmed)) && !partner.Html.Contains("L0002"));
+            Assert.Contains("disabled", Regex.Match(partner.Html, "<input [^>]*" + Regex.Escape(Control(partner, confirmed, "cbConfirmedPartner")) + "[^>]*>").Value);
+            using Browser distributor = LogIn("dirk", "dirk.1").Get("/Pending.aspx");
+            Assert.True(distributor.Html.Contains(Path.GetFileName(mine)) && !distributor.Html.Contains("L0002") && !distributor.Html.Contains("L0013"));
+
+            using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
+            Assert.Equal(10, Regex.Matches(admin.Html, "btShowPDF\" value=").Count);
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvPending"), ("__EVENTARGUMENT", "Page$2"));
+            Assert.Equal(2, Regex.Matches(admin.Html, "btShowPDF\" value=").Count);
+        }
+
+        [Fact]
+        public void AnOrderIsConfirmedByPartnerDistributorAndAdminThenAppliedByMago()
+        {
+            NoOrders();
+            string order = Order("DE/P002", "LicOrd", "20261203100000", "L0007", "", "P002", "DE", "paul");
+            string name = Path.GetFileName(order);
+
+            using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
+            string box = Control(partner, order, "cbConfirmedPartner");
+            Assert.Contains("Confirm the Licence order of licence L0007", partner.Post(null, ("__EVENTTARGET", box), (box, "on")).Html);
+            Assert.Equal("/Pending.aspx", partner.Post("ctl00$btConfirmationYES").Location);
+            Assert.True(File.Exists(m_Portal.Data("Pending/DE/" + name)));
+
+            using Browser distributor = LogIn("dirk", "dirk.1").Get("/Pending.aspx");
+            box = Control(distributor, order, "cbConfirmedDistributor");
+            distributor.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            Assert.True(File.Exists(m_Portal.Data("Pending/" + name)));
+
+            using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
+            box = Control(admin, order, "cbConfirmedAdmin");
+            Assert.Contains("has no sale order", admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES").Html);
+            Assert.Equal("/Pending.aspx", admin.Post("ctl00$btConfirmationYES").Location);
+            Assert.Contains("Mago.net has confirmed the order: licence L0007", admin.Get("/Pending.aspx").Html);
+            Assert.False(File.Exists(m_Portal.Data("Pending/" + name)));
+            Assert.True(File.Exists(m_Portal.Data("Confirmed/" + Path.GetFileNameWithoutExtension(name) + "/" + name)));
+            var licences = new XmlDocument();
+            licences.Load(Path.Combine(m_Portal.Mago.Folder, "data", "reports", "webLicences.xml"));
+            Assert.Equal("Ordered L0007", licences.SelectSingleNode("//Row[Code='L0007' and Sub='']/Name").InnerText);
+        }
+
+        [Fact]
+        public void MagoGivesANewLicenceItsCodeAndRefusesAnUnknownOne()
+        {
+            NoOrders();
+            string created = Order("", "LicOrd", "20261204100000", "NEW", "", "P002", "DE", "paul");
+            string unknown = Order("", "LicOrd", "20261204110000", "L0099", "", "P002", "DE", "paul");
+            using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
+            string box = Control(admin, created, "cbConfirmedAdmin");
+            admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            Assert.Matches("Mago.net has confirmed the order: licence L00[0-9][0-9] S01", admin.Get("/Pending.aspx").Html);
+
+            box = Control(admin, unknown, "cbConfirmedAdmin");
+            admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            Assert.Contains("Licence L0099 does not exist.", admin.Post("ctl00$btConfirmationYES").Html);
+            Assert.True(File.Exists(unknown));
+        }
+
+        [Fact]
+        public void OrdersAreUnconfirmedDeletedAndReopened()
+        {
+            NoOrders();
+            string confirmed = Order("DE", "LicOrd", "20261205100000", "L0007", "", "P002", "DE", "paul");
+            string draft = Order("DE/P002", "SubOrd", "20261205110000", "L0006", "S01", "P002", "DE", "paul");
+
+            using Browser distributor = LogIn("dirk", "dirk.1").Get("/Pending.aspx");
+            string box = Control(distributor, confirmed, "cbConfirmedPartner");
+            Assert.Contains("Take back the confirmation", distributor.Post(null, ("__EVENTTARGET", box), (box, null)).Html);
+            distributor.Post("ctl00$btConfirmationYES");
+            Assert.True(File.Exists(m_Portal.Data("Pending/DE/P002/" + Path.GetFileName(confirmed))));
+
+            using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
+            Assert.StartsWith("/Licence.aspx?Code=L0006&Sub=S01&Order=", partner.Post(Control(partner, draft, "btEditOrder")).Location);
+            partner.Get("/Pending.aspx").Post(Control(partner, draft, "btDeleteOrder"));
+            Assert.Contains("Delete the order", partner.Html);
+            partner.Post("ctl00$btConfirmationYES");
+            Assert.False(File.Exists(draft));
+        }
+
+        [Fact]
+        public void NotesWithAttachmentsAreAddedDownloadedAndRemoved()
+        {
+            NoOrders();
+            string order = Order("DE/P002", "LicOrd", "20261206100000", "L0007", "", "P002", "DE", "paul");
+            using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
+            partner.Click("Add note");
+            Assert.DoesNotContain("display:none", Regex.Match(partner.Html, "<div id=\"ctl00_MainContent_pnUploadPopup\"[^>]*>").Value);
+            partner.Upload("btUploadOK", "fuAttach", "spec.txt", "the specification", ("tbNote", "See the specification"));
+            Assert.Equal("/Pending.aspx", partner.Location);
+            Assert.Contains("See the specification", File.ReadAllText(order));
+
+            partner.Get("/Pending.aspx").Click("spec.txt");
+            Assert.Contains("window.open('Download.aspx'", partner.Get("/Pending.aspx").Html);
+            Assert.Equal("the specification", partner.Get("/Download.aspx").Html);
+
+            partner.Get("/Pending.aspx").Click("Add note");
+            partner.Upload("btUploadOK", "fuAttach", "spec.txt", "again", ("tbNote", "Twice"));
+            Assert.Contains("The order already has an attachment spec.txt.", partner.Html);
+
+            int notes = Regex.Matches(File.ReadAllText(order), "NoteTimeStamp").Count;
+            partner.Get("/Pending.aspx").Click("Remove");
+            Assert.True(Regex.Matches(File.ReadAllText(order), "NoteTimeStamp").Count < notes);
+        }
+
+        [Fact]
+        public void AnOrderIsPrintedAsPdf()
+        {
+            NoOrders();
+            string order = Order("DE/P002", "SubOrd", "20261207100000", "L0006", "S01", "P002", "DE", "paul");
+            using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
+            string url = WebUtility.HtmlDecode(Regex.Match(partner.Html, "window.open\\(&#39;(PDF.aspx[^&]*(&amp;[^&]*)*)&#39;").Groups[1].Value);
+            using PdfDocument pdf = PdfDocument.Open(partner.Get("/" + url).Body);
+            Assert.Contains("Name: Ordered L0006", string.Concat(pdf.GetPages().Select(p => p.Text)));
+        }
+
+        [Fact]
+        public void TheNotesOfTheCurrentLicenceAreATree()
+        {
+            using Browser admin = LogIn("ada", "ada.1").Get("/Default.aspx");
+            admin.Post("btFltSearch", ("ddFltISO", "IT"), ("ddFltProduct", "ERP")).Get("/Default.aspx").Click("L0001");
+            Assert.Equal("/Licence.aspx", admin.Location);
+            admin.Get("/Notes.aspx");
+            foreach (string node in new[] { "Licence L0001", "Sub-licence S01", "Order O-2026-014", "Upgrade to release 4.1", "upgrade-4.1.pdf" })
+                Assert.Contains(node, admin.Html);
+            Assert.DoesNotContain("O-2026-007", admin.Html);
+            Assert.Equal("/Licence.aspx", admin.Click("Sub-licence S01").Location);
+        }
+
+        [Fact]
+        public void TheLicenceFilePageWaitsForItsFile()
+        {
+            using Browser admin = LogIn("ada", "ada.1").Get("/XML.aspx?Report=Licence");
+            Assert.Contains("Please wait: the licence file is being prepared.", admin.Html);
+            Assert.Contains("Sys.UI._Timer", admin.Html);
         }
     }
 }

@@ -81,7 +81,7 @@ public partial class Pending : System.Web.UI.Page
 		dt.Columns.Add("ConfirmedAdmin", typeof(bool));
 		dt.Columns.Add("FilePath", typeof(string));
 
-		string RootFolderPath = MagoWrapper.GetPendingPath(Session, Server, true);
+		string RootFolderPath = System.IO.Path.GetFullPath(MagoWrapper.GetPendingPath(Session, Server, true));
 		String Pattern =
 			"*" + System.Web.HttpUtility.UrlEncode("§") +
 			(MagoWrapper.IsPartner(role) ? System.Web.HttpUtility.UrlEncode(RootPath) : "*") +
@@ -94,15 +94,15 @@ public partial class Pending : System.Web.UI.Page
 		{
 			for (int idx = 0; idx < LicenceOrders.Length; idx++)
 			{
-				if (LicenceOrders[idx].Contains("\\LicOrd"))
+				if (LicenceOrders[idx].Contains(System.IO.Path.DirectorySeparatorChar + "LicOrd"))
 				{
 					dt.Rows.Add(AddLicenceOrder(dt.NewRow(), LicenceOrders[idx], RootFolderPath));
 				}
-				else if (LicenceOrders[idx].Contains("\\SubOrd"))
+				else if (LicenceOrders[idx].Contains(System.IO.Path.DirectorySeparatorChar + "SubOrd"))
 				{
 					dt.Rows.Add(AddSubLicenceOrder(dt.NewRow(), LicenceOrders[idx], RootFolderPath));
 				}
-				else if (LicenceOrders[idx].Contains("\\ItmOrd"))
+				else if (LicenceOrders[idx].Contains(System.IO.Path.DirectorySeparatorChar + "ItmOrd"))
 				{
 					dt.Rows.Add(AddItemsOrder(dt.NewRow(), LicenceOrders[idx], RootFolderPath));
 				}
@@ -153,7 +153,7 @@ public partial class Pending : System.Web.UI.Page
 				if (string.Compare(System.IO.Path.GetDirectoryName(FilePath), RootPath, true) != 0)
 				{
 					string SubfolderPath = System.IO.Path.GetDirectoryName(FilePath).Substring(RootPath.Length + 1);
-					string[] SubfolderArray = SubfolderPath.Split('\\');
+					string[] SubfolderArray = SubfolderPath.Split(System.IO.Path.DirectorySeparatorChar);
 					if (SubfolderArray.Length > 0)
 					{
 						drPending["Distributor"] = SubfolderArray[0];
@@ -172,7 +172,7 @@ public partial class Pending : System.Web.UI.Page
 
 			// Caricamento documento xml per determinare lo stato ordine
 			XmlDocument xmlDoc = new XmlDocument();
-			xmlDoc.Load(FilePath);
+			xmlDoc.LoadXml(System.IO.File.ReadAllText(FilePath));
 			if (xmlDoc.DocumentElement.ChildNodes[0].Attributes["Login"] != null)
 				drPending["Login"] = xmlDoc.DocumentElement.ChildNodes[0].Attributes["Login"].Value;
 			if (xmlDoc.DocumentElement.ChildNodes[0].Attributes["Name"] != null)
@@ -331,7 +331,7 @@ public partial class Pending : System.Web.UI.Page
 		string FileName = System.IO.Path.GetFileName(FilePath);
 
 		XmlDocument xmlDoc = new XmlDocument();
-		xmlDoc.Load(FilePath);
+		xmlDoc.LoadXml(System.IO.File.ReadAllText(FilePath));
 
 		MagoWrapper.DeleteNotes(xmlDoc.DocumentElement);
 
@@ -468,7 +468,7 @@ public partial class Pending : System.Web.UI.Page
 		}
 
 		XmlDocument xmlDoc = new XmlDocument();
-		xmlDoc.Load(FilePath);
+		xmlDoc.LoadXml(System.IO.File.ReadAllText(FilePath));
 
 		string ConfirmedPath = MagoWrapper.GetConfirmedPath(Server, System.IO.Path.GetFileNameWithoutExtension(FilePath));
 		ArrayList CopiedNotes = MagoWrapper.CopyNotes(xmlDoc.DocumentElement, ConfirmedPath);
@@ -899,7 +899,7 @@ public partial class Pending : System.Web.UI.Page
 				if (gvNotes != null)
 				{
 					XmlDocument xmlDoc = new XmlDocument();
-					xmlDoc.Load(FilePath);
+					xmlDoc.LoadXml(System.IO.File.ReadAllText(FilePath));
 
 					DataTable dt = new DataTable("Notes");
 					dt.Columns.Add("Note", typeof(string));
@@ -1057,7 +1057,7 @@ public partial class Pending : System.Web.UI.Page
 				}
 
 				XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.Load(FilePath);
+				xmlDoc.LoadXml(System.IO.File.ReadAllText(FilePath));
 				if (MagoWrapper.RemoveNote(xmlDoc.DocumentElement, TimeStamp, Login))
 				{
 					xmlDoc.Save(FilePath);
@@ -1105,7 +1105,7 @@ public partial class Pending : System.Web.UI.Page
 			}
 
 			XmlDocument xmlDoc = new XmlDocument();
-			xmlDoc.Load(PendingAttachXML);
+			xmlDoc.LoadXml(System.IO.File.ReadAllText(PendingAttachXML));
 
 			bool isError = false;
 			if (MagoWrapper.AddNote(xmlDoc.DocumentElement, AttachPath, tbNote.Text, DateTime.Now, Session["User"].ToString(), out isError))

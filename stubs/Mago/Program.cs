@@ -26,6 +26,7 @@ namespace MagoStandIn
         private static readonly ConcurrentDictionary<string, Login> Logins = new();
         private static int LastTbPort = 10000;
         private static string Data;
+        private static readonly object DataLock = new();
 
         public static void Main(string[] args)
         {
@@ -138,19 +139,71 @@ namespace MagoStandIn
             XNamespace maxs = parameters.Name.Namespace;
             string report = parameters.Name.LocalName;
             string file = System.IO.Path.Combine(Data, "reports", report + ".xml");
-            if (report.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 || !File.Exists(file))
+            XElement group = parameters.Descendants(maxs + "Group1").First();
+            XElement data;
+            if (report == "webLicenceOrder")
+                data = LicenceOrder(group);
+            else if (report.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 || !File.Exists(file))
                 throw new InvalidOperationException("Unknown report " + report + ".");
-
-            XElement data = XDocument.Load(file).Root;
-            var filters = parameters.Descendants(maxs + "Group1").Elements()
-                .Where(p => p.Name.LocalName.StartsWith("Ask") && p.Value.Length > 0)
-                .Select(p => (Field: p.Name.LocalName.Substring(3), p.Value)).ToList();
-            foreach (XElement row in data.Elements().Elements("Row").ToList())
-                if (filters.Any(f => row.Element(f.Field) != null && !string.Equals(row.Element(f.Field).Value, f.Value, StringComparison.OrdinalIgnoreCase)))
-                    row.Remove();
+            else
+            {
+                data = XDocument.Load(file).Root;
+                var filters = group.Elements()
+                    .Where(p => p.Name.LocalName.StartsWith("Ask") && p.Value.Length > 0)
+                    .Select(p => (Field: p.Name.LocalName.Substring(3), p.Value)).ToList();
+                foreach (XElement row in data.Elements().Elements("Row").ToList())
+                    if (filters.Any(f => row.Element(f.Field) != null && !string.Equals(row.Element(f.Field).Value, f.Value, StringComparison.OrdinalIgnoreCase)))
+                        row.Remove();
+            }
 
             foreach (XElement element in data.DescendantsAndSelf()) element.Name = maxs + element.Name.LocalName;
             return new XElement(maxs + report, new XAttribute(XNamespace.Xmlns + "maxs", maxs.NamespaceName), data);
+        }
+
+        /// <summary>
+        /// Report webLicenceOrder: the portal's order in XMLOrder (a licence, sub-licence or items order), shown as its rows.
+        /// When the parameters ask to update the licence or sub-licence (AskUpdateLicence, AskUpdateSubLicence) or to create
+        /// the orders (AskCreateLicenceOrders), the order is applied to the licences of report webLicences first: NEW codes get
+        /// the next free code, the other codes must exist. StatusMsg is empty or says why the order was refused; AskLicence
+        /// and AskSubLicence are the codes confirmed.
+        /// </summary>
+        private static XElement LicenceOrder(XElement Group)
+        {
+            string Ask(string Name) => Group.Elements().FirstOrDefault(e => e.Name.LocalName == Name)?.Value ?? "";
+            string licence = Ask("AskLicence"), sub = Ask("AskSubLicence"), status = "";
+            XElement order = XElement.Parse(Ask("XMLOrder").Trim('"'));
+            XElement orderRow = order.Elements().First();
+            if (new[] { "AskUpdateLicence", "AskUpdateSubLicence", "AskCreateLicenceOrders" }.Any(name => Ask(name) == "True"))
+                lock (DataLock)
+                {
+                    string file = System.IO.Path.Combine(Data, "reports", "webLicences.xml");
+                    XDocument licences = XDocument.Load(file);
+                    XElement table = licences.Root.Elements().First();
+                    XElement Find(string Code, string Sub) => table.Elements("Row").FirstOrDefault(r => (string)r.Element("Code") == Code && (string)r.Element("Sub") == Sub);
+                    if (licence == "NEW")
+                        licence = "L" + (table.Elements("Row").Max(r => int.Parse(((string)r.Element("Code")).Substring(1))) + 1).ToString("0000");
+                    else if (Find(licence, "") == null)
+                        status = "Licence " + licence + " does not exist.";
+                    if (sub == "NEW")
+                        sub = "S" + (table.Elements("Row").Count(r => (string)r.Element("Code") == licence && (string)r.Element("Sub") != "") + 1).ToString("00");
+                    else if (status == "" && sub != "" && Find(licence, sub) == null)
+                        status = "Sub-licence " + licence + " " + sub + " does not exist.";
+                    if (status == "")
+                    {
+                        foreach (string code in new[] { Ask("AskUpdateLicence") == "True" ? "" : null, Ask("AskUpdateSubLicence") == "True" ? sub : null }.Where(c => c != null))
+                        {
+                            XElement row = Find(licence, code);
+                            if (row == null)
+                                table.Add(row = new XElement("Row", table.Elements("Row").First().Elements().Select(f => new XElement(f.Name, ""))));
+                            foreach (XElement field in row.Elements())
+                                field.Value = field.Name == "Code" ? licence : field.Name == "Sub" ? code
+                                    : (string)orderRow.Attribute(field.Name == "ISO" ? "Customer_ISO" : field.Name.LocalName) ?? field.Value;
+                        }
+                        licences.Save(file);
+                    }
+                }
+            return new XElement("ReportData", new XElement("StatusMsg", status), new XElement("AskLicence", licence), new XElement("AskSubLicence", sub),
+                new XElement("Order", order.Elements().Select(r => new XElement("Row", r.Attributes().Where(a => !a.IsNamespaceDeclaration).Select(a => new XElement(a.Name.LocalName, a.Value))))));
         }
 
         private static IEnumerable<string> Lines(XElement Report) => Report.ToString().Split('\n').Select(line => line.TrimEnd('\r'));
