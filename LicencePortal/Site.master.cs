@@ -15,6 +15,15 @@ public class ConfirmationEventArgs : EventArgs
 }
 
 /// <summary>
+/// The company chosen in the master's company search.
+/// </summary>
+public class SelectCompanyEventArgs : EventArgs
+{
+    public MagoWrapper.CompanyTypes CompanyType;
+    public string Code;
+}
+
+/// <summary>
 /// The portal's master page: the menu, the ScriptManager and the confirmation dialog that the pages open.
 /// </summary>
 public class SiteMaster : System.Web.UI.MasterPage
@@ -25,13 +34,18 @@ public class SiteMaster : System.Web.UI.MasterPage
     protected Label lbConfirmationMessage;
     protected Button btConfirmationYES;
     protected Button btConfirmationNO;
+    protected Panel pnSearchCompany;
+    protected XmlDataSource xdsCompanies;
+    protected GridView gvCompanies;
 
     public event EventHandler<ConfirmationEventArgs> ConfirmationYES;
     public event EventHandler<ConfirmationEventArgs> ConfirmationNO;
+    public event EventHandler<SelectCompanyEventArgs> SearchCompanySelected;
 
     /// <summary>The page sizes of the grids, from the appSettings.</summary>
     public int LicencesGridSize { get { return int.Parse(ConfigurationManager.AppSettings["LicencesGridSize"]); } }
     public int PendingGridSize { get { return int.Parse(ConfigurationManager.AppSettings["PendingGridSize"]); } }
+    public int UsersGridSize { get { return int.Parse(ConfigurationManager.AppSettings["UsersGridSize"]); } }
 
     /// <summary>The current licence: its row within its page of the list (-1 for none), the page, its code and sub-licence.</summary>
     public int LicenceSelected { get { return Session["LicenceSelected"] != null ? (int)Session["LicenceSelected"] : -1; } }
@@ -282,6 +296,39 @@ public class SiteMaster : System.Web.UI.MasterPage
     {
         Session["LicenceEditMode"] = Mode;
         Session["LicenceEditDefaults"] = new bool[] { DefaultISO, DefaultPartner, DefaultPartnerRef, DefaultCustomer, DefaultNationalLang, DefaultLicenceRef };
+    }
+
+    /// <summary>
+    /// Opens the company search: the companies of the type (report webCompanies; partners have CustSuppType 3211264, customers
+    /// 3211265) whose code starts with Code. Choosing one raises SearchCompanySelected.
+    /// </summary>
+    public void SearchCompany(MagoWrapper.CompanyTypes CompanyType, string Code)
+    {
+        int loginManagerResult, taskBuilderPort;
+        XmlDocument report = MagoWrapper.GetData(Session, Server, "webCompanies", new NameValueCollection { { "AskCustSuppType", CompanyType == MagoWrapper.CompanyTypes.Partner ? "3211264" : "3211265" } },
+                                                 out loginManagerResult, out taskBuilderPort);
+        if (SetMagoNetError(loginManagerResult, taskBuilderPort))
+            return;
+        XmlDocument companies = Rows(report);
+        foreach (XmlElement company in companies.DocumentElement.ChildNodes.OfType<XmlElement>().ToList())
+            if (!company.GetAttribute("CustSupp").StartsWith(Code ?? "", StringComparison.OrdinalIgnoreCase))
+                companies.DocumentElement.RemoveChild(company);
+        ViewState["SearchCompanyType"] = CompanyType;
+        xdsCompanies.Data = companies.InnerXml;
+        gvCompanies.DataBind();
+        pnSearchCompany.Visible = true;
+    }
+
+    protected void gvCompanies_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        pnSearchCompany.Visible = false;
+        if (SearchCompanySelected != null)
+            SearchCompanySelected(this, new SelectCompanyEventArgs { CompanyType = (MagoWrapper.CompanyTypes)ViewState["SearchCompanyType"], Code = (string)gvCompanies.SelectedDataKey.Value });
+    }
+
+    protected void btSearchCompanyCancel_Click(object sender, EventArgs e)
+    {
+        pnSearchCompany.Visible = false;
     }
 
     protected void btConfirmationYES_Click(object sender, EventArgs e)

@@ -7,24 +7,33 @@ namespace Tests
 {
     /// <summary>
     /// The licence portal from a copy of its site folder (LicencePortal, built), behind its IIS stand-in (stubs/IIS/portal.sh)
-    /// on a free port, with a Mago stand-in that its Web.config points at; stopped when disposed.
+    /// on a free port, with the Mago stand-in, the SQL stand-in (LocalDB) and the codes service stand-in that its Web.config
+    /// points at; stopped when disposed.
     /// </summary>
     public sealed class PortalHost : IDisposable
     {
         public readonly ApiHost Mago = new ApiHost("stubs/Mago", "Mago.dll", null, null);
+        public readonly SqlServerHost Sql = new SqlServerHost();
         public readonly string Site = Path.Combine(Path.GetTempPath(), "portal-" + Guid.NewGuid().ToString("N"));
         public readonly string BaseUrl;
+        private readonly Process m_Codes;
         private readonly Process m_Process;
 
         public PortalHost()
         {
-            ApiHost.CopyFolder(Path.Combine(ApiHost.RepoRoot, "LicencePortal"), Site);
-            Directory.Delete(Path.Combine(Site, "obj"), true);
-            string config = Path.Combine(Site, "Web.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5103", Mago.BaseUrl));
+            int codes = ApiHost.FreePort();
+            m_Codes = Process.Start(new ProcessStartInfo("python3", new[] { Path.Combine(ApiHost.RepoRoot, "stubs", "CodesService", "codes.py"), codes.ToString() })
+            { RedirectStandardOutput = true, RedirectStandardError = true });
+            ApiHost.WaitForPort(m_Codes, codes, "codes service");
 
             int port = ApiHost.FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
+            ApiHost.CopyFolder(Path.Combine(ApiHost.RepoRoot, "LicencePortal"), Site);
+            Directory.Delete(Path.Combine(Site, "obj"), true);
+            string config = Path.Combine(Site, "Web.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:5103", Mago.BaseUrl).Replace("http://127.0.0.1:5104", BaseUrl)
+                .Replace("http://127.0.0.1:5105", "http://127.0.0.1:" + codes).Replace("127.0.0.1,14330", "127.0.0.1," + Sql.Port));
+
             m_Process = Process.Start(new ProcessStartInfo("bash", new[] { Path.Combine(ApiHost.RepoRoot, "stubs", "IIS", "portal.sh"), Site, port.ToString() })
             { RedirectStandardOutput = true, RedirectStandardError = true });
             ApiHost.WaitForPort(m_Process, port, "portal");
@@ -37,6 +46,9 @@ namespace Tests
         {
             Process.Start("kill", new[] { "-TERM", m_Process.Id.ToString() }).WaitForExit();
             if (!m_Process.WaitForExit(10000)) m_Process.Kill(true);
+            m_Codes.Kill();
+            m_Codes.WaitForExit();
+            Sql.Dispose();
             Mago.Dispose();
             Directory.Delete(Site, true);
         }

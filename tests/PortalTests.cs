@@ -1,7 +1,9 @@
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml;
+using System.Xml.Linq;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -9,7 +11,10 @@ namespace Tests
 {
     public class PortalTests : IClassFixture<PortalTests.Portal>
     {
-        /// <summary>The portal with its own users: an admin, a German distributor, the partners P002 (German in Mago) and P009 (not in Mago).</summary>
+        /// <summary>
+        /// The portal with its own users: an admin, a German distributor, the partners P002 (German in Mago) and P009 (not in Mago),
+        /// an Italian distributor, and a distributor whose name is the identity of worker 8 for the validations.
+        /// </summary>
         public sealed class Portal : IDisposable
         {
             public readonly PortalHost Host = new PortalHost();
@@ -21,7 +26,8 @@ namespace Tests
                     "<User Name=\"dirk\" Password=\"dirk.1\" Role=\"webDistributor\" ISO=\"DE\" />" +
                     "<User Name=\"paul\" Password=\"paul.1\" Role=\"webPartner\" Partner=\"P002\" />" +
                     "<User Name=\"pia\" Password=\"pia.1\" Role=\"webPartner\" Partner=\"P009\" />" +
-                    "<User Name=\"carl\" Password=\"carl.1\" Role=\"webDistributor\" ISO=\"IT\" /></Users>");
+                    "<User Name=\"carl\" Password=\"carl.1\" Role=\"webDistributor\" ISO=\"IT\" />" +
+                    "<User Name=\"dora@example.com 8\" Password=\"dora.1\" Role=\"webDistributor\" ISO=\"DE\" /></Users>");
             }
 
             public void Dispose() => Host.Dispose();
@@ -314,6 +320,125 @@ namespace Tests
             using Browser admin = LogIn("ada", "ada.1").Get("/XML.aspx?Report=Licence");
             Assert.Contains("Please wait: the licence file is being prepared.", admin.Html);
             Assert.Contains("Sys.UI._Timer", admin.Html);
+        }
+    
+        private XmlDocument UsersXml()
+        {
+            var users = new XmlDocument();
+            users.Load(m_Portal.Data("Users.xml"));
+            return users;
+        }
+
+        [Fact]
+        public void AdminsListPageCreateEditAndDeleteUsers()
+        {
+            Assert.DoesNotContain("gvUsers", LogIn("dirk", "dirk.1").Get("/Users.aspx").Html);
+            XmlDocument users = UsersXml();
+            for (int i = 0; i < 6; i++)
+                users.DocumentElement.AppendChild(users.CreateElement("User")).Attributes.Append(users.CreateAttribute("Name")).Value = "extra" + i;
+            users.Save(m_Portal.Data("Users.xml"));
+            int backups = Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml").Length;
+
+            using Browser admin = LogIn("ada", "ada.1").Get("/Users.aspx");
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
+            Assert.Contains("value=\"" + UsersXml().DocumentElement.ChildNodes[10].Attributes["Name"].Value + "\"", admin.Html);
+
+            admin.Get("/Users.aspx").Post("btNew").Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webDistributor"));
+            admin.Post("btSave", ("tbUser", "nina"), ("tbPassword", "nina.1"), ("tbConfirmPassword", "nina.1"), ("ddISO", "IT"));
+            Assert.Equal("/Users.aspx", admin.Location);
+            Assert.Equal("IT", UsersXml().SelectSingleNode("/Users/User[@Name='nina' and @Role='webDistributor']/@ISO").Value);
+            Assert.Equal("/Default.aspx", LogIn("nina", "nina.1").Location);
+
+            int nina = UsersXml().DocumentElement.ChildNodes.Count - 1;
+            admin.Get("/Users.aspx").Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Select$" + (nina - 10)));
+            Assert.Contains("value=\"nina\"", admin.Html);
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webPartner")).Post("btPartnerSearch", ("tbPartner", "P00"));
+            Assert.True(admin.Html.Contains(">P001</a>") && admin.Html.Contains(">P002</a>") && !admin.Html.Contains("Cliente Uno"));
+            admin.Click("P002").Post("btSave", ("tbPassword", "nina.2"), ("tbConfirmPassword", "nina.2"), ("cbCustomerCode", "on"));
+            XmlNode edited = UsersXml().SelectSingleNode("/Users/User[@Name='nina']");
+            Assert.Equal(("webPartner", "P002", "", "nina.2", "True"), (edited.Attributes["Role"].Value, edited.Attributes["Partner"].Value, edited.Attributes["ISO"].Value, edited.Attributes["Password"].Value, edited.Attributes["CustomerCode"].Value));
+
+            admin.Get("/Users.aspx").Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Select$" + (nina - 10))).Post("btDelete");
+            Assert.Contains("Delete user nina?", admin.Html);
+            admin.Post("ctl00$btConfirmationYES");
+            Assert.Null(UsersXml().SelectSingleNode("/Users/User[@Name='nina']"));
+            Assert.True(Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml").Length > backups);
+        }
+
+        [Fact]
+        public void ABadUserIsRefusedAndTheLookupCachesAreCleared()
+        {
+            using Browser admin = LogIn("ada", "ada.1").Get("/Users.aspx");
+            string users = File.ReadAllText(m_Portal.Data("Users.xml"));
+            admin.Post("btNew").Post("btSave");
+            foreach (string error in new[] { "The user name is missing.", "A partner user needs its partner code.", "The password is missing." })
+                Assert.Contains(error, admin.Html);
+            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webDistributor"));
+            admin.Post("btSave", ("tbUser", "otto"), ("tbPassword", "otto.1"), ("tbConfirmPassword", "otto.2"), ("ddISO", ""));
+            foreach (string error in new[] { "A distributor user needs its ISO code.", "The password and its confirmation differ." })
+                Assert.Contains(error, admin.Html);
+            Assert.Equal(users, File.ReadAllText(m_Portal.Data("Users.xml")));
+
+            Assert.True(File.Exists(m_Portal.Data("ISO.xml")));
+            admin.Get("/Users.aspx").Post("btClearCache");
+            Assert.False(File.Exists(m_Portal.Data("ISO.xml")));
+        }
+
+        /// <summary>Calls a web method of one of the portal's ASMX services over SOAP 1.1, as a client does: the element the answer's body holds.</summary>
+        private XElement Soap(string Service, string Namespace, string Method, string Parameters)
+        {
+            var request = new StringContent("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" +
+                                            $"<{Method} xmlns=\"{Namespace}\">{Parameters}</{Method}></soap:Body></soap:Envelope>", Encoding.UTF8, "text/xml");
+            request.Headers.Add("SOAPAction", "\"" + Namespace + "/" + Method + "\"");
+            using var http = new HttpClient();
+            string answer = http.PostAsync(m_Portal.BaseUrl + "/" + Service, request).Result.Content.ReadAsStringAsync().Result;
+            return XDocument.Parse(answer).Root.Elements().Last().Elements().First();
+        }
+
+        [Fact]
+        public void LicenceDataEndsAtTheRefusalOfTheCodesService()
+        {
+            const string ns = "http://www.licences.example/QR_Licences";
+            XElement refused = Soap("LicenceServices.asmx", ns, "getLicenceData", "<licenceCode>L0001</licenceCode><licenceName>Rossi Srl</licenceName><PipeSeparedBCodes>B100|B101</PipeSeparedBCodes>");
+            Assert.Equal("Fault", refused.Name.LocalName);
+            Assert.Contains("403", refused.Element("faultstring").Value);
+
+            XElement noCodes = Soap("LicenceServices.asmx", ns, "getAllLicenceData", "<licenceCode>L0002</licenceCode><licenceName>Bianchi Spa</licenceName>");
+            XElement unknown = Soap("LicenceServices.asmx", ns, "getLicenceData", "<licenceCode>L0404</licenceCode><licenceName></licenceName><PipeSeparedBCodes></PipeSeparedBCodes>");
+            Assert.Equal(("getAllLicenceDataResponse", "", "getLicenceDataResponse", ""), (noCodes.Name.LocalName, noCodes.Value, unknown.Name.LocalName, unknown.Value));
+        }
+
+        [Fact]
+        public void WorkersLogInWithTheirPinAndValidateTheirDocuments()
+        {
+            const string ns = "http://www.vendor.example/QR_DocumentsValidations";
+            XNamespace x = ns;
+            m_Portal.Sql.Run("LocalDB",
+                "INSERT INTO [RM_Workers] ([WorkerID],[Email],[PIN],[PasswordNeverExpire],[CompanyLogin]) VALUES (7,'carl@example.com','1111','1','carl') " +
+                "INSERT INTO [RM_Workers] ([WorkerID],[Email],[PIN],[PasswordNeverExpire],[CompanyLogin]) VALUES (8,'dora@example.com','2222','1','dora') " +
+                "INSERT INTO [RM_Workers] ([WorkerID],[Email],[PIN],[PasswordMustBeChanged],[CompanyLogin]) VALUES (9,'eve@example.com','3333','1','eve') " +
+                "INSERT INTO [QR_Validations] ([CRId],[RequestGUID],[RequestDateTime],[RequestID],[DocumentValidation],[Description],[EMailAddress]) " +
+                "VALUES (1,'G1','2026-12-01T09:00:00',7,'V1','Offer 12','eve@example.com;dora@example.com')");
+
+            XElement login = Soap("ValidatationServices.asmx", ns, "Login", "<UserName>dora</UserName><Password>2222</Password>");
+            Assert.Equal(("8", "dora@example.com", "false"), (login.Element(x + "LoginResult").Value, login.Element(x + "UserName").Value, login.Element(x + "Expired").Value));
+            Assert.Equal("0", Soap("ValidatationServices.asmx", ns, "Login", "<UserName>dora</UserName><Password>9999</Password>").Element(x + "LoginResult").Value);
+            XElement expired = Soap("ValidatationServices.asmx", ns, "Login", "<UserName>eve</UserName><Password>3333</Password>");
+            Assert.Equal(("0", "true"), (expired.Element(x + "LoginResult").Value, expired.Element(x + "Expired").Value));
+
+            const string validation = "<ID>G1</ID><Request>2026-12-01T09:00:00</Request><Validation>V1</Validation>";
+            Assert.Equal(new[] { "eve@example.com", "dora@example.com" }, Soap("ValidatationServices.asmx", ns, "GetValidationRecipients", validation).Descendants(x + "string").Select(e => e.Value));
+            using Browser dora = LogIn("dora@example.com 8", "dora.1").Get("/validations.aspx");
+            Assert.Contains("Offer 12", dora.Html);
+
+            Assert.Equal("false", Soap("ValidatationServices.asmx", ns, "Validate", "<EMail_WorkerID>carl@example.com 7</EMail_WorkerID>" + validation).Value);
+            Assert.Equal("true", Soap("ValidatationServices.asmx", ns, "Validate", "<EMail_WorkerID>dora@example.com 8</EMail_WorkerID>" + validation).Value);
+            XElement validated = Soap("ValidatationServices.asmx", ns, "GetValidation", validation);
+            Assert.Equal(("true", DateTime.Today), (validated.Element(x + "GetValidationResult").Value, DateTime.Parse(validated.Element(x + "Validated").Value).Date));
+            Assert.DoesNotContain("Offer 12", dora.Get("/validations.aspx").Html);
+            Assert.Contains("Offer 12", Soap("ValidatationServices.asmx", ns, "GetValidations", "<EMail_WorkerID>dora@example.com 8</EMail_WorkerID><All>true</All>").Value);
         }
     }
 }

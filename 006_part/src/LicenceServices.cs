@@ -52,7 +52,7 @@ public class LicenceServices : System.Web.Services.WebService
             if (licenceXMLRetVal != null)
             {
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(licenceXMLRetVal.NameTable);
-                nsmgr.AddNamespace("maxs", "http://www.microarea.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webLicenceXML.xsd");
+                nsmgr.AddNamespace("maxs", "http://www.alrorel.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webLicenceXML.xsd");
                 XmlNode rootReportData = licenceXMLRetVal.DocumentElement.SelectSingleNode("maxs:ReportData/maxs:xmlData", nsmgr);
                 if (rootReportData != null && rootReportData.InnerText != "")
                 {

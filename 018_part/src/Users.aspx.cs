@@ -203,6 +203,7 @@ public partial class Users : System.Web.UI.Page
 
     protected void gvUsers_PageIndexChanging(object sender, System.Web.UI.WebControls.GridViewPageEventArgs e)
     {
+        this.gvUsers.PageIndex = e.NewPageIndex;
         this.ShowUserData();
     }
 

@@ -151,9 +151,13 @@ namespace MagoStandIn
                 var filters = group.Elements()
                     .Where(p => p.Name.LocalName.StartsWith("Ask") && p.Value.Length > 0)
                     .Select(p => (Field: p.Name.LocalName.Substring(3), p.Value)).ToList();
-                foreach (XElement row in data.Elements().Elements("Row").ToList())
+                foreach (XElement row in data.Elements("Row").Concat(data.Elements().Elements("Row")).ToList())
                     if (filters.Any(f => row.Element(f.Field) != null && !string.Equals(row.Element(f.Field).Value, f.Value, StringComparison.OrdinalIgnoreCase)))
                         row.Remove();
+                // a report of one record has its rows right in ReportData: the first row kept answers its fields
+                XElement record = data.Element("Row");
+                data.Elements("Row").Remove();
+                data.Add(record?.Elements());
             }
 
             foreach (XElement element in data.DescendantsAndSelf()) element.Name = maxs + element.Name.LocalName;

@@ -1,0 +1,4 @@
+public partial class Validations
+{
+    protected System.Web.UI.WebControls.GridView ValidationsGrid;
+}
