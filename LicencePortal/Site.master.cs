@@ -24,7 +24,8 @@ public class SelectCompanyEventArgs : EventArgs
 }
 
 /// <summary>
-/// The portal's master page: the menu, the ScriptManager and the confirmation dialog that the pages open.
+/// The portal's master page: the menu, the ScriptManager, the confirmation dialog and the company search that the pages open,
+/// and what the pages share through the session: the lookups, the licences list with its filters, the current licence.
 /// </summary>
 public class SiteMaster : System.Web.UI.MasterPage
 {

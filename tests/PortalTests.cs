@@ -150,7 +150,7 @@ namespace Tests
     
         /// <summary>
         /// A pending order file as MagoWrapper's Save*Order methods write it (prefix LicOrd, SubOrd or ItmOrd), in the pending
-        /// folder Folder ("" for the root, "DE", "DE/P002"), after clearing the pending orders when Clear.
+        /// folder Folder ("" for the root, "DE", "DE/P002").
         /// </summary>
         private string Order(string Folder, string Prefix, string Time, string Code, string Sub, string Partner, string ISO, string Login)
         {
