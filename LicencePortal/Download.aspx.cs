@@ -20,7 +20,7 @@ public class Download : System.Web.UI.Page
             Response.End();
         }
         Response.ContentType = report != null ? "application/vnd.ms-excel" : "application/octet-stream";
-        Response.AddHeader("Content-Disposition", "attachment; filename=\"" + (report != null ? report + ".xls" : content.Substring(content.LastIndexOfAny(new[] { '\\', '/' }) + 1)) + "\"");
+        Response.AddHeader("Content-Disposition", "attachment; filename=\"" + (report != null ? report + ".xls" : Path.GetFileName(content)) + "\"");
         Response.BinaryWrite(report != null ? Encoding.UTF8.GetBytes(content) : File.ReadAllBytes(content));
         Response.End();
     }

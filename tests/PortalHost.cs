@@ -119,12 +119,16 @@ namespace Tests
             return form;
         }
 
+        /// <summary>Posts the page back as its script's __doPostBack(Target, Argument) does, with the given fields changed.</summary>
+        public Browser PostBack(string Target, string Argument, params (string Name, string Value)[] Fields) =>
+            Post(null, Fields.Append(("__EVENTTARGET", Target)).Append(("__EVENTARGUMENT", Argument)).ToArray());
+
         /// <summary>Clicks the page's link with the given text, which posts the page back with its __doPostBack target and argument.</summary>
         public Browser Click(string Text)
         {
             Match link = Regex.Match(Html, "href=\"javascript:__doPostBack\\(&#39;([^&]*)&#39;,&#39;([^&]*)&#39;\\)\"[^>]*>" + Regex.Escape(Text) + "</a>");
             Assert.True(link.Success, "no link " + Text);
-            return Post(null, ("__EVENTTARGET", link.Groups[1].Value), ("__EVENTARGUMENT", link.Groups[2].Value.Replace("\\\\", "\\")));
+            return PostBack(link.Groups[1].Value, link.Groups[2].Value.Replace("\\\\", "\\"));
         }
 
         private static string Attribute(string Tag, string Name)

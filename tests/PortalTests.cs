@@ -131,7 +131,7 @@ namespace Tests
             Assert.Contains("disabled=\"disabled\"", Regex.Match(browser.Post("btFltSearch", ("ddFltISO", "DE")).Get("/Default.aspx").Html, "<input [^>]*btFltShowXLS[^>]*>").Value);
             browser.Post("btFltSearch", ("ddFltISO", ""), ("ddFltProduct", "ERP")).Get("/Default.aspx");
             Assert.Equal(10, Licences(browser).Length);
-            browser.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvLicences"), ("__EVENTARGUMENT", "Page$2"));
+            browser.PostBack("ctl00$MainContent$gvLicences", "Page$2");
             Assert.Equal(new[] { "L0013" }, Licences(browser.Get("/Default.aspx")));
 
             Assert.Contains("window.open('PDF.aspx'", browser.Post("btFltShowPDF").Html);
@@ -193,7 +193,7 @@ namespace Tests
 
             using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
             Assert.Equal(10, Regex.Matches(admin.Html, "btShowPDF\" value=").Count);
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvPending"), ("__EVENTARGUMENT", "Page$2"));
+            admin.PostBack("ctl00$MainContent$gvPending", "Page$2");
             Assert.Equal(2, Regex.Matches(admin.Html, "btShowPDF\" value=").Count);
         }
 
@@ -206,18 +206,18 @@ namespace Tests
 
             using Browser partner = LogIn("paul", "paul.1").Get("/Pending.aspx");
             string box = Control(partner, order, "cbConfirmedPartner");
-            Assert.Contains("Confirm the Licence order of licence L0007", partner.Post(null, ("__EVENTTARGET", box), (box, "on")).Html);
+            Assert.Contains("Confirm the Licence order of licence L0007", partner.PostBack(box, "", (box, "on")).Html);
             Assert.Equal("/Pending.aspx", partner.Post("ctl00$btConfirmationYES").Location);
             Assert.True(File.Exists(m_Portal.Data("Pending/DE/" + name)));
 
             using Browser distributor = LogIn("dirk", "dirk.1").Get("/Pending.aspx");
             box = Control(distributor, order, "cbConfirmedDistributor");
-            distributor.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            distributor.PostBack(box, "", (box, "on")).Post("ctl00$btConfirmationYES");
             Assert.True(File.Exists(m_Portal.Data("Pending/" + name)));
 
             using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
             box = Control(admin, order, "cbConfirmedAdmin");
-            Assert.Contains("has no sale order", admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES").Html);
+            Assert.Contains("has no sale order", admin.PostBack(box, "", (box, "on")).Post("ctl00$btConfirmationYES").Html);
             Assert.Equal("/Pending.aspx", admin.Post("ctl00$btConfirmationYES").Location);
             Assert.Contains("Mago.net has confirmed the order: licence L0007", admin.Get("/Pending.aspx").Html);
             Assert.False(File.Exists(m_Portal.Data("Pending/" + name)));
@@ -235,11 +235,11 @@ namespace Tests
             string unknown = Order("", "LicOrd", "20261204110000", "L0099", "", "P002", "DE", "paul");
             using Browser admin = LogIn("ada", "ada.1").Get("/Pending.aspx");
             string box = Control(admin, created, "cbConfirmedAdmin");
-            admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            admin.PostBack(box, "", (box, "on")).Post("ctl00$btConfirmationYES");
             Assert.Matches("Mago.net has confirmed the order: licence L00[0-9][0-9] S01", admin.Get("/Pending.aspx").Html);
 
             box = Control(admin, unknown, "cbConfirmedAdmin");
-            admin.Post(null, ("__EVENTTARGET", box), (box, "on")).Post("ctl00$btConfirmationYES");
+            admin.PostBack(box, "", (box, "on")).Post("ctl00$btConfirmationYES");
             Assert.Contains("Licence L0099 does not exist.", admin.Post("ctl00$btConfirmationYES").Html);
             Assert.True(File.Exists(unknown));
         }
@@ -253,7 +253,7 @@ namespace Tests
 
             using Browser distributor = LogIn("dirk", "dirk.1").Get("/Pending.aspx");
             string box = Control(distributor, confirmed, "cbConfirmedPartner");
-            Assert.Contains("Take back the confirmation", distributor.Post(null, ("__EVENTTARGET", box), (box, null)).Html);
+            Assert.Contains("Take back the confirmation", distributor.PostBack(box, "", (box, null)).Html);
             distributor.Post("ctl00$btConfirmationYES");
             Assert.True(File.Exists(m_Portal.Data("Pending/DE/P002/" + Path.GetFileName(confirmed))));
 
@@ -340,27 +340,27 @@ namespace Tests
             int backups = Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml").Length;
 
             using Browser admin = LogIn("ada", "ada.1").Get("/Users.aspx");
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
+            admin.PostBack("ctl00$MainContent$gvUsers", "Page$2");
             Assert.Contains("value=\"" + UsersXml().DocumentElement.ChildNodes[10].Attributes["Name"].Value + "\"", admin.Html);
 
-            admin.Get("/Users.aspx").Post("btNew").Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webDistributor"));
+            admin.Get("/Users.aspx").Post("btNew").PostBack("ctl00$MainContent$ddRole", "", ("ddRole", "webDistributor"));
             admin.Post("btSave", ("tbUser", "nina"), ("tbPassword", "nina.1"), ("tbConfirmPassword", "nina.1"), ("ddISO", "IT"));
             Assert.Equal("/Users.aspx", admin.Location);
             Assert.Equal("IT", UsersXml().SelectSingleNode("/Users/User[@Name='nina' and @Role='webDistributor']/@ISO").Value);
             Assert.Equal("/Default.aspx", LogIn("nina", "nina.1").Location);
 
             int nina = UsersXml().DocumentElement.ChildNodes.Count - 1;
-            admin.Get("/Users.aspx").Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Select$" + (nina - 10)));
+            admin.Get("/Users.aspx").PostBack("ctl00$MainContent$gvUsers", "Page$2");
+            admin.PostBack("ctl00$MainContent$gvUsers", "Select$" + (nina - 10));
             Assert.Contains("value=\"nina\"", admin.Html);
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webPartner")).Post("btPartnerSearch", ("tbPartner", "P00"));
+            admin.PostBack("ctl00$MainContent$ddRole", "", ("ddRole", "webPartner")).Post("btPartnerSearch", ("tbPartner", "P00"));
             Assert.True(admin.Html.Contains(">P001</a>") && admin.Html.Contains(">P002</a>") && !admin.Html.Contains("Cliente Uno"));
             admin.Click("P002").Post("btSave", ("tbPassword", "nina.2"), ("tbConfirmPassword", "nina.2"), ("cbCustomerCode", "on"));
             XmlNode edited = UsersXml().SelectSingleNode("/Users/User[@Name='nina']");
             Assert.Equal(("webPartner", "P002", "", "nina.2", "True"), (edited.Attributes["Role"].Value, edited.Attributes["Partner"].Value, edited.Attributes["ISO"].Value, edited.Attributes["Password"].Value, edited.Attributes["CustomerCode"].Value));
 
-            admin.Get("/Users.aspx").Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Page$2"));
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$gvUsers"), ("__EVENTARGUMENT", "Select$" + (nina - 10))).Post("btDelete");
+            admin.Get("/Users.aspx").PostBack("ctl00$MainContent$gvUsers", "Page$2");
+            admin.PostBack("ctl00$MainContent$gvUsers", "Select$" + (nina - 10)).Post("btDelete");
             Assert.Contains("Delete user nina?", admin.Html);
             admin.Post("ctl00$btConfirmationYES");
             Assert.Null(UsersXml().SelectSingleNode("/Users/User[@Name='nina']"));
@@ -375,7 +375,7 @@ namespace Tests
             admin.Post("btNew").Post("btSave");
             foreach (string error in new[] { "The user name is missing.", "A partner user needs its partner code.", "The password is missing." })
                 Assert.Contains(error, admin.Html);
-            admin.Post(null, ("__EVENTTARGET", "ctl00$MainContent$ddRole"), ("ddRole", "webDistributor"));
+            admin.PostBack("ctl00$MainContent$ddRole", "", ("ddRole", "webDistributor"));
             admin.Post("btSave", ("tbUser", "otto"), ("tbPassword", "otto.1"), ("tbConfirmPassword", "otto.2"), ("ddISO", ""));
             foreach (string error in new[] { "A distributor user needs its ISO code.", "The password and its confirmation differ." })
                 Assert.Contains(error, admin.Html);

@@ -89,7 +89,6 @@ namespace MagoStandIn
         {
             IEnumerable<string> lines => lines.Select(line => new XElement(Namespace + "string", line)),
             IEnumerable<XElement> elements => elements,
-            bool flag => flag ? "true" : "false",
             _ => Value
         };
 
