@@ -6,7 +6,8 @@ namespace Tests
 {
     /// <summary>
     /// Starts one of the suite's ASP.NET programs from a copy of its build output, with its own custom settings file
-    /// (when given) and any other file Prepare writes in the copy, on a free loopback port, and stops it when disposed.
+    /// (when given) and any other file Prepare writes in the copy, on a free loopback port, and stops it when disposed;
+    /// with a Proxy, it reaches the outside addresses through it (HTTP_PROXY / HTTPS_PROXY) and this machine directly.
     /// </summary>
     public class ApiHost : IDisposable
     {
@@ -16,7 +17,7 @@ namespace Tests
         public readonly HttpClient Http = new HttpClient();
         private readonly Process m_Process;
 
-        public ApiHost(string ProjectFolder, string Dll, string CustomFile, string CustomJson, Action<string> Prepare = null)
+        public ApiHost(string ProjectFolder, string Dll, string CustomFile, string CustomJson, Action<string> Prepare = null, string Proxy = null)
         {
             CopyFolder(Path.Combine(RepoRoot, ProjectFolder, "bin", Configuration, "net10.0"), Folder);
             if (CustomFile != null) File.WriteAllText(Path.Combine(Folder, CustomFile), CustomJson);
@@ -31,6 +32,11 @@ namespace Tests
                 RedirectStandardError = true
             };
             start.Environment["WINDOWS_STANDIN_STATE"] = Path.Combine(Folder, "windows");
+            if (Proxy != null)
+            {
+                start.Environment["HTTP_PROXY"] = start.Environment["HTTPS_PROXY"] = Proxy;
+                start.Environment["NO_PROXY"] = "127.0.0.1,localhost";
+            }
             m_Process = Process.Start(start);
 
             WaitForPort(m_Process, port, Dll);

@@ -11,11 +11,12 @@ namespace Tests
 {
     public class K2DataTests : IClassFixture<K2DataTests.Servers>
     {
-        /// <summary>The K2 Server API on the SQL stand-in, mailing to an SMTP sink.</summary>
+        /// <summary>The K2 Server API on the SQL stand-in, mailing to an SMTP sink, reaching the outside addresses through the web stand-in.</summary>
         public sealed class Servers : IDisposable
         {
             public readonly SqlServerHost Sql = new SqlServerHost();
             public readonly SmtpSink Smtp = new SmtpSink();
+            public readonly WebStandIn Web = new WebStandIn();
             public readonly RSA Rsa = RSA.Create(2048);
             public readonly ApiHost Api;
 
@@ -49,15 +50,16 @@ namespace Tests
                     }
                 };
                 if (LockManager == null)
-                    return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString());
+                    return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString(), Proxy: Web.Url);
                 settings["settings"]["M4GOLockManager"] = new JsonObject { ["baseurl"] = LockManager };
                 return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", "customsettings.json", settings.ToJsonString(),
-                                   folder => File.WriteAllText(Path.Combine(folder, "Installation.ver"), "4"));
+                                   folder => File.WriteAllText(Path.Combine(folder, "Installation.ver"), "4"), Web.Url);
             }
 
             public void Dispose()
             {
                 Api.Dispose();
+                Web.Dispose();
                 Smtp.Dispose();
                 Sql.Dispose();
             }
@@ -284,7 +286,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateConfigurationRefusesPastItsLimitsThenRecordsHostAndCompany()
+        public void UpdateConfigurationRefusesPastItsLimitsThenRecordsHostAndCompanyAndMailsTheEula()
         {
             const string code = "C1000000-0000-0000-0000-000000000003";
             Configuration(code, "SUB3", 1, 1);
@@ -292,11 +294,30 @@ namespace Tests
             Assert.Null(RemoteConfig(Api, "updateconfiguration", Request("SUB3", "", twoHosts, Company)));
             Assert.Empty(Sql.Query("K2Config", $"SELECT [HostGUID] FROM [EB_ConfigurationsHosts] WHERE [ConfigurationGUID]='{code}'"));
 
+            int before = m_Servers.Smtp.Mails().Count;
             XmlElement answer = RemoteConfig(Api, "updateconfiguration", Request("SUB3", "", Host, Company));
             Assert.Equal(code, answer.GetAttribute("code"));
             Assert.Equal(answer.GetAttribute("host"), Sql.Query("K2Config", $"SELECT [HostGUID] FROM [EB_ConfigurationsHosts] WHERE [ConfigurationGUID]='{code}' AND [HostName]='HOST1'").Single()[0]);
             Assert.Equal(answer.GetAttribute("company"), Sql.Query("K2Config", $"SELECT [CompanyGUID] FROM [EB_ConfigurationsCompanies] WHERE [ConfigurationGUID]='{code}' AND [Name]='ACME'").Single()[0]);
             Assert.Equal(("API tk", "1.0"), Sql.Query("K2Config", $"SELECT [PingService], [WebVersion] FROM [EB_Configurations] WHERE [ConfigurationGUID]='{code}'").Select(r => ((string)r[0], (string)r[1])).Single());
+            // the new configuration is mailed with the EULA that the web stand-in serves
+            MimeKit.MimeMessage mail = Assert.Single(m_Servers.Smtp.Mails().Skip(before));
+            Assert.Contains(code, mail.Subject);
+            MimeKit.MimePart eula = Assert.Single(mail.Attachments.OfType<MimeKit.MimePart>());
+            Assert.Equal("EULA_AddOns.pdf", eula.FileName);
+            using var pdf = new MemoryStream();
+            eula.Content.DecodeTo(pdf);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(ApiHost.RepoRoot, "stubs/Web/data/www.vendor.example/AddOns/EULA_AddOns.pdf")), pdf.ToArray());
+        }
+
+        [Fact]
+        public void RemoteApiAnswersTheAddressOfTheProvidersConfig()
+        {
+            var config = new XmlDocument();
+            config.Load(Path.Combine(ApiHost.RepoRoot, "stubs/Web/data/www.provider.example/config.xml"));
+            string token = Api.GetString("/api/Tokens/token");
+            Assert.Equal(K2Crypt.DecryptConfigValue(config.DocumentElement.GetAttribute("RemoteAPI"), null, null),
+                         K2Crypt.DecryptString(Api.GetString("/api/LocalConfig/remoteapi"), token, null, null));
         }
 
         [Fact]
