@@ -22,7 +22,7 @@ public class PDF : System.Web.UI.Page
                 { "XMLOrderType", file.StartsWith("SubOrd") ? "SubLicence" : file.StartsWith("ItmOrd") ? "Items" : "Licence" },
                 { "AskLicence", Request.QueryString["Licence"] },
                 { "AskSubLicence", Request.QueryString["SubLicence"] },
-                { "XMLOrder", "\"" + xml.DocumentElement.OuterXml.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;") + "\"" }
+                { "XMLOrder", "\"" + xml.DocumentElement.OuterXml + "\"" }
             };
             int loginManagerResult, taskBuilderPort;
             pdf = MagoWrapper.GetPDF(Session, Server, "webLicenceOrder", parameters, out loginManagerResult, out taskBuilderPort);

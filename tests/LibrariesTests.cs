@@ -12,22 +12,30 @@ namespace Tests
         private static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lib-" + Guid.NewGuid().ToString("N"))).FullName;
 
         [Fact]
-        public void K2SettingsSavedByMeldeViaAreReadBackByTheK2ServerApi()
+        public void K2SettingsSavedByTheMeldeViaExampleKeepTheOtherCustomValuesAndAreReadBackByTheK2ServerApi()
         {
             string folder = Temp();
             string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, K2ServerApiTests.Custom);
             File.Copy(Path.Combine(ApiHost.RepoRoot, "001_K2ServerAPI", "appsettings.json"), appsettings);
-            File.WriteAllText(custom, "{\"settings\":{\"appdatapath\":\"/tmp\"}}");
+            File.WriteAllText(custom, "{\"settings\":{\"appdatapath\":\"/tmp\",\"K2_Server\":{\"timeoutminutes\":9},\"M4GOLockManager\":{\"baseurl\":\"http://old.example/LockManager.asmx\"}}}");
+            const string lockManager = "http://mago.example/LockManager/LockManager.asmx";
+            string Example()
+            {
+                var start = new System.Diagnostics.ProcessStartInfo("dotnet", new[] { Path.Combine(ApiHost.RepoRoot, "examples", "MeldeViaServer", "bin", ApiHost.Configuration, "net10.0", "MeldeViaServerExample.dll"), appsettings, custom, lockManager }) { RedirectStandardOutput = true };
+                using var example = System.Diagnostics.Process.Start(start);
+                string output = example.StandardOutput.ReadToEnd();
+                example.WaitForExit();
+                return output;
+            }
 
-            var settings = MeldeVia.Server.K2SettingsAPI.Load(appsettings, null, custom, null);
-            Assert.Equal("/tmp", settings.appdatapath);
-            settings.M4GOLoginManager.baseurl = "http://mago.example/LoginManager/LoginManager.asmx";
-            Assert.True(MeldeVia.Server.K2SettingsAPI.SaveTo(appsettings, null, custom, settings, custom));
+            Assert.Contains("saved to " + custom, Example());
+            Assert.Contains("nothing to save", Example());
+            var saved = MeldeVia.Server.K2SettingsAPI.Load(appsettings, null, custom, null);
+            Assert.Equal(("/tmp", 9, lockManager), (saved.appdatapath, saved.K2_Server.timeoutminutes, saved.M4GOLockManager.baseurl));
 
             using var api = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, File.ReadAllText(custom));
             string token = api.GetString("/api/Tokens/token");
-            Assert.Equal("http://mago.example/LoginManager/LoginManager.asmx",
-                K2Crypt.DecryptString((string)JsonNode.Parse(api.GetString("/api/LocalConfig/loginmanager"))["baseurl"], token, null, null));
+            Assert.Equal(lockManager, K2Crypt.DecryptString((string)JsonNode.Parse(api.GetString("/api/LocalConfig/lockmanager"))["baseurl"], token, null, null));
             Directory.Delete(folder, true);
         }
 

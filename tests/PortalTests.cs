@@ -125,6 +125,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ANameWithAnAmpersandIsSearchedAndKeptForTheNextVisits()
+        {
+            using Browser admin = LogIn("ada", "ada.1").Get("/Default.aspx");
+            admin.Post("btFltSearch", ("tbFltName", "Fernandes & Filhos Lda"));
+            Assert.Equal(new[] { "L0014" }, Licences(admin.Get("/Default.aspx")));
+            Assert.Equal(new[] { "L0014" }, Licences(admin.Get("/Default.aspx")));
+        }
+
+        [Fact]
         public void TheLicencesArePagedThenGivenAsPdfAndAsWorkbook()
         {
             using Browser browser = LogIn("ada", "ada.1").Get("/Default.aspx");
@@ -337,7 +346,8 @@ namespace Tests
             for (int i = 0; i < 6; i++)
                 users.DocumentElement.AppendChild(users.CreateElement("User")).Attributes.Append(users.CreateAttribute("Name")).Value = "extra" + i;
             users.Save(m_Portal.Data("Users.xml"));
-            int backups = Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml").Length;
+            foreach (string backup in Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml"))
+                File.Delete(backup); // another test's backup of the same second would take the name of this one's
 
             using Browser admin = LogIn("ada", "ada.1").Get("/Users.aspx");
             admin.PostBack("ctl00$MainContent$gvUsers", "Page$2");
@@ -364,7 +374,7 @@ namespace Tests
             Assert.Contains("Delete user nina?", admin.Html);
             admin.Post("ctl00$btConfirmationYES");
             Assert.Null(UsersXml().SelectSingleNode("/Users/User[@Name='nina']"));
-            Assert.True(Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml").Length > backups);
+            Assert.NotEmpty(Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml"));
         }
 
         [Fact]

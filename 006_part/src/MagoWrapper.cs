@@ -345,7 +345,7 @@ public class MagoWrapper
                         + "><maxs:Group1><maxs:AskUserName>" + Role + "</maxs:AskUserName><maxs:AskPartner>" + Partner + "</maxs:AskPartner><maxs:AskISO>" + ISO + "</maxs:AskISO>";
                 if (Parameters != null)
                     for (int i = 0; i < Parameters.Count; i++)
-                        ParamValues += "<maxs:" + Parameters.GetKey(i) + ">" + Parameters[i] + "</maxs:" + Parameters.GetKey(i) + ">";
+                        ParamValues += "<maxs:" + Parameters.GetKey(i) + ">" + System.Security.SecurityElement.Escape(Parameters[i]) + "</maxs:" + Parameters.GetKey(i) + ">";
                 ParamValues += "</maxs:Group1></maxs:" + Report + "></maxs:Parameters></maxs:" + Report + ">";
 
                 xdOut = new XmlDocument();
@@ -410,7 +410,7 @@ public class MagoWrapper
                         + "><maxs:Group1><maxs:AskUserName>" + Role + "</maxs:AskUserName><maxs:AskPartner>" + Partner + "</maxs:AskPartner><maxs:AskISO>" + ISO + "</maxs:AskISO>";
                 if (Parameters != null)
                     for (int i = 0; i < Parameters.Count; i++)
-                        ParamValues += "<maxs:" + Parameters.GetKey(i) + ">" + Parameters[i] + "</maxs:" + Parameters.GetKey(i) + ">";
+                        ParamValues += "<maxs:" + Parameters.GetKey(i) + ">" + System.Security.SecurityElement.Escape(Parameters[i]) + "</maxs:" + Parameters.GetKey(i) + ">";
                 ParamValues += "</maxs:Group1></maxs:" + Report + "></maxs:Parameters></maxs:" + Report + ">";
 
                 XmlDocument xdOut = new XmlDocument();

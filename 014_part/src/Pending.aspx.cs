@@ -483,7 +483,7 @@ public partial class Pending : System.Web.UI.Page
 		{
 			xmlDoc.Save(ConfirmedPath + "\\" + System.IO.Path.GetFileName(FilePath));
 
-			string XMLOrder = xmlDoc.DocumentElement.OuterXml.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+			string XMLOrder = xmlDoc.DocumentElement.OuterXml;
 			paramList.Add("XMLOrder", "\"" + XMLOrder + "\"");
 
 			XmlDocument xResponseDoc = MagoWrapper.GetData(Session, Server, "webLicenceOrder", paramList, out errorP, out errorLine, null);

@@ -6,4 +6,4 @@ K2SettingsAPI settings = K2SettingsAPI.Load(args[0], null, args[1], null);
 Console.WriteLine("LockManager: " + settings.M4GOLockManager?.baseurl);
 settings.M4GOLockManager ??= new K2WebService();
 settings.M4GOLockManager.baseurl = args[2];
-Console.WriteLine(K2SettingsAPI.SaveTo(args[0], null, args[1], settings, args[1]) ? "saved to " + args[1] : "nothing to save");
+Console.WriteLine(K2SettingsAPI.SaveTo(args[0], null, null, settings, args[1]) ? "saved to " + args[1] : "nothing to save");
