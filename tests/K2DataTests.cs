@@ -273,7 +273,9 @@ namespace Tests
         [Fact]
         public void GetConfigurationAnswersFromTheConfigurationAndTellsItIsDisabled()
         {
-            Configuration("C1000000-0000-0000-0000-000000000001", "SUB1", 2, 3);
+            Configuration("C1000000-0000-0000-0000-000000000001", "SUB1", 2, 3,
+                "INSERT INTO [EB_ConfigurationsCompanies] ([ConfigurationGUID],[CompanyGUID],[DBServer],[Name],[DBName]) VALUES ('C1000000-0000-0000-0000-000000000001','C-1','SQL1','O''BRIEN','Company2') " +
+                "INSERT INTO [EB_ConfigurationsCompanies] ([ConfigurationGUID],[CompanyGUID],[DBServer],[Name],[DBName]) VALUES ('C1000000-0000-0000-0000-000000000001','C-2','SQL1','ZETA','Company3')");
             Configuration("C1000000-0000-0000-0000-000000000002", "SUB2", 1, 1,
                 "UPDATE [EB_Configurations] SET [IsDisabled]='1', [DisableReason]='Unpaid' WHERE [ConfigurationGUID]='C1000000-0000-0000-0000-000000000002'");
 
@@ -281,6 +283,8 @@ namespace Tests
             Assert.Equal(("C1000000-0000-0000-0000-000000000001", "2", "3", null), (answer.GetAttribute("code"), answer.GetAttribute("maxHosts"), answer.GetAttribute("maxCompanies"), answer.Attributes["disabled"]?.Value));
             Assert.Equal("Mario Rossi", answer.SelectSingleNode("User/Info[@name='NAME']/@value").Value);
             Assert.Equal("5", answer.SelectSingleNode("Modules/Fragment[@name='NTCORE']/@maxUsers").Value);
+            // the stored companies join the request's, a name with an apostrophe among them
+            Assert.Equal(new[] { "ACME", "O'BRIEN", "ZETA" }, answer.SelectNodes("Companies/Database/@company").Cast<XmlNode>().Select(c => c.Value));
 
             Assert.Equal("Unpaid", RemoteConfig(Api, "getconfiguration", Request("SUB2", "", Host, Company)).GetAttribute("disabled"));
         }

@@ -1112,7 +1112,7 @@ namespace K2_ServerAPI {
               var querystr3 = "SELECT PVer.[ReleaseDate] FROM [EB_ProductsVersions] PVer INNER JOIN [EB_ProductsModules] PMod ON PMod.[Code]=PVer.[Code] AND PMod.[MAModule]='" + Module.name.Replace("'", "''") + "' WHERE PVer.[Version]='4 " + Version.Replace("'", "''") + "'";
               var selectCommand3 = new SqlCommand(querystr3, aSQLConn);
               try {
-                var rdr3 = selectCommand3.ExecuteReader();
+                using var rdr3 = selectCommand3.ExecuteReader();
                 if (rdr3.Read()) {
                   MaxVersionModuleRelease = rdr3.GetDateTime(0);
                   FoundVersion = true;
@@ -1358,7 +1358,7 @@ namespace K2_ServerAPI {
               var querystr3 = "SELECT PVer.[ReleaseDate] FROM [EB_ProductsVersions] PVer INNER JOIN [EB_ProductsModules] PMod ON PMod.[Code]=PVer.[Code] AND PMod.[MAModule]='" + Fragment.name.Replace("'", "''") + "' WHERE PVer.[Version]='W " + Version.Replace("'", "''") + "'";
               var selectCommand3 = new SqlCommand(querystr3, aSQLConn);
               try {
-                var rdr3 = selectCommand3.ExecuteReader();
+                using var rdr3 = selectCommand3.ExecuteReader();
                 if (rdr3.Read()) {
                   MaxVersionModuleRelease = rdr3.GetDateTime(0);
                   FoundVersion = true;
@@ -1985,7 +1985,7 @@ namespace K2_ServerAPI {
                 FiscalCode = rdr.GetString(5);
 
               bool NewCompany = false;
-              var xCompany = xCfg.SelectSingleNode("Companies/Database[@server='" + DBServer + "' and @company='" + Name + "']");
+              var xCompany = xCfg.SelectNodes("Companies/Database")?.Cast<XmlNode>().FirstOrDefault(x => x.Attributes?["server"]?.Value == DBServer && x.Attributes?["company"]?.Value == Name);
               if (xCompany == null && Type != FillType.OnlyExisting && xCfg.OwnerDocument != null) {
                 xCompany = xCfg.OwnerDocument.CreateElement("Database");
                 _ = xCompanies.AppendChild(xCompany);

@@ -57,12 +57,14 @@ namespace System.Diagnostics.Eventing.Reader
         public bool ReverseDirection { get; set; }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         internal EventRecord() { }
+
+        public void Dispose() { }
     }
 
-    public class EventLogReader
+    public class EventLogReader : IDisposable
     {
         private readonly Queue<string[]> m_Found;
 
@@ -86,6 +88,8 @@ namespace System.Diagnostics.Eventing.Reader
         }
 
         public EventRecord ReadEvent() => m_Found.Count > 0 && m_Found.Dequeue() != null ? new EventRecord() : null;
+
+        public void Dispose() { }
     }
 
     public class EventLogNotFoundException : Exception

@@ -6,9 +6,13 @@ using System.IO;
 
 namespace Microsoft.Web.Administration
 {
-    public sealed class ServerManager
+    public sealed class ServerManager : IDisposable
     {
         public ApplicationPoolCollection ApplicationPools { get; } = new ApplicationPoolCollection();
+
+        public void Dispose()
+        {
+        }
     }
 
     public sealed class ApplicationPoolCollection

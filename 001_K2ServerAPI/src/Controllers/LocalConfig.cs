@@ -497,7 +497,7 @@ namespace K2_ServerAPI.Controllers
                     // Exec custom command and ignore read error
                     try
                     {
-                        ServiceController check = new ServiceController(ServiceName);
+                        using ServiceController check = new ServiceController(ServiceName);
                         if (check != null &&
                             check.Status == ServiceControllerStatus.Running)
                         {
@@ -529,8 +529,9 @@ namespace K2_ServerAPI.Controllers
                         };
                         try
                         {
-                            EventLogReader LogReader = new EventLogReader(QueryLast);
-                            ret = LogReader != null && LogReader.ReadEvent() != null;
+                            using EventLogReader LogReader = new EventLogReader(QueryLast);
+                            using EventRecord? LastEvent = LogReader.ReadEvent();
+                            ret = LastEvent != null;
                         }
                         catch (Exception ex)
                         {
@@ -710,7 +711,8 @@ namespace K2_ServerAPI.Controllers
                             Instance = K2Crypt.DecryptString(Instance, token, Logger: m_Logger);
                             if (!string.IsNullOrWhiteSpace(Instance))
                             {
-                                ApplicationPool? pool = new ServerManager().ApplicationPools["MA_" + Instance + "_LoginManagerAppPool"];
+                                using ServerManager iis = new ServerManager();
+                                ApplicationPool? pool = iis.ApplicationPools["MA_" + Instance + "_LoginManagerAppPool"];
                                 if (pool != null)
                                 {
                                     try
@@ -734,7 +736,7 @@ namespace K2_ServerAPI.Controllers
                             try
                             {
                                 string svcName = M4GO ? "K2ConfigHandler4" : "K2ConfigHandlerWeb";
-                                ServiceController cfgSvc = new ServiceController(svcName);
+                                using ServiceController cfgSvc = new ServiceController(svcName);
                                 if (cfgSvc != null)
                                 {
                                     if (cfgSvc.Status != ServiceControllerStatus.Stopped)
@@ -757,7 +759,8 @@ namespace K2_ServerAPI.Controllers
                         }
                         // K2 Server
                         string appK2ServerName = M4GO ? "zalvoRia x M4GO K2 Server API" : "dorreVex x MagoWeb K2 Server API";
-                        ApplicationPool? appK2ServerPool = new ServerManager().ApplicationPools[appK2ServerName];
+                        using ServerManager iisK2Server = new ServerManager();
+                        ApplicationPool? appK2ServerPool = iisK2Server.ApplicationPools[appK2ServerName];
                         if (appK2ServerPool != null)
                         {
                             try
@@ -782,7 +785,7 @@ namespace K2_ServerAPI.Controllers
                             try
                             {
                                 string svcName = M4GO ? "UPNotifyHandler4" : "UPNotifyHandlerWeb";
-                                ServiceController upncfgSvc = new ServiceController(svcName);
+                                using ServiceController upncfgSvc = new ServiceController(svcName);
                                 if (upncfgSvc != null)
                                 {
                                     if (upncfgSvc.Status != ServiceControllerStatus.Stopped)
@@ -797,7 +800,7 @@ namespace K2_ServerAPI.Controllers
                                     K2ServiceLog.LogError(null, m_Logger, GetType().Name, "Resync", "Service '" + svcName + "' not found");
                                 }
                                 svcName = M4GO ? "UPRequestHandler4" : "UPRequestHandlerWeb";
-                                ServiceController upnSvc = new ServiceController(svcName);
+                                using ServiceController upnSvc = new ServiceController(svcName);
                                 if (upnSvc != null)
                                 {
                                     if (upnSvc.Status != ServiceControllerStatus.Stopped)
@@ -820,7 +823,8 @@ namespace K2_ServerAPI.Controllers
                         }
                         // UP OnLine
                         string appUPOnLineName = M4GO ? "zalvoRia x M4GO UP OnLine API" : "dorreVex x MagoWeb UP OnLine API";
-                        ApplicationPool? appUPOnLinePool = new ServerManager().ApplicationPools[appUPOnLineName];
+                        using ServerManager iisUPOnLine = new ServerManager();
+                        ApplicationPool? appUPOnLinePool = iisUPOnLine.ApplicationPools[appUPOnLineName];
                         if (appUPOnLinePool != null)
                         {
                             try
@@ -840,11 +844,11 @@ namespace K2_ServerAPI.Controllers
                         }
                     }
                     {
-                        try
+                        foreach (string item in started)
                         {
-                            foreach (string item in started)
+                            try
                             {
-                                ServiceController svc = new ServiceController(item);
+                                using ServiceController svc = new ServiceController(item);
                                 svc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                                 if (svc != null && svc.Status == ServiceControllerStatus.Stopped)
                                 {
@@ -852,11 +856,11 @@ namespace K2_ServerAPI.Controllers
                                     K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, "Resync", svc.ServiceName + " started");
                                 }
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
-                            ret = false;
+                            catch (Exception ex)
+                            {
+                                K2ServiceLog.LogException(null, m_Logger, GetType().Name, "Resync", ex);
+                                ret = false;
+                            }
                         }
                     }
                 }

@@ -25,7 +25,7 @@ namespace K2_ServerAPI.Controllers
             if (From == "AOsetup2C")
             {
                 string machineName = System.Net.Dns.GetHostName();
-                string baseurl = Request.GetDisplayUrl().Replace("localhost", machineName).Replace(Force == null ? "/api/Ping/ping?From=AOsetup2C" : "/api/Ping/ping?From=AOsetup2C&Force=" + (Force.Value ? bool.TrueString.ToLower() : bool.FalseString.ToLower()), "/");
+                string baseurl = UriHelper.BuildAbsolute(Request.Scheme, Request.Host, Request.PathBase, Request.Path).Replace("localhost", machineName).Replace("/api/Ping/ping", "/");
                 K2ServiceLog.LogWarning(null, m_Logger, GetType().Name, nameof(DoPing), baseurl);
                 bool isStandard = System.IO.File.Exists(
                                 Path.Combine(
@@ -61,6 +61,11 @@ namespace K2_ServerAPI.Controllers
                         {
                             JsonNode? nodeJSON0 = nodeRoot["settings"];
                             bool removeAndReadd = nodeJSON0 == null || (Force == null ? false : Force.Value);
+                            if (nodeJSON0 == null)
+                            {
+                                nodeJSON0 = new JsonObject();
+                                nodeRoot.AsObject().Add("settings", nodeJSON0);
+                            }
                             if (nodeJSON0 != null)
                             {
                                 if (removeAndReadd && nodeJSON0["K2_Server"] != null)

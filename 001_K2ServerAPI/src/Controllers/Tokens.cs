@@ -14,6 +14,7 @@ namespace K2_ServerAPI.Controllers
 #region Private attributes
 
     private static OrderedDictionary? m_cacheTokens = null;
+    private static readonly object m_lockTokens = new object();
 
 #endregion
 
@@ -72,6 +73,8 @@ namespace K2_ServerAPI.Controllers
             {
                 string sClientAddress = GetAllowed(m_Settings.requests.Tokens.token, "Tokens.token", ConnInfo: ConnInfo);
                 
+                //purge expired tokens
+                PurgeTokens();
                 K2InternalToken? scToken = TokenFromCache(sClientAddress);
                 if (scToken != null)
                 {
@@ -81,11 +84,8 @@ namespace K2_ServerAPI.Controllers
                         scToken.Renew();
                         return scToken.Token;
                     }
-
-                    //not allowed, purge expired tokens
-                    PurgeTokens();
                 }
-                else if (ForceNew)
+                else if (ForceNew && !String.IsNullOrWhiteSpace(sClientAddress))
                 {
                     if (IsAllowed(APICall, APIName, ConnInfo))
                     {
@@ -104,12 +104,12 @@ namespace K2_ServerAPI.Controllers
             {
                 string sClientAddress = GetAllowed(m_Settings.requests.Tokens.token, "Tokens.token", ConnInfo: ConnInfo);
                 
+                PurgeTokens();
                 K2InternalToken? scToken = TokenFromCache(sClientAddress);
                 if (scToken != null && Token == scToken.Token)
                 {
                     //renew & check
                     scToken.Renew();
-                    PurgeTokens();
                     return IsAllowed(APICall, APIName, ConnInfo);
                 }
             }
@@ -174,6 +174,7 @@ namespace K2_ServerAPI.Controllers
 
         private K2InternalToken? TokenFromCache(string Address)
         {
+            lock (m_lockTokens)
             if (m_cacheTokens != null)
             {
                 return (K2InternalToken)m_cacheTokens[Address];
@@ -183,15 +184,19 @@ namespace K2_ServerAPI.Controllers
 
         private void TokenToCache(string Address, K2InternalToken Token)
         {
-            if (m_cacheTokens == null)
+            lock (m_lockTokens)
             {
-                m_cacheTokens = new OrderedDictionary();
+                if (m_cacheTokens == null)
+                {
+                    m_cacheTokens = new OrderedDictionary();
+                }
+                m_cacheTokens[Address] = Token;
             }
-            m_cacheTokens.Add(Address, Token);
         }
 
         private void PurgeTokens()
         {
+            lock (m_lockTokens)
             if (m_cacheTokens != null && m_cacheTokens.Count > 0)
             {
                 System.Collections.ArrayList scToRemove = new System.Collections.ArrayList();
