@@ -444,6 +444,9 @@ namespace Tests
             Assert.Contains("Offer 12", dora.Html);
 
             Assert.Equal("false", Soap("ValidatationServices.asmx", ns, "Validate", "<EMail_WorkerID>carl@example.com 7</EMail_WorkerID>" + validation).Value);
+            // an address validates and lists only with its own worker's number
+            Assert.Equal("false", Soap("ValidatationServices.asmx", ns, "Validate", "<EMail_WorkerID>dora@example.com 7</EMail_WorkerID>" + validation).Value);
+            Assert.DoesNotContain("Offer 12", Soap("ValidatationServices.asmx", ns, "GetValidations", "<EMail_WorkerID>dora@example.com 7</EMail_WorkerID><All>true</All>").Value);
             Assert.Equal("true", Soap("ValidatationServices.asmx", ns, "Validate", "<EMail_WorkerID>dora@example.com 8</EMail_WorkerID>" + validation).Value);
             XElement validated = Soap("ValidatationServices.asmx", ns, "GetValidation", validation);
             Assert.Equal(("true", DateTime.Today), (validated.Element(x + "GetValidationResult").Value, DateTime.Parse(validated.Element(x + "Validated").Value).Date));

@@ -353,18 +353,23 @@ public class MagoWrapper
 
                 EasyLook.EasyLookServiceSoapClient elClient = new EasyLook.EasyLookServiceSoapClient();
 
-                EasyLook.ArrayOfString result = elClient.XmlExecuteReport(AuthenticationToken, xdOut.InnerXml, DateTime.Now, "AllUsers", false);
-
-                string strResult = "";
-                foreach (string str in result)
+                try
                 {
-                    strResult += str + Environment.NewLine;
+                    EasyLook.ArrayOfString result = elClient.XmlExecuteReport(AuthenticationToken, xdOut.InnerXml, DateTime.Now, "AllUsers", false);
+
+                    string strResult = "";
+                    foreach (string str in result)
+                    {
+                        strResult += str + Environment.NewLine;
+                    }
+
+                    xdOut.LoadXml(strResult);
                 }
-
-                xdOut.LoadXml(strResult);
-
-                tbSrvClient.CloseTB(AuthenticationToken);
-                lmClient.LogOff(AuthenticationToken);
+                finally
+                {
+                    tbSrvClient.CloseTB(AuthenticationToken);
+                    lmClient.LogOff(AuthenticationToken);
+                }
 
                 if (SaveXMLPath != null)
                     xdOut.Save(SaveXMLPath);
@@ -420,12 +425,15 @@ public class MagoWrapper
                 
                 EasyLook.EasyLookServiceSoapClient elClient = new EasyLook.EasyLookServiceSoapClient();
                 
-                byte[] result = elClient.PdfExecuteReport(AuthenticationToken, xdOut.InnerXml, DateTime.Now, "AllUsers", false, ref xml64);
-
-                tbSrvClient.CloseTB(AuthenticationToken);
-                lmClient.LogOff(AuthenticationToken);
-
-                return result;
+                try
+                {
+                    return elClient.PdfExecuteReport(AuthenticationToken, xdOut.InnerXml, DateTime.Now, "AllUsers", false, ref xml64);
+                }
+                finally
+                {
+                    tbSrvClient.CloseTB(AuthenticationToken);
+                    lmClient.LogOff(AuthenticationToken);
+                }
             }
             else
                 lmClient.LogOff(AuthenticationToken);

@@ -24,6 +24,15 @@ public class ValidatationServices : System.Web.Services.WebService
             && ret != 0)
         {
             EMail_WorkerID = EMail_WorkerID.Substring(0, EMail_WorkerID.LastIndexOf(" "));
+
+            // the worker must be the one of the address
+            using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+            conn.Open();
+            SqlCommand cmd = new SqlCommand("SELECT [WorkerID] FROM [RM_Workers] WHERE [WorkerID]=@WorkerID AND [Email]=@EMail", conn);
+            cmd.Parameters.AddWithValue("@WorkerID", ret);
+            cmd.Parameters.AddWithValue("@EMail", EMail_WorkerID);
+            if (cmd.ExecuteScalar() == null)
+                ret = 0;
         }
 
         return ret;
@@ -35,7 +44,7 @@ public class ValidatationServices : System.Web.Services.WebService
         Expired = false;
         int ret = 0;
 
-        SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+        using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
         conn.Open();
         string sqlCommand
             = "SELECT [WorkerID],[Email]"
@@ -89,7 +98,7 @@ public class ValidatationServices : System.Web.Services.WebService
                 {
                     if (String.Compare(recipients[i], EMail, true) == 0)
                     {
-                        SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+                        using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
                         conn.Open();
                         string sqlCommand
                             = "UPDATE [QR_Validations] "
@@ -116,7 +125,7 @@ public class ValidatationServices : System.Web.Services.WebService
         string[] recipients = null;
         string emails = string.Empty;
 
-        SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+        using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
         conn.Open();
         string sqlCommand = "SELECT [EMailAddress] FROM [QR_Validations] "
             + "WHERE [RequestGUID]=@ID AND [RequestDateTime]='" + Request.ToString("s", DateTimeFormatInfo.InvariantInfo) + "' "
@@ -165,7 +174,7 @@ public class ValidatationServices : System.Web.Services.WebService
 
         bool ret = false;
 
-        SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+        using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
         conn.Open();
         string sqlCommand = "SELECT [RenewedDateTime],[ExpiredDateTime],[ValidationDateTime], [NoURL],[Unattended],[Modified],[DefaultReport],[OtherReport], [Description],[EMailAddress],[EMailObject] FROM [QR_Validations] "
             + "WHERE [RequestGUID]=@ID AND [RequestDateTime]='" + Request.ToString("s", DateTimeFormatInfo.InvariantInfo) + "' "
@@ -211,7 +220,7 @@ public class ValidatationServices : System.Web.Services.WebService
 
         if (WorkerID != 0)
         {
-            SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
+            using SqlConnection conn = new SqlConnection(WebConfigurationManager.AppSettings["LocalDB"]);
             conn.Open();
             string sqlCommand = "SELECT DISTINCT [CRId],[RequestGUID],CR.[OriginDocType] AS OriginDocType,CR.[OriginDocId] AS OriginDocId,[RequestDateTime] AS Request,WReq.[EMail] AS RequestEMail"
                     + ",CASE WHEN YEAR([RenewedDateTime])=1799 THEN 0 ELSE 1 END AS IsRenewed,CASE WHEN YEAR([RenewedDateTime])=1799 THEN NULL ELSE [RenewedDateTime] END AS Renewed,WRen.[EMail] AS RenewedEMail"
