@@ -82,7 +82,8 @@ namespace Tests
             Assert.Equal(HttpStatusCode.Found, browser.Status);
             var xml = new XmlDocument();
             xml.Load(m_Portal.Data("Users.xml"));
-            Assert.Equal("carl.2", xml.SelectSingleNode("/Users/User[@Name='carl']/@Password").Value);
+            Assert.StartsWith("PBKDF2$", xml.SelectSingleNode("/Users/User[@Name='carl']/@Password").Value);
+            Assert.Equal("/Default.aspx", LogIn("carl", "carl.2").Location);
             Assert.Contains(Directory.GetFiles(Path.GetDirectoryName(m_Portal.Data("Users.xml")), "Users_*.xml"), backup => File.ReadAllText(backup) == users);
 
             Assert.Contains("Your password has been changed successfully.", browser.Get("/Account/ChangePasswordSuccess.aspx").Html);
@@ -367,7 +368,9 @@ namespace Tests
             Assert.True(admin.Html.Contains(">P001</a>") && admin.Html.Contains(">P002</a>") && !admin.Html.Contains("Cliente Uno"));
             admin.Click("P002").Post("btSave", ("tbPassword", "nina.2"), ("tbConfirmPassword", "nina.2"), ("cbCustomerCode", "on"));
             XmlNode edited = UsersXml().SelectSingleNode("/Users/User[@Name='nina']");
-            Assert.Equal(("webPartner", "P002", "", "nina.2", "True"), (edited.Attributes["Role"].Value, edited.Attributes["Partner"].Value, edited.Attributes["ISO"].Value, edited.Attributes["Password"].Value, edited.Attributes["CustomerCode"].Value));
+            Assert.Equal(("webPartner", "P002", "", "True"), (edited.Attributes["Role"].Value, edited.Attributes["Partner"].Value, edited.Attributes["ISO"].Value, edited.Attributes["CustomerCode"].Value));
+            Assert.StartsWith("PBKDF2$", edited.Attributes["Password"].Value);
+            Assert.Equal("/Default.aspx", LogIn("nina", "nina.2").Location);
 
             admin.Get("/Users.aspx").PostBack("ctl00$MainContent$gvUsers", "Page$2");
             admin.PostBack("ctl00$MainContent$gvUsers", "Select$" + (nina - 10)).Post("btDelete");

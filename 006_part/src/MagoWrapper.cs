@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Security.Cryptography;
 
 
 public class MagoWrapper
@@ -185,6 +186,34 @@ public class MagoWrapper
         }
         else
             return "";
+    }
+
+    /// <summary>
+    /// The form in which Users.xml keeps a user's password: PBKDF2$salt$hash (PBKDF2 with SHA-256, salt and hash in base 64).
+    /// </summary>
+    public static string HashPassword(string Password)
+    {
+        byte[] Salt = new byte[16];
+        using (RandomNumberGenerator Random = RandomNumberGenerator.Create())
+            Random.GetBytes(Salt);
+        return "PBKDF2$" + Convert.ToBase64String(Salt) + "$" + PasswordHash(Password, Salt);
+    }
+
+    /// <summary>
+    /// Whether Password is the user's password that Users.xml keeps as Stored: hashed by HashPassword, or plain as older files hold it.
+    /// </summary>
+    public static bool IsPassword(string Stored, string Password)
+    {
+        string[] Parts = Stored.Split('$');
+        if (Parts.Length != 3 || Parts[0] != "PBKDF2")
+            return Stored == Password;
+        return PasswordHash(Password, Convert.FromBase64String(Parts[1])) == Parts[2];
+    }
+
+    private static string PasswordHash(string Password, byte[] Salt)
+    {
+        using (Rfc2898DeriveBytes Hash = new Rfc2898DeriveBytes(Password, Salt, 10000, HashAlgorithmName.SHA256))
+            return Convert.ToBase64String(Hash.GetBytes(32));
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ public partial class Account_Login : System.Web.UI.Page
 				break;
 			}
 		}
-		if (node != null && node.Attributes["Password"] != null && node.Attributes["Password"].Value == Password.Text && node.Attributes["Role"] != null && node.Attributes["Role"].Value != "")
+		if (node != null && node.Attributes["Password"] != null && MagoWrapper.IsPassword(node.Attributes["Password"].Value, Password.Text) && node.Attributes["Role"] != null && node.Attributes["Role"].Value != "")
 		{
             Session["User"] = userName;
 			string role = node.Attributes["Role"].Value;

@@ -21,14 +21,14 @@ public partial class Account_ChangePassword : System.Web.UI.Page
                 break;
             }
         }
-        if (user != null && user.Attributes["Password"] != null && user.Attributes["Password"].Value == CurrentPassword.Text)
+        if (user != null && user.Attributes["Password"] != null && MagoWrapper.IsPassword(user.Attributes["Password"].Value, CurrentPassword.Text))
         {
             File.Copy(Server.MapPath("~") + "\\App_Data\\Users.xml", Server.MapPath("~") + "\\App_Data\\Users_" + DateTime.Now.ToString("s", System.Globalization.DateTimeFormatInfo.InvariantInfo).Replace("-", "").Replace("T", "").Replace(":", "") + ".xml", true);
             if (user.Attributes["Password"] == null)
             {
                 user.Attributes.Append(doc.CreateAttribute("Password"));
             }
-            user.Attributes["Password"].Value = NewPassword.Text;
+            user.Attributes["Password"].Value = MagoWrapper.HashPassword(NewPassword.Text);
             doc.Save(Server.MapPath("~") + "\\App_Data\\Users.xml");
             Response.Redirect("~/Default.aspx");
         }

@@ -324,7 +324,7 @@ public partial class Users : System.Web.UI.Page
                 userNode.Attributes.Append(xmlDocument.CreateAttribute("Password"));
             }
 
-            userNode.Attributes["Password"].Value = this.tbPassword.Text;
+            userNode.Attributes["Password"].Value = MagoWrapper.HashPassword(this.tbPassword.Text);
 
             if (userNode.Attributes["Role"] == null)
             {
