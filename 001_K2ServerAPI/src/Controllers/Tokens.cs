@@ -52,7 +52,7 @@ namespace K2_ServerAPI.Controllers
                         if (!CheckValid.HasValue || ((bool)CheckValid != true))
                         {
                             scToken = new K2InternalToken();
-                            TokenToCache(sClientAddress, scToken);
+                            TokenToCache(sClientAddress, ref scToken);
                             strRetval = scToken.Token;
                         }
                     }
@@ -90,7 +90,7 @@ namespace K2_ServerAPI.Controllers
                     if (IsAllowed(APICall, APIName, ConnInfo))
                     {
                         scToken = new K2InternalToken();
-                        TokenToCache(sClientAddress, scToken);
+                        TokenToCache(sClientAddress, ref scToken);
                         return scToken.Token;
                     }
                 }
@@ -182,7 +182,7 @@ namespace K2_ServerAPI.Controllers
             return null;
         }
 
-        private void TokenToCache(string Address, K2InternalToken Token)
+        private void TokenToCache(string Address, ref K2InternalToken Token)
         {
             lock (m_lockTokens)
             {
@@ -190,7 +190,16 @@ namespace K2_ServerAPI.Controllers
                 {
                     m_cacheTokens = new OrderedDictionary();
                 }
-                m_cacheTokens[Address] = Token;
+                K2InternalToken? scCached = (K2InternalToken?)m_cacheTokens[Address];
+                if (scCached != null && scCached.Expiry >= DateTime.Now)
+                {
+                    //a request at the same time made it first
+                    Token = scCached;
+                }
+                else
+                {
+                    m_cacheTokens[Address] = Token;
+                }
             }
         }
 
