@@ -90,6 +90,45 @@ namespace Tests
         }
     
         [Fact]
+        public void ServiceLogWritesTextAndArgumentsAndReportsALogItCannotWrite()
+        {
+            string name = "MideNexTest-" + Guid.NewGuid().ToString("N");
+            string events = Path.Combine(Path.GetTempPath(), "windows-standin", "eventlog", name + ".events");
+            var log = new K2ServiceLog(name, name);
+            K2ServiceLog.LogError(log, null, "Test", "Json", "answer {\"code\":1}");
+            K2ServiceLog.LogInformation(log, null, "Test", "Count", "{0} companies", 3);
+            string[] written = File.ReadAllLines(events);
+            Assert.Contains("\tanswer {\"code\":1} - Test.Json - ", written[0]);
+            Assert.Contains("\t3 companies - Test.Count - ", written[1]);
+
+            // a log that cannot be written: the failure comes back to the caller
+            var broken = new K2ServiceLog(name + "-broken", name + "-broken");
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(events), name + "-broken.events"));
+            Assert.ThrowsAny<Exception>(() => K2ServiceLog.LogError(broken, null, "Test", "Broken", "lost"));
+        }
+
+        [Fact]
+        public void AMailWithAnAttachmentIsSentAgainWithIt()
+        {
+            using var smtp = new SmtpSink();
+            foreach (bool aim in new[] { false, true })
+            {
+                var mail = new K2eMail
+                {
+                    useaim = aim,
+                    from = new K2eMailAddress { address = "k2server@localhost" },
+                    smtp = new K2eMailServer { host = "127.0.0.1", port = smtp.Port, ssl = false }
+                };
+                mail.AddAttachment("the configuration", "Cfg");
+                for (int i = 0; i < 2; i++)
+                    mail.Send(new[] { "licences@localhost" }, null, null, null, null, null, "Configuration", "See the attachment.", null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).Wait();
+            }
+            List<MimeKit.MimeMessage> sent = smtp.Mails();
+            Assert.Equal(4, sent.Count);
+            Assert.All(sent, m => Assert.Equal("the configuration", ((MimeKit.TextPart)m.Attachments.Single()).Text));
+        }
+
+        [Fact]
         public void CheckServiceActionMailsWhenTheCheckedServiceIsNotWorking()
         {
             using var smtp = new SmtpSink();
@@ -106,7 +145,6 @@ namespace Tests
             };
             var checks = new K2CheckWinService { to = new[] { new K2eMailAddress { address = "admin@localhost" } }, anyday = new K2CheckServiceDay() };
             var logger = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
-            k2.GetString("/api/Tokens/token"); // the actions renew this token: two first requests at once race in the token cache
             // the checking service itself, stopped where this process looks for it, so that each action checks once
             string checking = "K2ConfigHandler-" + Guid.NewGuid().ToString("N");
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "windows-standin", "services")).FullName, checking + ".service"), "Stopped");

@@ -174,7 +174,7 @@ namespace MideNex
 
             foreach (XNode xNode in xElement.Nodes())
             {
-                if (xNode.NodeType == XmlNodeType.Text) encryptstring += xNode.ToString();
+                if (xNode is XText xText) encryptstring += xText.Value;
             }
 
             string decryptstring = K2Crypt.DecryptString(encryptstring, Key, ServiceLog, Logger);

@@ -436,7 +436,7 @@ namespace MideNex {
                         if (i< this.ips.Count()) {
                             this.ips.ElementAt(i).Merge(envCall.ips.ElementAt(i));
                         } else {
-                            this.ips = this.ips.Append(envCall.ips.ElementAt(i));
+                            this.ips = this.ips.Append(new K2RequestIP(envCall.ips.ElementAt(i)));
                         }
                     }
                 }

@@ -103,7 +103,7 @@ namespace MideNex
             {
                 using (StreamReader r = new StreamReader(appsettings))
                 {
-                    settings = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(r.ReadToEnd()).settings;
+                    settings = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(r.ReadToEnd()).settings ?? settings;
                 }
             }
             catch (Exception ex)

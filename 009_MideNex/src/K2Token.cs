@@ -25,7 +25,7 @@ namespace MideNex
 
             if (K2Server != null)
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = K2Server.Url(null, null);
                 httpClient.Timeout = K2Server.Timeout(5);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -75,7 +75,7 @@ namespace MideNex
         {
             if (K2Server != null)
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = K2Server.Url(null, null);
                 httpClient.Timeout = K2Server.Timeout(5);
                 httpClient.DefaultRequestHeaders.Accept.Clear();

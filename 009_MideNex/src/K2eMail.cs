@@ -30,7 +30,13 @@ namespace MideNex
         private MimeAttachment[] m_AIMAttachments = null;
         public void ClearAttachments()
         {
+            if (m_SMTPAttachments is not null)
+                foreach (var attachment in m_SMTPAttachments)
+                    attachment.Dispose();
             m_SMTPAttachments = null;
+            if (m_AIMAttachments is not null)
+                foreach (var attachment in m_AIMAttachments)
+                    attachment.Dispose();
             m_AIMAttachments = null;
         }
         public void AddAttachment(string Content, string Name)
@@ -340,6 +346,8 @@ namespace MideNex
                     client.Send(message, null);
 
                     LastMessage = message.Subject + "\r\n\r\n" + message.Body + "\r\n\r\nSendAIM - " + DateTime.Now.ToString(System.Globalization.DateTimeFormatInfo.InvariantInfo);
+                    // the attachments stay with this mail, for its next send
+                    message.Attachments.Clear();
                     message.Dispose();
                     client.Dispose();
                 }
@@ -523,6 +531,8 @@ namespace MideNex
                     await client.SendMailAsync(message).ConfigureAwait(false);
 
                     LastMessage = message.Subject + "\r\n\r\n" + message.Body + "\r\n\r\nSendSMTP - " + DateTime.Now.ToString(System.Globalization.DateTimeFormatInfo.InvariantInfo);
+                    // the attachments stay with this mail, for its next send
+                    message.Attachments.Clear();
                     message.Dispose();
                     client.Dispose();
                 }

@@ -46,7 +46,7 @@ namespace K2magoWS
             Uri url = m_LockManager != null ? m_LockManager.Url() : null;
             if (url == null || Companies == null) return locks;
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.Timeout = m_LockManager.Timeout(5);
             foreach (K2Company company in Companies)
             {

@@ -106,7 +106,7 @@ namespace MideNex
 
             if (CheckOtherServices())
             {
-                ServiceController Service = new ServiceController(m_ServiceName);
+                using ServiceController Service = new ServiceController(m_ServiceName);
                 if (Service != null && Service.Status == ServiceControllerStatus.Running)
                     Start(false);
             }
@@ -135,7 +135,7 @@ namespace MideNex
                 string Key;
                 if (K2Server != null && K2Token.Refresh(K2Server, out Key, ServiceLog, Logger))
                 {
-                    HttpClient cln = new HttpClient();
+                    using HttpClient cln = new HttpClient();
 
                     cln.BaseAddress = K2Server.Url();
                     cln.Timeout = K2Server.Timeout(5).Add(TimeSpan.FromMinutes(1));
@@ -201,12 +201,15 @@ namespace MideNex
 
         private bool Log(string ClassName, string FunctionName, string Message, EventLogEntryType Type, params object[] args)
         {
-            EventLog MyLog = new EventLog();
+            using EventLog MyLog = new EventLog();
             MyLog.Source = m_Source;
             MyLog.Log = m_Log;
 
             if (MyLog != null)
             {
+                // a message without arguments is plain text
+                if (args.Length == 0)
+                    Message = Message.Replace("{", "{{").Replace("}", "}}");
                 Array.Resize(ref args, args.Length + 1);
                 args[args.Length - 1] = DateTime.Now.ToString(DateTimeFormatInfo.InvariantInfo);
 
@@ -219,7 +222,8 @@ namespace MideNex
                 }
                 catch (Exception ex)
                 {
-                    LogException(this, null, GetType().Name, nameof(Log), ex);
+                    // not through this log again: a log that keeps failing would call itself back endlessly
+                    LogException(null, null, GetType().Name, nameof(Log), ex);
                 }
             }
             return false;
@@ -275,7 +279,7 @@ namespace MideNex
             {
                 sb.AppendLine("Data Begin");
                 foreach (DictionaryEntry entry in Data)
-                    sb.AppendLine(entry.Key.ToString() + ": " + entry.Value.ToString());
+                    sb.AppendLine(entry.Key.ToString() + ": " + entry.Value?.ToString());
                 sb.AppendLine("Data End");
             }
         }
@@ -343,7 +347,7 @@ namespace MideNex
 
                 Logger.LogInformation(Message + " - " + (!string.IsNullOrWhiteSpace(ClassName) ? ClassName + "." : "") + FunctionName + " - {DT}", args);
             }
-            else if (ServiceLog != null && ServiceLog.Log(ClassName, FunctionName, Message, EventLogEntryType.Information))
+            else if (ServiceLog != null && ServiceLog.Log(ClassName, FunctionName, Message, EventLogEntryType.Information, args))
             {
                 // OK Logged!
             }

@@ -13,7 +13,7 @@ namespace System.Diagnostics
 {
     public enum EventLogEntryType { Error = 1, Warning = 2, Information = 4 }
 
-    public class EventLog
+    public class EventLog : IDisposable
     {
         public string Source { get; set; }
         public string Log { get; set; }
@@ -30,6 +30,8 @@ namespace System.Diagnostics
             string log = string.IsNullOrEmpty(Log) && SourceExists(Source) ? File.ReadAllText(SourceFile(Source)) : Log;
             Append(log, Source, 0, type, message);
         }
+
+        public void Dispose() { }
 
         internal static void Append(string log, string provider, int eventId, EventLogEntryType type, string message)
         {
