@@ -19,9 +19,9 @@ namespace Tests
             File.Copy(Path.Combine(ApiHost.RepoRoot, "001_K2ServerAPI", "appsettings.json"), appsettings);
             File.WriteAllText(custom, "{\"settings\":{\"appdatapath\":\"/tmp\",\"K2_Server\":{\"timeoutminutes\":9},\"M4GOLockManager\":{\"baseurl\":\"http://old.example/LockManager.asmx\"}}}");
             const string lockManager = "http://mago.example/LockManager/LockManager.asmx";
-            string Example()
+            string Example(string Target = null)
             {
-                var start = new System.Diagnostics.ProcessStartInfo("dotnet", new[] { Path.Combine(ApiHost.RepoRoot, "examples", "MeldeViaServer", "bin", ApiHost.Configuration, "net10.0", "MeldeViaServerExample.dll"), appsettings, custom, lockManager }) { RedirectStandardOutput = true };
+                var start = new System.Diagnostics.ProcessStartInfo("dotnet", new[] { Path.Combine(ApiHost.RepoRoot, "examples", "MeldeViaServer", "bin", ApiHost.Configuration, "net10.0", "MeldeViaServerExample.dll"), appsettings, Target ?? custom, lockManager }) { RedirectStandardOutput = true };
                 using var example = System.Diagnostics.Process.Start(start);
                 string output = example.StandardOutput.ReadToEnd();
                 example.WaitForExit();
@@ -36,6 +36,12 @@ namespace Tests
             using var api = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, File.ReadAllText(custom));
             string token = api.GetString("/api/Tokens/token");
             Assert.Equal(lockManager, K2Crypt.DecryptString((string)JsonNode.Parse(api.GetString("/api/LocalConfig/lockmanager"))["baseurl"], token, null, null));
+
+            // a custom settings file that is still empty
+            string empty = Path.Combine(folder, "empty.json");
+            File.WriteAllText(empty, "");
+            Assert.Contains("saved to " + empty, Example(empty));
+            Assert.Equal(lockManager, (string)JsonNode.Parse(File.ReadAllText(empty))["settings"]["M4GOLockManager"]["baseurl"]);
             Directory.Delete(folder, true);
         }
 
@@ -57,6 +63,12 @@ namespace Tests
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(up.Folder, "windows", "services")).FullName, "UPRequestHandlerWeb.service"), "Running");
             string token = k2.GetString("/api/Tokens/token");
             Assert.Equal("Running", K2Crypt.DecryptString((string)JsonNode.Parse(up.GetString("/api/Requests/servicestatus"))["description"], token, null, null));
+
+            // a custom settings file that is still empty
+            string empty = Path.Combine(folder, "empty.json");
+            File.WriteAllText(empty, "");
+            Assert.True(MeldeVia.Server.UPSettingsAPI.SaveTo(appsettings, null, null, settings, empty));
+            Assert.Equal(k2.BaseUrl + "/", (string)JsonNode.Parse(File.ReadAllText(empty))["settings"]["K2_Server"]["baseurl"]);
             Directory.Delete(folder, true);
         }
 

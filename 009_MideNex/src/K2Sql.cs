@@ -147,7 +147,7 @@ namespace MideNex
                         if (t < users.Count())
                             users.ElementAt(t).Merge(envSysSql.users.ElementAt(t));
                         else
-                            users = users.Append(envSysSql.users.ElementAt(t));
+                            users = users.Append(new K2SqlLogin(envSysSql.users.ElementAt(t)));
                 }
 
             }

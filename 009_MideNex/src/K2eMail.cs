@@ -566,7 +566,7 @@ namespace MideNex
                         if (t < to.Count())
                             to.ElementAt(t).Merge(enveMail.to.ElementAt(t));
                         else
-                            to = to.Append(enveMail.to.ElementAt(t));
+                            to = to.Append(new K2eMailAddress(enveMail.to.ElementAt(t)));
                 }
                 if (enveMail.cc is not null)
                 {
@@ -576,7 +576,7 @@ namespace MideNex
                         if (t < cc.Count())
                             cc.ElementAt(t).Merge(enveMail.cc.ElementAt(t));
                         else
-                            cc = cc.Append(enveMail.cc.ElementAt(t));
+                            cc = cc.Append(new K2eMailAddress(enveMail.cc.ElementAt(t)));
                 }
                 if (enveMail.bcc is not null)
                 {
@@ -586,7 +586,7 @@ namespace MideNex
                         if (t < bcc.Count())
                             bcc.ElementAt(t).Merge(enveMail.bcc.ElementAt(t));
                         else
-                            bcc = bcc.Append(enveMail.bcc.ElementAt(t));
+                            bcc = bcc.Append(new K2eMailAddress(enveMail.bcc.ElementAt(t)));
                 }
                 if (enveMail.smtp is not null)
                 {

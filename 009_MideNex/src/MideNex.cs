@@ -469,7 +469,7 @@ namespace MideNex
                     for (int i = 0; i < envCheck.to.Count(); i++)
                     {
                         if (i < to.Count()) to.ElementAt(i).Merge(envCheck.to.ElementAt(i));
-                        else to = to.Append(envCheck.to.ElementAt(i));
+                        else to = to.Append(new K2eMailAddress(envCheck.to.ElementAt(i)));
                     }
                 }
                 if (envCheck.cc != null)
@@ -479,7 +479,7 @@ namespace MideNex
                     for (int i = 0; i < envCheck.cc.Count(); i++)
                     {
                         if (i < cc.Count()) cc.ElementAt(i).Merge(envCheck.cc.ElementAt(i));
-                        else cc = cc.Append(envCheck.cc.ElementAt(i));
+                        else cc = cc.Append(new K2eMailAddress(envCheck.cc.ElementAt(i)));
                     }
                 }
                 if (envCheck.bcc != null)
@@ -489,7 +489,7 @@ namespace MideNex
                     for (int i = 0; i < envCheck.bcc.Count(); i++)
                     {
                         if (i < bcc.Count()) bcc.ElementAt(i).Merge(envCheck.bcc.ElementAt(i));
-                        else bcc = bcc.Append(envCheck.bcc.ElementAt(i));
+                        else bcc = bcc.Append(new K2eMailAddress(envCheck.bcc.ElementAt(i)));
                     }
                 }
 
@@ -572,7 +572,7 @@ namespace MideNex
                 for (int i = 0; i < envDay.times.Count(); i++)
                 {
                     if (i < times.Count()) times.ElementAt(i).Merge(envDay.times.ElementAt(i));
-                    else times = times.Append(envDay.times.ElementAt(i));
+                    else times = times.Append(new K2CheckServiceTime(envDay.times.ElementAt(i)));
                 }
             }
         }

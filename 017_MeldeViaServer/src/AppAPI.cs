@@ -60,7 +60,7 @@ namespace MeldeVia.Server
             // Custom settings for backward compatibility
             using (StreamReader filechannel = new StreamReader(customsettings))
             {
-                var k2customsettings = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd()).settings;
+                var k2customsettings = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings;
                 k2Settings.Merge(k2customsettings);
             }
             if (!string.IsNullOrWhiteSpace(customsettingsEnv))
@@ -227,7 +227,7 @@ namespace MeldeVia.Server
                 {
                     using (StreamReader filechannel = new StreamReader(customsettings))
                     {
-                        var k2SettingsCurr1 = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd()).settings;
+                        var k2SettingsCurr1 = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings;
                         k2SettingsCurr.Merge(k2SettingsCurr1);
                     }
                 }
@@ -235,7 +235,7 @@ namespace MeldeVia.Server
                 var k2SettingsRef = new K2SettingsAPI();
                 using (StreamReader filechannel = new StreamReader(customsettings_customsettingsEnv))
                 {
-                    k2SettingsRef = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd()).settings;
+                    k2SettingsRef = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings ?? k2SettingsRef;
                 }
 
                 bool bChanged = false;
@@ -580,7 +580,7 @@ namespace MeldeVia.Server
                         if (i < users.Count())
                             users.ElementAt(i).Merge(envSysSql.users.ElementAt(i));
                         else
-                            users = users.Append(envSysSql.users.ElementAt(i));
+                            users = users.Append(new K2SqlLogin(envSysSql.users.ElementAt(i)));
                     }
                 }
             }

@@ -263,7 +263,7 @@ namespace MeldeVia.Server
                         if (i < this.to.Count())
                             this.to.ElementAt(i).Merge(envCheck.to.ElementAt(i));
                         else
-                            this.to = this.to.Append(envCheck.to.ElementAt(i));
+                            this.to = this.to.Append(new MeldeVia.Server.K2eMailAddress(envCheck.to.ElementAt(i)));
                     }
                 }
                 if (envCheck.cc != null)
@@ -276,7 +276,7 @@ namespace MeldeVia.Server
                         if (i < this.cc.Count())
                             this.cc.ElementAt(i).Merge(envCheck.cc.ElementAt(i));
                         else
-                            this.cc = this.cc.Append(envCheck.cc.ElementAt(i));
+                            this.cc = this.cc.Append(new MeldeVia.Server.K2eMailAddress(envCheck.cc.ElementAt(i)));
                     }
                 }
                 if (envCheck.bcc != null)
@@ -289,7 +289,7 @@ namespace MeldeVia.Server
                         if (i < this.bcc.Count())
                             this.bcc.ElementAt(i).Merge(envCheck.bcc.ElementAt(i));
                         else
-                            this.bcc = this.bcc.Append(envCheck.bcc.ElementAt(i));
+                            this.bcc = this.bcc.Append(new MeldeVia.Server.K2eMailAddress(envCheck.bcc.ElementAt(i)));
                     }
                 }
 
@@ -462,7 +462,7 @@ namespace MeldeVia.Server
                         if (i < this.times.Count())
                             this.times.ElementAt(i).Merge(envDay.times.ElementAt(i));
                         else
-                            this.times = this.times.Append(envDay.times.ElementAt(i));
+                            this.times = this.times.Append(new MeldeVia.Server.K2CheckServiceTime(envDay.times.ElementAt(i)));
                     }
                 }
             }

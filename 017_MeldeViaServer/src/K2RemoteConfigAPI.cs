@@ -279,7 +279,7 @@ namespace MeldeVia.Server{
 					if (x < ips.Count())
 						ips.ElementAt(x).Merge(envCall.ips.ElementAt(x));
 					else
-						ips = ips.Append(envCall.ips.ElementAt(x));
+						ips = ips.Append(new K2RequestIP(envCall.ips.ElementAt(x)));
 				}
 			}
 		}

@@ -27,7 +27,7 @@ namespace MeldeVia.Server
 
             base.LastErrorMsg = String.Empty;
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.BaseAddress = localAPI;
             client.Timeout = base.Timeout;
 

@@ -192,7 +192,7 @@ namespace MeldeVia.Server
             if (i < to.Count())
               to.ElementAt(i).Merge(enveMail.to.ElementAt(i));
             else
-              to = to.Append(enveMail.to.ElementAt(i));
+              to = to.Append(new K2eMailAddress(enveMail.to.ElementAt(i)));
         }
         if (enveMail.cc != null)
         {
@@ -202,7 +202,7 @@ namespace MeldeVia.Server
             if (i < cc.Count())
               cc.ElementAt(i).Merge(enveMail.cc.ElementAt(i));
             else
-              cc = cc.Append(enveMail.cc.ElementAt(i));
+              cc = cc.Append(new K2eMailAddress(enveMail.cc.ElementAt(i)));
         }
         if (enveMail.bcc != null)
         {
@@ -212,7 +212,7 @@ namespace MeldeVia.Server
             if (i < bcc.Count())
               bcc.ElementAt(i).Merge(enveMail.bcc.ElementAt(i));
             else
-              bcc = bcc.Append(enveMail.bcc.ElementAt(i));
+              bcc = bcc.Append(new K2eMailAddress(enveMail.bcc.ElementAt(i)));
         }
         if (enveMail.smtp != null)
         {

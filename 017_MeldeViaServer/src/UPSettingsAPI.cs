@@ -43,7 +43,7 @@ namespace MeldeVia.Server
             using (var file = new StreamReader(customsettings))
             {
                 var settings = JsonConvert.DeserializeObject<UPContainerSettingsAPI>(file.ReadToEnd());
-                ret.Merge(settings.settings);
+                ret.Merge(settings?.settings);
             }
 
             if (!String.IsNullOrWhiteSpace(customsettingsEnv))
@@ -102,7 +102,7 @@ namespace MeldeVia.Server
                     using (var custom_file = new StreamReader(customsettings))
                     {
                         var settings = JsonConvert.DeserializeObject<UPContainerSettingsAPI>(custom_file.ReadToEnd());
-                        appsettingsRef.Merge(settings.settings);
+                        appsettingsRef.Merge(settings?.settings);
                     }
                 }
 
@@ -110,7 +110,7 @@ namespace MeldeVia.Server
                 using (var file = new StreamReader(customsettings_customsettingsEnv))
                 {
                     var settings = JsonConvert.DeserializeObject<UPContainerSettingsAPI>(file.ReadToEnd());
-                    customsettingsCurr = settings.settings;
+                    customsettingsCurr = settings?.settings ?? customsettingsCurr;
                 }
 
 
