@@ -84,7 +84,7 @@ namespace UP.OnLine
 			}
 			private set
 			{
-				m_Timeout = Timeout;
+				m_Timeout = value;
 			}
 		}
 
@@ -101,6 +101,7 @@ namespace UP.OnLine
 		public UPOnLine(string Host, string Instance, bool M4GO, int TimeoutMinutes, out string Token)
 		{
 			Token = string.Empty;
+			string notAlive = string.Empty;
 
 			{
 				if (true)
@@ -117,7 +118,7 @@ namespace UP.OnLine
 					API = new Uri(uri.ToString());
 					if (!PingUP("UPOnLine", null))
 					{
-						lastErrorMsg += API.ToString() + "not alive!\r\n";
+						notAlive += lastErrorMsg + API.ToString() + "not alive!\r\n";
 					}
 				}
 				if (true)
@@ -134,7 +135,7 @@ namespace UP.OnLine
 					K2localAPI = new Uri(uri.ToString());
 					if (!PingK2("UPOnLine", null))
 					{
-						lastErrorMsg += K2localAPI.ToString() + "not alive!\r\n";
+						notAlive += lastErrorMsg + K2localAPI.ToString() + "not alive!\r\n";
 					}
 				}
 				MAGOHost = Host;
@@ -160,6 +161,7 @@ namespace UP.OnLine
 						lastErrorMsg += exception.InnerException.Message + "\r\n";
 					}
 				}
+				lastErrorMsg = notAlive + lastErrorMsg;
 			}
 		}
 		#endregion
@@ -209,7 +211,7 @@ namespace UP.OnLine
 		{
 			lastErrorMsg = string.Empty;
 
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = API
 				,

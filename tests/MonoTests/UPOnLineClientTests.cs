@@ -25,6 +25,12 @@ namespace MonoTests
             Assert.True(client.PingK2(null, null));
             Assert.True(client.PingUP(null, null));
             Assert.Equal(token, client.GetToken().Result);
+            Assert.Equal(TimeSpan.FromMinutes(1), client.Timeout);
+
+            // an installation that is not there: both APIs are reported not alive
+            var missing = new UPOnLine(Host, "NONE", true, 1, out string none);
+            Assert.Contains("/NONE/UP_OnLineAPI/not alive!", missing.LastErrorMsg);
+            Assert.Contains("/NONE/K2_ServerAPI/not alive!", missing.LastErrorMsg);
         }
 
         [Fact]
