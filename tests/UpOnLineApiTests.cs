@@ -58,12 +58,14 @@ namespace Tests
         [Fact]
         public void CompaniesComeWithTheirWorkerOrTheErrorValue()
         {
+            // a company whose database cannot be opened
+            Sql.Run("MagoSystem", $"INSERT INTO [MSD_Companies] ([CompanyId],[Company],[ProviderId],[CompanyDBServer],[CompanyDBName],[CompanyDBOwner]) VALUES (3,'GONE',1,'{Sql.Server}','Company9',7)");
             string token = Token();
             var companies = JsonNode.Parse(Up.GetString("/api/Companies/get?User=k2admin&CheckRequests=true")).AsArray()
                 .ToDictionary(c => Dec(c["company"], token));
             JsonNode acme = companies["ACME"];
             Assert.Equal((0, 5, "MAIN", true), ((int)acme["error"], (int)acme["workerid"], Dec(acme["workerbranch"], token), (bool)acme["importRequest"]));
-            Assert.Equal(101, (int)companies["NOUP"]["error"]);
+            Assert.Equal((101, 101), ((int)companies["GONE"]["error"], (int)companies["NOUP"]["error"]));
         }
 
         [Fact]
@@ -76,6 +78,10 @@ namespace Tests
             Assert.Equal((k2, Up.BaseUrl + "/MagoWeb_UP_OnLineAPI/"), ((string)settings["K2_Server"]["baseurl"], (string)settings["UP_OnLine"]["baseurl"]));
 
             Assert.Equal("true", Up.GetString("/MagoWeb_UP_OnLineAPI/api/Ping/ping?From=AOsetup2C&Force=true"));
+            Assert.Equal(Up.BaseUrl + "/MagoWeb_K2_ServerAPI/", (string)JsonNode.Parse(File.ReadAllText(file))["settings"]["K2_Server"]["baseurl"]);
+            // an installation without its custom settings file yet
+            File.Delete(file);
+            Assert.Equal("true", Up.GetString("/MagoWeb_UP_OnLineAPI/api/Ping/ping?From=AOsetup2C"));
             Assert.Equal(Up.BaseUrl + "/MagoWeb_K2_ServerAPI/", (string)JsonNode.Parse(File.ReadAllText(file))["settings"]["K2_Server"]["baseurl"]);
             File.WriteAllText(file, new JsonObject { ["settings"] = new JsonObject { ["K2_Server"] = new JsonObject { ["baseurl"] = k2 } } }.ToJsonString());
         }

@@ -62,7 +62,7 @@ namespace UP_OnLineAPI
       {
       if (m_Settings.K2_Server != null)
         {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.BaseAddress = m_Settings.K2_Server.Url();
         client.Timeout = m_Settings.K2_Server.Timeout(5);
         client.DefaultRequestHeaders.Accept.Clear();
@@ -137,7 +137,7 @@ namespace UP_OnLineAPI
       if (m_Settings.K2_Server != null)
         {
         string token = GetToken(false);
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.BaseAddress = m_Settings.K2_Server.Url();
         client.Timeout = m_Settings.K2_Server.Timeout(5);
         client.DefaultRequestHeaders.Accept.Clear();
@@ -205,7 +205,15 @@ namespace UP_OnLineAPI
                   SqlConnection sqlCompany = company.NewSQLConnection(null, m_Logger);
                   if (sqlCompany != null)
                     {
-                    sqlCompany.Open();
+                    try
+                      {
+                      sqlCompany.Open();
+                      }
+                    catch (Exception exp)
+                      {
+                      K2ServiceLog.LogException(null, m_Logger, this.GetType().Name, "GetCompanies", exp);
+                      company.error = 101;
+                      }
                     if ((company.company == null) || (!m_UPcheckedCompanies.Contains(company.company)))
                       {
                       string sCommand;
@@ -346,7 +354,7 @@ namespace UP_OnLineAPI
       if (m_Settings.K2_Server != null)
         {
         string token = GetToken(false);
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.BaseAddress = m_Settings.K2_Server.Url();
         client.Timeout = client.Timeout = m_Settings.K2_Server.Timeout(5);
         client.DefaultRequestHeaders.Accept.Clear();
@@ -431,7 +439,7 @@ namespace UP_OnLineAPI
         if (m_Settings.K2_Server != null)
           {
           string token = GetToken(false);
-          HttpClient client = new HttpClient();
+          using HttpClient client = new HttpClient();
           client.BaseAddress = m_Settings.K2_Server.Url();
           client.Timeout = m_Settings.K2_Server.Timeout(5);
           client.DefaultRequestHeaders.Accept.Clear();
@@ -473,7 +481,7 @@ namespace UP_OnLineAPI
           if (m_Settings.K2_Server != null)
             {
             string token = GetToken(false);
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.BaseAddress = m_Settings.K2_Server.Url();
             client.Timeout = m_Settings.K2_Server.Timeout(5);
             client.DefaultRequestHeaders.Accept.Clear();
@@ -515,7 +523,7 @@ namespace UP_OnLineAPI
           if (m_Settings.K2_Server != null)
             {
             string token = GetToken(false);
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.BaseAddress = m_Settings.K2_Server.Url();
             client.Timeout = m_Settings.K2_Server.Timeout(5);
             client.DefaultRequestHeaders.Accept.Clear();

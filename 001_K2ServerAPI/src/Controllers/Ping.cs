@@ -53,6 +53,8 @@ namespace K2_ServerAPI.Controllers
                         filepathCustom = filepath
                             .Replace("\\K2_Server\\K2_ServerAPI\\", "\\K2_Server\\Files\\Others\\");
                     }
+                    if (!System.IO.File.Exists(filepathCustom))
+                        System.IO.File.WriteAllText(filepathCustom, "{\"settings\":{}}");
                     using (StreamReader r = new StreamReader(filepathCustom))
                     {
                         json = r.ReadToEnd();

@@ -55,6 +55,8 @@ namespace UP_OnLineAPI.Controllers
                         strCustomFilePath = strSettingsPath.Replace(
                             "\\UP_OnLine\\UP_OnLineAPI\\", "\\UP_OnLine\\Files\\Others\\");
                     }
+                    if (!System.IO.File.Exists(strCustomFilePath))
+                        System.IO.File.WriteAllText(strCustomFilePath, "{\"settings\":{}}");
                     using (StreamReader oStreamReader = new StreamReader(strCustomFilePath))
                     {
                         strCustomJson = oStreamReader.ReadToEnd();

@@ -272,7 +272,7 @@ namespace UP_OnLineAPI.Controllers
                     if ( tmpCompanies != null && tmpCompanies.Count() == 1 ) {
                         var c = tmpCompanies.First();
                         if ( c.error == 0 ) {
-                            var cn = c.NewSQLConnection( null, m_Logger );
+                            using var cn = c.NewSQLConnection( null, m_Logger );
                             if ( cn != null ) {
                                 cn.Open();
 

@@ -10,7 +10,11 @@ namespace UPData
     /// </summary>
     public static class Service
     {
-        public static UPServiceStatus GetStatus(string Name, ILogger Logger) => Status(new ServiceController(Name), Logger);
+        public static UPServiceStatus GetStatus(string Name, ILogger Logger)
+        {
+            using var service = new ServiceController(Name);
+            return Status(service, Logger);
+        }
 
         public static UPServiceStatus Start(string Name, TimeSpan Wait, ILogger Logger) => Control(Name, s => s.Start(), ServiceControllerStatus.Running, Wait, Logger);
         public static UPServiceStatus Stop(string Name, TimeSpan Wait, ILogger Logger) => Control(Name, s => s.Stop(), ServiceControllerStatus.Stopped, Wait, Logger);
@@ -22,7 +26,7 @@ namespace UPData
         /// </summary>
         private static UPServiceStatus Control(string Name, Action<ServiceController> Command, ServiceControllerStatus Wanted, TimeSpan Wait, ILogger Logger)
         {
-            var service = new ServiceController(Name);
+            using var service = new ServiceController(Name);
             try
             {
                 Command(service);
