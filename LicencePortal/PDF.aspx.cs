@@ -14,6 +14,12 @@ public class PDF : System.Web.UI.Page
         string order = Request.QueryString["Order"];
         if (order != null)
         {
+            // only the orders of the pending folder
+            if (!System.IO.Path.GetFullPath(order).StartsWith(System.IO.Path.GetFullPath(MagoWrapper.GetPendingPath(Session, Server, true)) + System.IO.Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
+            {
+                Response.StatusCode = 404;
+                Response.End();
+            }
             XmlDocument xml = new XmlDocument();
             xml.LoadXml(System.IO.File.ReadAllText(order));
             string file = System.IO.Path.GetFileName(order);

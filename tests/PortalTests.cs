@@ -309,6 +309,8 @@ namespace Tests
             string url = WebUtility.HtmlDecode(Regex.Match(partner.Html, "window.open\\(&#39;(PDF.aspx[^&]*(&amp;[^&]*)*)&#39;").Groups[1].Value);
             using PdfDocument pdf = PdfDocument.Open(partner.Get("/" + url).Body);
             Assert.Contains("Name: Ordered L0006", string.Concat(pdf.GetPages().Select(p => p.Text)));
+            // a file outside the pending orders is not read
+            Assert.Equal(HttpStatusCode.NotFound, partner.Get("/PDF.aspx?Order=" + Uri.EscapeDataString(m_Portal.Data("Users.xml")) + "&Licence=L0006").Status);
         }
 
         [Fact]
