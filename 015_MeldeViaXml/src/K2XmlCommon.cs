@@ -100,7 +100,8 @@ namespace MeldeVia.Xml
                         XmlReaderSettings xmlSettings = new XmlReaderSettings();
                         xmlSettings.DtdProcessing = System.Xml.DtdProcessing.Ignore;
 
-                        return (theSet.Add(TargetNamespace, XmlReader.Create(SchemaURI, xmlSettings)) != null);
+                        using (XmlReader xmlReader = XmlReader.Create(SchemaURI, xmlSettings))
+                            return (theSet.Add(TargetNamespace, xmlReader) != null);
                     }
                     catch (System.Exception ex)
                     {
