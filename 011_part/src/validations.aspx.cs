@@ -9,6 +9,7 @@ public partial class Validations : System.Web.UI.Page
     {
         ValidationServices.ValidatationServicesSoapClient myWebService = new ValidatationServicesSoapClient();
         DataTable dt = myWebService.GetValidations(Context.User.Identity.Name,false);
+        myWebService.Close();
         if (dt != null)
         {
             ValidationsGrid.DataSource = dt;
