@@ -21,9 +21,9 @@ namespace K2_ServerAPI.Controllers
                 m_Settings != null && m_Settings.requests != null &&
                 m_Settings.requests.Locks != null)
             {
-                string? sqlconnectionstring = HasValid(m_Settings.requests.Locks.get, "Locks.get");
+                string? token = HasValid(m_Settings.requests.Locks.get, "Locks.get");
                 if (
-                    !string.IsNullOrWhiteSpace(sqlconnectionstring))
+                    !string.IsNullOrWhiteSpace(token))
                 {
                     if (IsM4GO())
                     {
@@ -31,10 +31,10 @@ namespace K2_ServerAPI.Controllers
                         K2magoWS.M4GOLockManager? oM4GOLockMgr = new("Locks.get", Guid.NewGuid().ToString(), m_Settings.M4GOLockManager, null, m_Logger);
                         if (oM4GOLockMgr != null)
                         {
-                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company, User, null);
+                            IEnumerable<K2Company> datacompanies = GetCompanies(token, Company, User, null);
                             foreach (K2Company datacompany in datacompanies)
                             {
-                                K2CompanySql.Decrypt((K2CompanySql)datacompany, sqlconnectionstring, null, m_Logger);
+                                K2CompanySql.Decrypt(datacompany, token, null, m_Logger);
                             }
                             rv = oM4GOLockMgr.Enum(datacompanies, User, Table);
                         }
@@ -44,17 +44,17 @@ namespace K2_ServerAPI.Controllers
                         K2magoAPI.MagoWebLocksTable? oMagoWebLocksTable = new("Locks.get", Guid.NewGuid().ToString(), null, m_Logger);
                         if (oMagoWebLocksTable != null)
                         {
-                            IEnumerable<K2Company> datacompanies = GetCompanies(sqlconnectionstring, Company, User, null);
+                            IEnumerable<K2Company> datacompanies = GetCompanies(token, Company, User, null);
                             foreach (K2Company datacompany in datacompanies)
                             {
-                                K2CompanySql.Decrypt((K2CompanySql)datacompany, sqlconnectionstring, null, m_Logger);
+                                K2CompanySql.Decrypt(datacompany, token, null, m_Logger);
                                 oMagoWebLocksTable.Enum(ref rv, datacompany, User, Table);
                             }
                         }
                     }
                     foreach (K2Lock item in rv)
                     {
-                        K2Lock.Encrypt(item, sqlconnectionstring, null, m_Logger);
+                        K2Lock.Encrypt(item, token, null, m_Logger);
                     }
                 }
             }

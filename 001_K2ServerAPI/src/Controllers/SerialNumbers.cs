@@ -22,14 +22,14 @@ namespace K2_ServerAPI.Controllers
         {
             if (m_Settings != null && m_Settings.requests != null && m_Settings.requests.SerialNumbers != null)
             {
-                string sApiName = HasValid(m_Settings.requests.SerialNumbers.get, "SerialNumbers.get");
-                if (!String.IsNullOrWhiteSpace(sApiName))
+                string sToken = HasValid(m_Settings.requests.SerialNumbers.get, "SerialNumbers.get");
+                if (!String.IsNullOrWhiteSpace(sToken))
                 {
-                    ProductCode = K2Crypt.DecryptString(ProductCode, sApiName, null, m_Logger);
-                    ModuleCode = K2Crypt.DecryptString(ModuleCode, sApiName, null, m_Logger);
-                    Edition = K2Crypt.DecryptString(Edition, sApiName, null, m_Logger);
-                    Database = K2Crypt.DecryptString(Database, sApiName, null, m_Logger);
-                    Country = K2Crypt.DecryptString(Country, sApiName, null, m_Logger);
+                    ProductCode = K2Crypt.DecryptString(ProductCode, sToken, null, m_Logger);
+                    ModuleCode = K2Crypt.DecryptString(ModuleCode, sToken, null, m_Logger);
+                    Edition = K2Crypt.DecryptString(Edition, sToken, null, m_Logger);
+                    Database = K2Crypt.DecryptString(Database, sToken, null, m_Logger);
+                    Country = K2Crypt.DecryptString(Country, sToken, null, m_Logger);
 
                     SerialNumbersGenerator scSN = new SerialNumbersGenerator("SerialNumbers.GenerateSerialNumbers", null, m_Logger);
                     if (scSN != null)
@@ -86,7 +86,7 @@ namespace K2_ServerAPI.Controllers
                                     {
                                         if (!String.IsNullOrWhiteSpace(sn))
                                         {
-                                            scToReturn.Add(K2Crypt.EncryptString(sn, sApiName, null, m_Logger));
+                                            scToReturn.Add(K2Crypt.EncryptString(sn, sToken, null, m_Logger));
                                         }
                                     }
                                 }

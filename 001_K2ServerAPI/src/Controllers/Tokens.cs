@@ -49,7 +49,7 @@ namespace K2_ServerAPI.Controllers
                     K2InternalToken? scToken = TokenFromCache(sClientAddress);
                     if (scToken == null)
                     {
-                        if (!CheckValid.HasValue || ((bool)CheckValid != true))
+                        if (CheckValid != true)
                         {
                             scToken = new K2InternalToken();
                             TokenToCache(sClientAddress, ref scToken);
