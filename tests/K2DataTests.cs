@@ -50,9 +50,9 @@ namespace Tests
                     }
                 };
                 if (LockManager == null)
-                    return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString(), Proxy: Web.Url);
+                    return new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, settings.ToJsonString(), Proxy: Web.Url);
                 settings["settings"]["M4GOLockManager"] = new JsonObject { ["baseurl"] = LockManager };
-                return new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", "customsettings.json", settings.ToJsonString(),
+                return new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", "customsettings.json", settings.ToJsonString(),
                                    folder => File.WriteAllText(Path.Combine(folder, "Installation.ver"), "4"), Web.Url);
             }
 

@@ -15,7 +15,7 @@ namespace Tests
         {
             public static readonly string AppData = Path.Combine(Path.GetTempPath(), "k2appdata-" + Guid.NewGuid().ToString("N"));
 
-            public Server() : base("001_K2ServerAPI", "K2ServerAPI.dll", Custom, Settings()) { }
+            public Server() : base("K2_ServerAPI", "K2ServerAPI.dll", Custom, Settings()) { }
 
             private static string Settings()
             {
@@ -62,7 +62,7 @@ namespace Tests
         public void TokenIsRefusedOutsideTheRuleAndGatedCallsGetNothing()
         {
             string custom = "{\"settings\":{\"requests\":{\"Tokens\":{\"token\":{\"local\":false,\"ips\":[{\"address\":\"192.0.2.0\",\"mask\":\"255.255.255.0\",\"allow\":true}]}}}}}";
-            using var refusing = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", Custom, custom);
+            using var refusing = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", Custom, custom);
             Assert.Equal("", refusing.GetString("/api/Tokens/token"));
             // an address inside the rule only renews a token it already has: none is issued to it
             string remote = Uri.EscapeDataString(K2Crypt.EncryptConfigValue("192.0.2.10", null, null));

@@ -12,7 +12,7 @@ namespace Tests
         public K2WindowsHostTests()
         {
             Directory.CreateDirectory(Path.Combine(m_App, "App_Data"));
-            m_Api = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom,
+            m_Api = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom,
                 "{\"settings\":{\"apppathM4GO\":" + System.Text.Json.JsonSerializer.Serialize(m_App) +
                 ",\"appdatapath\":" + System.Text.Json.JsonSerializer.Serialize(Path.Combine(m_App, "App_Data")) + "}}");
         }

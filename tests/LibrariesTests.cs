@@ -16,7 +16,7 @@ namespace Tests
         {
             string folder = Temp();
             string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, K2ServerApiTests.Custom);
-            File.Copy(Path.Combine(ApiHost.RepoRoot, "001_K2ServerAPI", "appsettings.json"), appsettings);
+            File.Copy(Path.Combine(ApiHost.RepoRoot, "K2_ServerAPI", "appsettings.json"), appsettings);
             File.WriteAllText(custom, "{\"settings\":{\"appdatapath\":\"/tmp\",\"K2_Server\":{\"timeoutminutes\":9},\"M4GOLockManager\":{\"baseurl\":\"http://old.example/LockManager.asmx\"}}}");
             const string lockManager = "http://mago.example/LockManager/LockManager.asmx";
             string Example(string Target = null)
@@ -33,7 +33,7 @@ namespace Tests
             var saved = MeldeVia.Server.K2SettingsAPI.Load(appsettings, null, custom, null);
             Assert.Equal(("/tmp", 9, lockManager), (saved.appdatapath, saved.K2_Server.timeoutminutes, saved.M4GOLockManager.baseurl));
 
-            using var api = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, File.ReadAllText(custom));
+            using var api = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, File.ReadAllText(custom));
             string token = api.GetString("/api/Tokens/token");
             Assert.Equal(lockManager, K2Crypt.DecryptString((string)JsonNode.Parse(api.GetString("/api/LocalConfig/lockmanager"))["baseurl"], token, null, null));
 
@@ -52,7 +52,7 @@ namespace Tests
             string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, UpOnLineApiTests.Custom);
             File.Copy(Path.Combine(ApiHost.RepoRoot, "002_UPOnLineAPI", "appsettings.json"), appsettings);
             File.WriteAllText(custom, "{\"settings\":{}}");
-            using var k2 = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
+            using var k2 = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
 
             var settings = MeldeVia.Server.UPSettingsAPI.Load(appsettings, null, custom, null);
             Assert.Equal("http://127.0.0.1:5101/", settings.K2_Server.baseurl);
@@ -144,7 +144,7 @@ namespace Tests
         public void CheckServiceActionMailsWhenTheCheckedServiceIsNotWorking()
         {
             using var smtp = new SmtpSink();
-            using var k2 = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
+            using var k2 = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
             string services = Directory.CreateDirectory(Path.Combine(k2.Folder, "windows", "services")).FullName;
             File.WriteAllText(Path.Combine(services, "UPNotifyHandlerWeb.service"), "Stopped");
             File.WriteAllText(Path.Combine(services, "UPRequestHandlerWeb.service"), "Running");

@@ -26,8 +26,8 @@ namespace Tests
                 "--port", Port.ToString(), "--data", m_Data,
                 "--cert", Path.Combine(cert, "server.crt"), "--key", Path.Combine(cert, "server.key"),
                 "--login", Login + ":" + Password,
-                "--database", "MagoSystem=" + Path.Combine(root, "001_K2ServerAPI", "sql", "MagoSystem.sql"),
-                "--database", "K2Config=" + Path.Combine(root, "001_K2ServerAPI", "sql", "K2Config.sql"),
+                "--database", "MagoSystem=" + Path.Combine(root, "K2_ServerAPI", "sql", "MagoSystem.sql"),
+                "--database", "K2Config=" + Path.Combine(root, "K2_ServerAPI", "sql", "K2Config.sql"),
                 "--database", "Company1=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
                 "--database", "Company2=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
                 "--database", "LocalDB=" + Path.Combine(root, "006_part", "sql", "LocalDB.sql")

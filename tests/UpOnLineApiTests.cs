@@ -19,7 +19,7 @@ namespace Tests
             public Servers()
             {
                 string password = K2Crypt.EncryptConfigValue(SqlServerHost.Password, null, null);
-                K2 = new ApiHost("001_K2ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom,
+                K2 = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom,
                     new JsonObject { ["settings"] = new JsonObject { ["syssql"] = new JsonObject { ["server"] = Sql.Server, ["database"] = "MagoSystem", ["login"] = SqlServerHost.Login, ["password"] = password } } }.ToJsonString());
                 Up = new ApiHost("002_UPOnLineAPI", "UPOnLineAPI.dll", Custom,
                     new JsonObject { ["settings"] = new JsonObject { ["K2_Server"] = new JsonObject { ["baseurl"] = K2.BaseUrl + "/" } } }.ToJsonString());

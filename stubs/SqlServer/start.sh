@@ -9,7 +9,7 @@ shift || true
 cert="$(bash "$root/stubs/SqlServer/make-cert.sh")"
 exec dotnet run --project "$root/stubs/SqlServer/SqlServer.csproj" -- --port 14330 --data "$data" \
   --cert "$cert/server.crt" --key "$cert/server.key" --login k2admin:K2admin.2026 \
-  --database MagoSystem="$root/001_K2ServerAPI/sql/MagoSystem.sql" \
-  --database K2Config="$root/001_K2ServerAPI/sql/K2Config.sql" \
+  --database MagoSystem="$root/K2_ServerAPI/sql/MagoSystem.sql" \
+  --database K2Config="$root/K2_ServerAPI/sql/K2Config.sql" \
   --database Company1="$root/002_UPOnLineAPI/sql/Company.sql" \
   --database LocalDB="$root/006_part/sql/LocalDB.sql" "$@"
