@@ -50,7 +50,7 @@ namespace Tests
         {
             string folder = Temp();
             string appsettings = Path.Combine(folder, "appsettings.json"), custom = Path.Combine(folder, UpOnLineApiTests.Custom);
-            File.Copy(Path.Combine(ApiHost.RepoRoot, "002_UPOnLineAPI", "appsettings.json"), appsettings);
+            File.Copy(Path.Combine(ApiHost.RepoRoot, "UP_OnLineAPI", "appsettings.json"), appsettings);
             File.WriteAllText(custom, "{\"settings\":{}}");
             using var k2 = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom, "{\"settings\":{}}");
 
@@ -59,7 +59,7 @@ namespace Tests
             settings.K2_Server.baseurl = k2.BaseUrl + "/";
             Assert.True(MeldeVia.Server.UPSettingsAPI.SaveTo(appsettings, null, custom, settings, custom));
 
-            using var up = new ApiHost("002_UPOnLineAPI", "UPOnLineAPI.dll", UpOnLineApiTests.Custom, File.ReadAllText(custom));
+            using var up = new ApiHost("UP_OnLineAPI", "UPOnLineAPI.dll", UpOnLineApiTests.Custom, File.ReadAllText(custom));
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(up.Folder, "windows", "services")).FullName, "UPRequestHandlerWeb.service"), "Running");
             string token = k2.GetString("/api/Tokens/token");
             Assert.Equal("Running", K2Crypt.DecryptString((string)JsonNode.Parse(up.GetString("/api/Requests/servicestatus"))["description"], token, null, null));

@@ -28,8 +28,8 @@ namespace Tests
                 "--login", Login + ":" + Password,
                 "--database", "MagoSystem=" + Path.Combine(root, "K2_ServerAPI", "sql", "MagoSystem.sql"),
                 "--database", "K2Config=" + Path.Combine(root, "K2_ServerAPI", "sql", "K2Config.sql"),
-                "--database", "Company1=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
-                "--database", "Company2=" + Path.Combine(root, "002_UPOnLineAPI", "sql", "Company.sql"),
+                "--database", "Company1=" + Path.Combine(root, "UP_OnLineAPI", "sql", "Company.sql"),
+                "--database", "Company2=" + Path.Combine(root, "UP_OnLineAPI", "sql", "Company.sql"),
                 "--database", "LocalDB=" + Path.Combine(root, "006_part", "sql", "LocalDB.sql")
             })
             { RedirectStandardOutput = true, RedirectStandardError = true };

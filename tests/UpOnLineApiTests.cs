@@ -21,7 +21,7 @@ namespace Tests
                 string password = K2Crypt.EncryptConfigValue(SqlServerHost.Password, null, null);
                 K2 = new ApiHost("K2_ServerAPI", "K2ServerAPI.dll", K2ServerApiTests.Custom,
                     new JsonObject { ["settings"] = new JsonObject { ["syssql"] = new JsonObject { ["server"] = Sql.Server, ["database"] = "MagoSystem", ["login"] = SqlServerHost.Login, ["password"] = password } } }.ToJsonString());
-                Up = new ApiHost("002_UPOnLineAPI", "UPOnLineAPI.dll", Custom,
+                Up = new ApiHost("UP_OnLineAPI", "UPOnLineAPI.dll", Custom,
                     new JsonObject { ["settings"] = new JsonObject { ["K2_Server"] = new JsonObject { ["baseurl"] = K2.BaseUrl + "/" } } }.ToJsonString());
                 Sql.Run("MagoSystem",
                     "INSERT INTO [MSD_Providers] ([ProviderId],[Provider]) VALUES (1,'SQLOLEDB') " +
