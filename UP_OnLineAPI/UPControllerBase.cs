@@ -356,7 +356,7 @@ namespace UP_OnLineAPI
         string token = GetToken(false);
         using HttpClient client = new HttpClient();
         client.BaseAddress = m_Settings.K2_Server.Url();
-        client.Timeout = client.Timeout = m_Settings.K2_Server.Timeout(5);
+        client.Timeout = m_Settings.K2_Server.Timeout(5);
         client.DefaultRequestHeaders.Accept.Clear();
         client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/plain"));
 
@@ -434,7 +434,7 @@ namespace UP_OnLineAPI
 
     protected K2WebService GetSubscription(string Subscription)
       {
-      K2WebService subSitu = null;
+      K2WebService subscriptionWS = null;
       if (m_Settings != null)
         if (m_Settings.K2_Server != null)
           {
@@ -456,7 +456,7 @@ namespace UP_OnLineAPI
               result.ConfigureAwait(false);
               result.Wait();
               if (!string.IsNullOrWhiteSpace(result.Result))
-                subSitu = JsonConvert.DeserializeObject<K2WebService>(result.Result);
+                subscriptionWS = JsonConvert.DeserializeObject<K2WebService>(result.Result);
               }
             else
               K2ServiceLog.LogAPINotCompleted(null, m_Logger, this.GetType().Name, "GetSubscription", getMessage.Result, client.BaseAddress?.ToString() + "api/LocalConfig/subscriptionurl");
@@ -466,11 +466,11 @@ namespace UP_OnLineAPI
             K2ServiceLog.LogException(null, m_Logger, this.GetType().Name, "GetSubscription", exp);
             }
 
-          if (subSitu != null)
-            K2WebService.Decrypt(subSitu, token, null, m_Logger);
+          if (subscriptionWS != null)
+            K2WebService.Decrypt(subscriptionWS, token, null, m_Logger);
           }
 
-      return subSitu;
+      return subscriptionWS;
       }
 
     private K2WebService m_LoginManager = null;

@@ -133,7 +133,7 @@ namespace UP_OnLineAPI.Controllers
                                 if ( cn != null ) {
                                     cn.Open();
 
-                                    var tmpResult = (UPRequest[]) null;
+                                    UPRequest[] tmpResult = null;
                                     var tmp = new UPRequest( c );
                                     tmp.totals = true;
                                     if ( MaxToDo != 0 ) {
@@ -156,7 +156,7 @@ namespace UP_OnLineAPI.Controllers
                                             "ORDER BY R.[RunAtDate], R.[RequestDate], R.[RequestGUID] DESC";
 
 
-                                        var dr = (SqlDataReader) null;
+                                        SqlDataReader dr = null;
                                         try {
                                             var cmd = new SqlCommand( query, cn );
                                             if ( !string.IsNullOrWhiteSpace( User ) ) cmd.Parameters.AddWithValue( "@Login", User );
@@ -192,16 +192,16 @@ namespace UP_OnLineAPI.Controllers
                                             "ORDER BY R.[ResponseDate] DESC, R.[RequestDate] DESC, R.[RequestGUID]";
 
 
-                                        var dr = (SqlDataReader) null;
+                                        SqlDataReader dr = null;
                                         try {
                                             var cmd = new SqlCommand( query, cn );
                                             if ( !string.IsNullOrWhiteSpace( User ) ) cmd.Parameters.AddWithValue( "@Login", User );
                                             dr = cmd.ExecuteReader();
 
                                             while ( dr.Read() ) {
-                                                var success = (bool) false;
-                                                var failed = (bool) false;
-                                                var show = (bool) false;
+                                                var success = false;
+                                                var failed = false;
+                                                var show = false;
                                                 UPRequest.HasResponse( dr, out success, out failed );
 
 
@@ -281,7 +281,7 @@ namespace UP_OnLineAPI.Controllers
                                 query.Append( "[RequestGUID]=@RequestGUID" );
 
 
-                                var dr = (SqlDataReader) null;
+                                SqlDataReader dr = null;
                                 try {
                                     var cmd = new SqlCommand( query.ToString(), cn );
                                     cmd.Parameters.AddWithValue( "@RequestGUID", GUID );
