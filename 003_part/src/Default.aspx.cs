@@ -27,7 +27,7 @@ public partial class _Default : System.Web.UI.Page
         }
 
         // Set the grid page size
-        gvLicences.PageSize = (int)Master.LicencesGridSize;
+        gvLicences.PageSize = Master.LicencesGridSize;
 
         // Get Current User Role
         string role = MagoWrapper.GetRole(Session, Server);
