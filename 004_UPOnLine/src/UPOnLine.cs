@@ -5,7 +5,6 @@ using System;
 using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reflection.Emit;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
@@ -104,7 +103,6 @@ namespace UP.OnLine
 			string notAlive = string.Empty;
 
 			{
-				if (true)
 				{
 					StringBuilder uri = new StringBuilder(100);
 					if (M4GO)
@@ -121,7 +119,6 @@ namespace UP.OnLine
 						notAlive += lastErrorMsg + API.ToString() + "not alive!\r\n";
 					}
 				}
-				if (true)
 				{
 					StringBuilder uri = new StringBuilder(100);
 					if (M4GO)
