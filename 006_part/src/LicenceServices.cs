@@ -31,7 +31,7 @@ public class LicenceServices : System.Web.Services.WebService
         _parameters.Add("AskItemsDate", DateTime.Now.ToString("s", System.Globalization.DateTimeFormatInfo.InvariantInfo));
 
         int nRet;
-        int nErr;
+        int nTaskBuilderPort;
 
         XmlDocument licenceXMLRetVal = MagoWrapper.GetData(
         "webAdmin",
@@ -41,13 +41,13 @@ public class LicenceServices : System.Web.Services.WebService
         "webLicenceXML", //nome ReportId
         _parameters,
         out nRet,
-        out nErr,
+        out nTaskBuilderPort,
         null);
         if (nRet != 0)
         {
             return null;
         }
-        if (nRet == 0 && nErr > 0)
+        if (nRet == 0 && nTaskBuilderPort > 0)
         {
             if (licenceXMLRetVal != null)
             {
