@@ -30,7 +30,7 @@ namespace Tests
                 "--database", "K2Config=" + Path.Combine(root, "K2_ServerAPI", "sql", "K2Config.sql"),
                 "--database", "Company1=" + Path.Combine(root, "UP_OnLineAPI", "sql", "Company.sql"),
                 "--database", "Company2=" + Path.Combine(root, "UP_OnLineAPI", "sql", "Company.sql"),
-                "--database", "LocalDB=" + Path.Combine(root, "006_part", "sql", "LocalDB.sql")
+                "--database", "LocalDB=" + Path.Combine(root, "LicencePortal", "App_Data", "LocalDB.sql")
             })
             { RedirectStandardOutput = true, RedirectStandardError = true };
             m_Process = Process.Start(start);

@@ -12,4 +12,4 @@ exec dotnet run --project "$root/stubs/SqlServer/SqlServer.csproj" -- --port 143
   --database MagoSystem="$root/K2_ServerAPI/sql/MagoSystem.sql" \
   --database K2Config="$root/K2_ServerAPI/sql/K2Config.sql" \
   --database Company1="$root/UP_OnLineAPI/sql/Company.sql" \
-  --database LocalDB="$root/006_part/sql/LocalDB.sql" "$@"
+  --database LocalDB="$root/LicencePortal/App_Data/LocalDB.sql" "$@"
