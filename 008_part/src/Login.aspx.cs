@@ -53,7 +53,7 @@ public partial class Account_Login : System.Web.UI.Page
 				Session["Partner"] = node.Attributes["Partner"].Value;
 
 				int nResult = 0;
-				int nSeverity = 0;
+				int nTaskBuilderPort = 0;
 				NameValueCollection filter = new NameValueCollection();
 				filter.Add("AskCustSuppType", "3211264");
 				filter.Add("AskCustSupp", node.Attributes["Partner"].Value);
@@ -64,10 +64,10 @@ public partial class Account_Login : System.Web.UI.Page
 															"webCompanies",	//	webCompanies
 															filter, 
 															out nResult, 
-															out nSeverity,
+															out nTaskBuilderPort,
 															null);
 				// Controllo ISO vuoto altrimenti errore mago.net
-				if (!Master.SetMagoNetError(nResult, nSeverity) && xmlDoc != null)
+				if (!Master.SetMagoNetError(nResult, nTaskBuilderPort) && xmlDoc != null)
 				{
 					XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDoc.NameTable);
 					nsmgr.AddNamespace("maxs", "http://www.alrorel.it/Schema/2004/Smart/QR/QR_Licences/AllUsers/webCompanies.xsd");
