@@ -110,13 +110,13 @@ namespace MideNex
         /// <summary>
         /// Encrypt text with the configured key
         /// </summary>
-        /// <param name="cipherText">The sensitive data to be encrypted.</param>
+        /// <param name="plainText">The sensitive data to be encrypted.</param>
         /// <param name="ServiceLog">The CALRELIO service log.</param>
         /// <param name="Logger">The caller logger.</param>
         /// <returns>The encrypted string.</returns>
-        public static string EncryptConfigValue(string cipherText, K2ServiceLog ServiceLog, ILogger Logger)
+        public static string EncryptConfigValue(string plainText, K2ServiceLog ServiceLog, ILogger Logger)
         {
-            return EncryptString(cipherText, K2Crypt.ConfigValueKey, ServiceLog, Logger);
+            return EncryptString(plainText, K2Crypt.ConfigValueKey, ServiceLog, Logger);
         }
         /// <summary>
         /// Decrypt text with the configured key

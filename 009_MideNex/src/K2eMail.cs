@@ -47,7 +47,7 @@ namespace MideNex
             if (string.IsNullOrEmpty(System.IO.Path.GetExtension(Name)))
                 ct.Name += ".txt";
 
-            if (useaim != null && ((bool)useaim) == true)
+            if (useaim != null && useaim.Value)
             {
                 var attachment = System.Net.Mail.Attachment.CreateAttachmentFromString(Content, ct);
                 if (attachment is not null)
@@ -84,7 +84,7 @@ namespace MideNex
             if (string.IsNullOrEmpty(System.IO.Path.GetExtension(Name)))
                 ct.Name += ".xml";
 
-            if (useaim != null && ((bool)useaim) == true)
+            if (useaim != null && useaim.Value)
             {
                 var attachment = System.Net.Mail.Attachment.CreateAttachmentFromString(xmlNode.OuterXml, ct);
                 if (attachment is not null)
@@ -119,7 +119,7 @@ namespace MideNex
             response.ConfigureAwait(false);
             response.Wait();
 
-            if (useaim != null && ((bool)useaim) == true)
+            if (useaim != null && useaim.Value)
             {
                 var attachment = new MimeAttachment(response.Result, Name, default(AttachmentLocation));
                 if (attachment is not null)

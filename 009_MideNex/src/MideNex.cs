@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Net.Http;
 using System.Collections;
-using System.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using System.Globalization;
 using System.Threading;
@@ -131,7 +130,7 @@ namespace MideNex
 
             if (Checks.ToBeChecked(dt))
             {
-                bool bStopped = false;
+                bool bWorking = false;
                 string Key;
                 if (K2Server != null && K2Token.Refresh(K2Server, out Key, ServiceLog, Logger))
                 {
@@ -152,7 +151,7 @@ namespace MideNex
                             var res = resp.Result.Content.ReadAsStringAsync();
                             res.ConfigureAwait(false); res.Wait();
                             if (!string.IsNullOrWhiteSpace(res.Result))
-                                Boolean.TryParse(res.Result, out bStopped);
+                                Boolean.TryParse(res.Result, out bWorking);
                         }
                         else
                         {
@@ -164,7 +163,7 @@ namespace MideNex
                         K2ServiceLog.LogException(ServiceLog, Logger, "K2CheckServiceAction", "CheckService", ex);
                     }
                 }
-                if (!bStopped && eMail != null)
+                if (!bWorking && eMail != null)
                 {
                     StringBuilder subj = new StringBuilder(200);
                     subj.Append(K2Translate.msSERVICENOTWORKING(ServiceToCheck));
