@@ -30,117 +30,117 @@ public class Notes : System.Web.UI.Page
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
-		string str = MagoWrapper.GetRole(base.Session, base.Server);
-		if (!string.IsNullOrWhiteSpace(str) && !base.IsPostBack)
+		string role = MagoWrapper.GetRole(base.Session, base.Server);
+		if (!string.IsNullOrWhiteSpace(role) && !base.IsPostBack)
 		{
 			this.Master.LoadLicenceNotes(this.Master.Licence);
 			StringWriter stringWriter = new StringWriter();
 			XslCompiledTransform xslCompiledTransform = new XslCompiledTransform();
 			xslCompiledTransform.Load(String.Concat(base.Server.MapPath("~"), "\\App_Data\\LicenceNotes.xslt"));
 			xslCompiledTransform.Transform(((XmlDocument)base.Session["xmlLicenceNotes"]).CreateNavigator(), null, stringWriter);
-			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.LoadXml(stringWriter.ToString());
-			XmlDocument xmlDocument1 = new XmlDocument();
-			xmlDocument1.AppendChild(xmlDocument1.CreateXmlDeclaration("1.0", "utf-8", null));
-			XmlElement xmlElement = xmlDocument1.CreateElement("Table");
-			XmlAttribute xmlAttribute = xmlDocument1.CreateAttribute("Code");
-			xmlElement.Attributes.Append(xmlAttribute);
-			xmlDocument1.AppendChild(xmlElement);
-			XmlElement xmlElement2 = null;
-			XmlElement xmlElement1 = null;
-			string value = null;
-			string str1 = null;
-			for (int i = 0; i < xmlDocument.DocumentElement.ChildNodes.Count; i++)
+			XmlDocument xmlNotes = new XmlDocument();
+			xmlNotes.LoadXml(stringWriter.ToString());
+			XmlDocument xmlTree = new XmlDocument();
+			xmlTree.AppendChild(xmlTree.CreateXmlDeclaration("1.0", "utf-8", null));
+			XmlElement xmlTable = xmlTree.CreateElement("Table");
+			XmlAttribute xmlCode = xmlTree.CreateAttribute("Code");
+			xmlTable.Attributes.Append(xmlCode);
+			xmlTree.AppendChild(xmlTable);
+			XmlElement xmlSub = null;
+			XmlElement xmlOrder = null;
+			string prevSub = null;
+			string prevOrder = null;
+			for (int i = 0; i < xmlNotes.DocumentElement.ChildNodes.Count; i++)
 			{
-				XmlNode childNodes = xmlDocument.DocumentElement.ChildNodes[i];
+				XmlNode xmlRow = xmlNotes.DocumentElement.ChildNodes[i];
 				if (i == 0)
 				{
-					xmlAttribute.Value = childNodes.Attributes["Code"].Value;
+					xmlCode.Value = xmlRow.Attributes["Code"].Value;
 				}
-				string value1 = childNodes.Attributes["SubCode"].Value;
-				if (value1 != value)
+				string sub = xmlRow.Attributes["SubCode"].Value;
+				if (sub != prevSub)
 				{
-					value = value1;
-					if (value1 != "")
+					prevSub = sub;
+					if (sub != "")
 					{
-						xmlElement2 = xmlDocument1.CreateElement("Sub");
-						XmlAttribute xmlAttribute1 = xmlDocument1.CreateAttribute("Sub");
-						xmlAttribute1.Value = value1;
-						xmlElement2.Attributes.Append(xmlAttribute1);
-						xmlElement.AppendChild(xmlElement2);
+						xmlSub = xmlTree.CreateElement("Sub");
+						XmlAttribute xmlSubAttribute = xmlTree.CreateAttribute("Sub");
+						xmlSubAttribute.Value = sub;
+						xmlSub.Attributes.Append(xmlSubAttribute);
+						xmlTable.AppendChild(xmlSub);
 					}
 					else
 					{
-						xmlElement2 = null;
+						xmlSub = null;
 					}
 				}
-				string value2 = childNodes.Attributes["OrderCode"].Value;
-				if (value2 != str1)
+				string order = xmlRow.Attributes["OrderCode"].Value;
+				if (order != prevOrder)
 				{
-					str1 = value2;
-					if (value2 != "")
+					prevOrder = order;
+					if (order != "")
 					{
-						xmlElement1 = xmlDocument1.CreateElement("Order");
-						XmlAttribute xmlAttribute2 = xmlDocument1.CreateAttribute("Order");
-						xmlAttribute2.Value = value2;
-						xmlElement1.Attributes.Append(xmlAttribute2);
-						if (xmlElement2 != null)
+						xmlOrder = xmlTree.CreateElement("Order");
+						XmlAttribute xmlOrderAttribute = xmlTree.CreateAttribute("Order");
+						xmlOrderAttribute.Value = order;
+						xmlOrder.Attributes.Append(xmlOrderAttribute);
+						if (xmlSub != null)
 						{
-							xmlElement2.AppendChild(xmlElement1);
+							xmlSub.AppendChild(xmlOrder);
 						}
 						else
 						{
-							xmlElement.AppendChild(xmlElement1);
+							xmlTable.AppendChild(xmlOrder);
 						}
 					}
 					else
 					{
-						xmlElement1 = null;
+						xmlOrder = null;
 					}
 				}
-				if (!string.IsNullOrWhiteSpace(childNodes.Attributes["Description"].Value))
+				if (!string.IsNullOrWhiteSpace(xmlRow.Attributes["Description"].Value))
 				{
-					XmlElement xmlElement3 = xmlDocument1.CreateElement("Note");
-					XmlAttribute xmlAttribute3 = xmlDocument1.CreateAttribute("Description");
-					xmlAttribute3.Value = childNodes.Attributes["Description"].Value;
-					xmlElement3.Attributes.Append(xmlAttribute3);
-					if (xmlElement1 != null)
+					XmlElement xmlNote = xmlTree.CreateElement("Note");
+					XmlAttribute xmlDescription = xmlTree.CreateAttribute("Description");
+					xmlDescription.Value = xmlRow.Attributes["Description"].Value;
+					xmlNote.Attributes.Append(xmlDescription);
+					if (xmlOrder != null)
 					{
-						xmlElement1.AppendChild(xmlElement3);
+						xmlOrder.AppendChild(xmlNote);
 					}
-					else if (xmlElement2 != null)
+					else if (xmlSub != null)
 					{
-						xmlElement2.AppendChild(xmlElement3);
+						xmlSub.AppendChild(xmlNote);
 					}
 					else
 					{
-						xmlElement.AppendChild(xmlElement3);
+						xmlTable.AppendChild(xmlNote);
 					}
 				}
-				if (!string.IsNullOrWhiteSpace(childNodes.Attributes["FileName"].Value))
+				if (!string.IsNullOrWhiteSpace(xmlRow.Attributes["FileName"].Value))
 				{
-					XmlElement xmlElement4 = xmlDocument1.CreateElement("File");
-					XmlAttribute xmlAttribute4 = xmlDocument1.CreateAttribute("FileName");
-					xmlAttribute4.Value = childNodes.Attributes["FileName"].Value;
-					xmlElement4.Attributes.Append(xmlAttribute4);
-					if (xmlElement1 != null)
+					XmlElement xmlFile = xmlTree.CreateElement("File");
+					XmlAttribute xmlFileName = xmlTree.CreateAttribute("FileName");
+					xmlFileName.Value = xmlRow.Attributes["FileName"].Value;
+					xmlFile.Attributes.Append(xmlFileName);
+					if (xmlOrder != null)
 					{
-						xmlElement1.AppendChild(xmlElement4);
+						xmlOrder.AppendChild(xmlFile);
 					}
-					else if (xmlElement2 != null)
+					else if (xmlSub != null)
 					{
-						xmlElement2.AppendChild(xmlElement4);
+						xmlSub.AppendChild(xmlFile);
 					}
 					else
 					{
-						xmlElement.AppendChild(xmlElement4);
+						xmlTable.AppendChild(xmlFile);
 					}
 				}
 			}
 			XmlDataSource xmlDataSource = new XmlDataSource()
 			{
 				EnableCaching = false,
-				Data = xmlDocument1.InnerXml
+				Data = xmlTree.InnerXml
 			};
 			xmlDataSource.DataBind();
 			this.tvLicenceNotes.PathSeparator = '§';
@@ -153,41 +153,41 @@ public class Notes : System.Web.UI.Page
 	{
 		if (this.tvLicenceNotes.SelectedNode.Depth == 1 && this.tvLicenceNotes.SelectedNode.ValuePath.IndexOf(this.tvLicenceNotes.PathSeparator) > 0)
 		{
-			string str = this.tvLicenceNotes.SelectedNode.ValuePath.Substring(0, this.tvLicenceNotes.SelectedNode.ValuePath.IndexOf(this.tvLicenceNotes.PathSeparator));
-			string str1 = this.tvLicenceNotes.SelectedNode.ValuePath.Substring(this.tvLicenceNotes.SelectedNode.ValuePath.IndexOf(this.tvLicenceNotes.PathSeparator) + 1);
-			this.Master.SetCurrentLicence(str, str1, false, false);
+			string licence = this.tvLicenceNotes.SelectedNode.ValuePath.Substring(0, this.tvLicenceNotes.SelectedNode.ValuePath.IndexOf(this.tvLicenceNotes.PathSeparator));
+			string subLicence = this.tvLicenceNotes.SelectedNode.ValuePath.Substring(this.tvLicenceNotes.SelectedNode.ValuePath.IndexOf(this.tvLicenceNotes.PathSeparator) + 1);
+			this.Master.SetCurrentLicence(licence, subLicence, false, false);
 			base.Response.Redirect("~/Licence.aspx", true);
 		}
 	}
 
 	protected void tvLicenceNotes_TreeNodeDataBound(object sender, TreeNodeEventArgs e)
 	{
-		XmlNode xmlNodes = (XmlNode)e.Node.DataItem;
-		string name = xmlNodes.Name;
+		XmlNode xmlNode = (XmlNode)e.Node.DataItem;
+		string name = xmlNode.Name;
 		if (name != null)
 		{
 			if (name == "Table")
 			{
-				e.Node.Text = string.Format(this.GetLocalResourceObject("Licence").ToString(), HttpUtility.HtmlEncode(xmlNodes.Attributes["Code"].Value));
+				e.Node.Text = string.Format(this.GetLocalResourceObject("Licence").ToString(), HttpUtility.HtmlEncode(xmlNode.Attributes["Code"].Value));
 				e.Node.Expanded = true;
 			}
 			else if (name == "Sub")
 			{
-				e.Node.Text = string.Format(this.GetLocalResourceObject("SubLicence").ToString(), HttpUtility.HtmlEncode(xmlNodes.Attributes["Sub"].Value));
-				e.Node.Expanded = new bool?(this.Master.SubLicence == xmlNodes.Attributes["Sub"].Value);
+				e.Node.Text = string.Format(this.GetLocalResourceObject("SubLicence").ToString(), HttpUtility.HtmlEncode(xmlNode.Attributes["Sub"].Value));
+				e.Node.Expanded = this.Master.SubLicence == xmlNode.Attributes["Sub"].Value;
 			}
 			else if (name == "Order")
 			{
-				e.Node.Text = string.Format(this.GetLocalResourceObject("Order").ToString(), HttpUtility.HtmlEncode(xmlNodes.Attributes["Order"].Value));
+				e.Node.Text = string.Format(this.GetLocalResourceObject("Order").ToString(), HttpUtility.HtmlEncode(xmlNode.Attributes["Order"].Value));
 				e.Node.Expanded = false;
 			}
 			else if (name == "Note")
 			{
-				e.Node.Text = HttpUtility.HtmlEncode(xmlNodes.Attributes["Description"].Value);
+				e.Node.Text = HttpUtility.HtmlEncode(xmlNode.Attributes["Description"].Value);
 			}
 			else if (name == "File")
 			{
-				e.Node.Text = HttpUtility.HtmlEncode(xmlNodes.Attributes["FileName"].Value);
+				e.Node.Text = HttpUtility.HtmlEncode(xmlNode.Attributes["FileName"].Value);
 			}
 		}
 	}
