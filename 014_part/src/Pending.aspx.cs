@@ -19,7 +19,7 @@ public partial class Pending : System.Web.UI.Page
 		Master.SelectedMenu("Pending");
 
 		// Override size setting from web.config
-		gvPending.PageSize = (int)Master.PendingGridSize;
+		gvPending.PageSize = Master.PendingGridSize;
 
 		// Register my custom handler on the master confirmation events
 		Master.ConfirmationYES += new EventHandler<ConfirmationEventArgs>(Master_ConfirmationYES);
@@ -50,9 +50,9 @@ public partial class Pending : System.Web.UI.Page
 		ConfirmedLicence = string.Empty;
 		ConfirmedSubLicence = string.Empty;
 
-		string RootPath = string.Empty;
-		string ChildPath = string.Empty;
-		string role = MagoWrapper.GetRole(Session, Server, out RootPath, out ChildPath);
+		string Partner = string.Empty;
+		string ISO = string.Empty;
+		string role = MagoWrapper.GetRole(Session, Server, out Partner, out ISO);
 
 		if (string.IsNullOrWhiteSpace(role))
 			return;
@@ -84,9 +84,9 @@ public partial class Pending : System.Web.UI.Page
 		string RootFolderPath = System.IO.Path.GetFullPath(MagoWrapper.GetPendingPath(Session, Server, true));
 		String Pattern =
 			"*" + System.Web.HttpUtility.UrlEncode("§") +
-			(MagoWrapper.IsPartner(role) ? System.Web.HttpUtility.UrlEncode(RootPath) : "*") +
+			(MagoWrapper.IsPartner(role) ? System.Web.HttpUtility.UrlEncode(Partner) : "*") +
 			System.Web.HttpUtility.UrlEncode("§") +
-			(MagoWrapper.IsPartner(role) || MagoWrapper.IsDistributor(role) ? System.Web.HttpUtility.UrlEncode(ChildPath) : "*") +
+			(MagoWrapper.IsPartner(role) || MagoWrapper.IsDistributor(role) ? System.Web.HttpUtility.UrlEncode(ISO) : "*") +
 			".xml";
 
 		String[] LicenceOrders = System.IO.Directory.GetFiles(RootFolderPath, Pattern, System.IO.SearchOption.AllDirectories);
@@ -315,7 +315,7 @@ public partial class Pending : System.Web.UI.Page
 
 		string FileName = System.IO.Path.GetFileName(FilePath);
 		
-		string NewPath = PendingRootFolderPath + (string)PendingSubFolder + (string)FileName;
+		string NewPath = PendingRootFolderPath + PendingSubFolder + FileName;
 
 		if (string.Compare(FilePath, NewPath, true) != 0)
 		{
@@ -357,7 +357,7 @@ public partial class Pending : System.Web.UI.Page
 	//---------------------------------------------------------------------------
 	private bool ConfirmOrder(string OrderType, string Licence, string SubLicence, string FilePath)
 	{
-		int errorP = 0, errorLine = 0;
+		int loginManagerResult = 0, taskBuilderPort = 0;
 
 		NameValueCollection paramList = new NameValueCollection();
 
@@ -486,8 +486,8 @@ public partial class Pending : System.Web.UI.Page
 			string XMLOrder = xmlDoc.DocumentElement.OuterXml;
 			paramList.Add("XMLOrder", "\"" + XMLOrder + "\"");
 
-			XmlDocument xResponseDoc = MagoWrapper.GetData(Session, Server, "webLicenceOrder", paramList, out errorP, out errorLine, null);
-			if (!Master.SetMagoNetError(errorP, errorLine))
+			XmlDocument xResponseDoc = MagoWrapper.GetData(Session, Server, "webLicenceOrder", paramList, out loginManagerResult, out taskBuilderPort, null);
+			if (!Master.SetMagoNetError(loginManagerResult, taskBuilderPort))
 				if (xResponseDoc != null)
 				{
 					XmlNamespaceManager nsMgr = new XmlNamespaceManager(xResponseDoc.NameTable);
@@ -620,8 +620,8 @@ public partial class Pending : System.Web.UI.Page
 	//-------------------------------------------------------------------------------
 	protected void btEditOrder_Click(object sender, EventArgs e)
 	{
-		Button btErase = (Button)sender;
-		GridViewRow grv = (GridViewRow)btErase.Parent.Parent;
+		Button btEdit = (Button)sender;
+		GridViewRow grv = (GridViewRow)btEdit.Parent.Parent;
 
 		bool HasSaleOrder = false;
 
