@@ -204,9 +204,9 @@ namespace MeldeVia.Server
             return newSettings;
         }
 
-        public static bool SaveTo(string appsettings, string appsettingsEnv, string customsettings, K2SettingsAPI k2Settings, string customsettings_customsettingsEnv)
+        public static bool SaveTo(string appsettings, string appsettingsEnv, string customsettings, K2SettingsAPI k2Settings, string customsettingsEnv)
         {
-            if (!string.IsNullOrWhiteSpace(customsettings_customsettingsEnv))
+            if (!string.IsNullOrWhiteSpace(customsettingsEnv))
             {
                 // Read settings from appsettings.json & optional appsetting.environment.json files merged values
                 var k2SettingsCurr = new K2SettingsAPI();
@@ -227,13 +227,13 @@ namespace MeldeVia.Server
                 {
                     using (StreamReader filechannel = new StreamReader(customsettings))
                     {
-                        var k2SettingsCurr1 = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings;
-                        k2SettingsCurr.Merge(k2SettingsCurr1);
+                        var k2SettingsCustom = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings;
+                        k2SettingsCurr.Merge(k2SettingsCustom);
                     }
                 }
 
                 var k2SettingsRef = new K2SettingsAPI();
-                using (StreamReader filechannel = new StreamReader(customsettings_customsettingsEnv))
+                using (StreamReader filechannel = new StreamReader(customsettingsEnv))
                 {
                     k2SettingsRef = JsonConvert.DeserializeObject<K2ContainerSettingsAPI>(filechannel.ReadToEnd())?.settings ?? k2SettingsRef;
                 }
@@ -243,7 +243,7 @@ namespace MeldeVia.Server
                 var newSettings = ToBeSaved(k2SettingsCurr, k2Settings, k2SettingsRef, ref bChanged);
                 if (bChanged)
                 {
-                    using (StreamWriter filechannel = File.CreateText(customsettings_customsettingsEnv))
+                    using (StreamWriter filechannel = File.CreateText(customsettingsEnv))
                     {
                         var strJSON = JsonConvert.SerializeObject(new K2ContainerSettingsAPI() { settings = newSettings }, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         filechannel.Write(strJSON);

@@ -69,9 +69,9 @@ namespace MeldeVia.Server
         //
         // shortcut for config values only 
         //
-        public static string EncryptConfigValue(string cipherText)
+        public static string EncryptConfigValue(string plainText)
         {
-            return EncryptString(cipherText, K2Crypt.ConfigValueKey);
+            return EncryptString(plainText, K2Crypt.ConfigValueKey);
         }
 
         public static string DecryptConfigValue(string cipherText)

@@ -78,9 +78,9 @@ namespace MeldeVia.Server
                                      string appsettingsEnv,
                                      string customsettings,
                                      UPSettingsAPI upSettings,
-                                     string customsettings_customsettingsEnv)
+                                     string customsettingsEnv)
         {
-            if (!String.IsNullOrWhiteSpace(customsettings_customsettingsEnv))
+            if (!String.IsNullOrWhiteSpace(customsettingsEnv))
             {
                 UPSettingsAPI appsettingsRef = new UPSettingsAPI();
                 using (var file = new StreamReader(appsettings))
@@ -107,7 +107,7 @@ namespace MeldeVia.Server
                 }
 
                 UPSettingsAPI customsettingsCurr = new UPSettingsAPI();
-                using (var file = new StreamReader(customsettings_customsettingsEnv))
+                using (var file = new StreamReader(customsettingsEnv))
                 {
                     var settings = JsonConvert.DeserializeObject<UPContainerSettingsAPI>(file.ReadToEnd());
                     customsettingsCurr = settings?.settings ?? customsettingsCurr;
@@ -118,7 +118,7 @@ namespace MeldeVia.Server
                 var toBeCustomSettings = ToBeSaved(appsettingsRef, upSettings, customsettingsCurr, ref bChanged);
                 if (bChanged)
                 {
-                    using (StreamWriter file = File.CreateText(customsettings_customsettingsEnv))
+                    using (StreamWriter file = File.CreateText(customsettingsEnv))
                     {
                         String toSave = JsonConvert.SerializeObject(new UPContainerSettingsAPI
                         {
