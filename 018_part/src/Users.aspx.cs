@@ -290,7 +290,7 @@ public partial class Users : System.Web.UI.Page
         }
         if (!string.IsNullOrWhiteSpace(err))
         {
-            this.Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.None, (NameValueCollection)null, GetLocalResourceObject("BadUser").ToString(), err);
+            this.Master.ShowConfirmation(MagoWrapper.ConfirmationTypes.None, null, GetLocalResourceObject("BadUser").ToString(), err);
             return;
         }
 
